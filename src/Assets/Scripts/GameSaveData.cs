@@ -35,6 +35,12 @@ public class GameSaveData : ScriptableObject
 	public const int CarTotal = 12; 
 	public const int PaintTotal = 5 ; 
 
+	public enum _CarData_Status
+	{
+		AVAILABLE	= 1,
+		USED		= 2
+	}
+
 	const string SaveFileName  = "/gamesave.dat";
 	const string TrackSaveFile = "/tracksave.dat";
 	

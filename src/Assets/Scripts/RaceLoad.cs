@@ -11,7 +11,7 @@ public class RaceLoad : MonoBehaviour
     {
         // Read the current game mode.
         gameMode = TheGame.Instance.GetMode();
-        if (gameMode == (int)TheGame.eMode.CHAMPIONSHIP)
+        if (gameMode == TheGame.GameMode_Champ)
         {
             gameLevel = TheGame.Instance.GetChampLevel();
         }
@@ -44,7 +44,7 @@ public class RaceLoad : MonoBehaviour
             // Proceed to the game state based on game mode.
             switch(gameMode)
             {
-                case (int)TheGame.eMode.CHAMPIONSHIP:
+                case TheGame.GameMode_Champ:
                     {
                         TheGame._TrackData trackData = new TheGame._TrackData();
                         TheGame.Instance.GetTrackData(gameLevel, trackID, ref trackData);
@@ -53,7 +53,7 @@ public class RaceLoad : MonoBehaviour
                     }
                     break;
 
-                case (int)TheGame.eMode.SINGLE_RACE:
+                case TheGame.GameMode_Single:
                     {
                         TheGame._TrackData trackData = new TheGame._TrackData();
                         TheGame.Instance.GetTrackData(gameLevel, trackID, ref trackData);
@@ -62,7 +62,7 @@ public class RaceLoad : MonoBehaviour
                     }
                     break;
 
-                case (int)TheGame.eMode.CHALLENGE:
+                case TheGame.GameMode_Challenge:
                     {
                         int challengeID = TheGame.Instance.GetChallengeID();
                         System.Collections.Generic.List<string> scenes = new System.Collections.Generic.List<string>();

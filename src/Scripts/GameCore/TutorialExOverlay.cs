@@ -70,7 +70,7 @@ public class TutorialExOverlay : MonoBehaviour
 			int trackID = TheGame.Instance.GetTrackID();
 			int level = TheGame.Instance.GetLevel();
 
-			if (TheGame.Instance.GetMode() == TheGame.GameModes.GM_Championship)
+			if (TheGame.Instance.GetMode() == TheGame.GameMode_Champ)
 				level = TheGame.Instance.GetChampLevel();
 				
 			TheGame._TrackData trackData = new TheGame._TrackData();

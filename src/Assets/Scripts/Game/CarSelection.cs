@@ -288,7 +288,7 @@ public class CarSelection : MonoBehaviour {
         // Tutorial waitting for next
         if (tutorActive)
         {
-            if (TheGame.Instance.GetTutorID() != (int)TutorialEnums.E_TUTOR.E04_CHOOSE_BEASTLY_RELIC)
+            if (TheGame.Instance.GetTutorID() != (int)TutorialEnums.TTBase.B04_GoTutorCar)
                 return;
             TheGame.Instance.GoNextTutor();
         }
@@ -299,7 +299,7 @@ public class CarSelection : MonoBehaviour {
         TheGame.Instance.SetPaint(paintID);
 
         // Do some work before goto next scene or state
-        if (TheGame.Instance.GetMode() == (int)TheGame.eMode.CHALLENGE_MODE)
+        if (TheGame.Instance.GetMode() == TheGame.GameMode_Challenge)
         {
             // Get challengeID
             int challengeID = TheGame.Instance.GetChallengeID();
@@ -310,14 +310,14 @@ public class CarSelection : MonoBehaviour {
                 List<string> tracksList = TheGame.Instance.GetChallengeTracks(challengeID);
                 for (int i = 0; i < tracksList.Count; i++ )
                 {
-                    ChallengeSaveData.Instance().SetStatus(challengeID, i, (int)TheGame.eChallengeTrackStatus.LOCKED);
+                    ChallengeSaveData.Instance().SetStatus(challengeID, i, ChallengeSaveData.Status_Disabled);
                 }
             }
 
             ChallengeSaveData.Instance().SetChallengeID(challengeID);
-            if (ChallengeSaveData.Instance().GetStatus(challengeID) != (int)TheGame.eChallengeStatus.STARTED)
+            if (ChallengeSaveData.Instance().GetStatus(challengeID) != ChallengeSaveData.Status_WIP)
             {
-                ChallengeSaveData.Instance().SetStatus(challengeID, (int)TheGame.eChallengeStatus.STARTED);
+                ChallengeSaveData.Instance().SetStatus(challengeID, ChallengeSaveData.Status_WIP);
             }
             // Force saving !
             ChallengeSaveData.Instance().Save();
@@ -462,7 +462,7 @@ public class CarSelection : MonoBehaviour {
 
         if (TheGame.Instance.IsTutorActive())
         {
-            if (TheGame.Instance.GetTutorID() == (int)TutorialEnums.E_TUTOR.E04_CHOOSE_BEASTLY_RELIC)
+            if (TheGame.Instance.GetTutorID() == (int)TutorialEnums.TTBase.B04_GoTutorCar)
             {
                 // DeActive EVERYTHING before setup the tutorial
                 foreach (GameObject indexObj in tutorIndexList)
@@ -575,7 +575,7 @@ public class CarSelection : MonoBehaviour {
             int currMode = TheGame.Instance.GetMode();
             switch (currMode)
             {
-                case (int)TheGame.eMode.SINGLE_RACE:
+                case TheGame.GameMode_Single:
                     textGameMode.text = "Single Race";
                     textButtonBack.text = "Track Select";
                     if ((bool)textTrackName)
@@ -589,7 +589,7 @@ public class CarSelection : MonoBehaviour {
                         textTrackName.text = data.title;
                     }
                     break;
-                case (int)TheGame.eMode.CHALLENGE_MODE:
+                case TheGame.GameMode_Challenge:
                     textGameMode.text = "Challenges";
                     textButtonBack.text = "Challenges";
                     break;
@@ -603,7 +603,7 @@ public class CarSelection : MonoBehaviour {
             data = new TheGame._TrackData();
             
             string strPath = string.Empty;
-            if (TheGame.Instance.GetMode() == (int)TheGame.eMode.CHALLENGE_MODE)
+            if (TheGame.Instance.GetMode() == TheGame.GameMode_Challenge)
             {
                 bool bChallengeTrackFound = false;
 
@@ -612,7 +612,7 @@ public class CarSelection : MonoBehaviour {
                 for (int i = 0; i < trackList.Count; i++)
                 {
                     int trackStatus = ChallengeSaveData.Instance().GetStatus(challengeId, i);
-                    if (trackStatus == (int)TheGame.eChallengeTrackStatus.LOCKED)
+                    if (trackStatus == ChallengeSaveData.Status_Disabled)
                     {
                         bChallengeTrackFound = true;
                         string strTrackName = ChallengeSaveData.Instance().GetSceneName(challengeId, i);

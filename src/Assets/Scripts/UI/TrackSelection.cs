@@ -56,11 +56,11 @@ public class TrackSelection : MonoBehaviour {
 		if(iconRanking.renderer)
 		{
 			string materialPath = "Materials/UI/ui_champicon_bronze";
-			if(rankLevel == ScoresManager.KRankLevelSilver)
+			if(rankLevel == (int)TheGame.Level_Status.ChampSilver)
 			{
 				materialPath = "Materials/UI/ui_champicon_silver";
 			}
-			else if(rankLevel == ScoresManager.KRankLevelGold)
+			else if(rankLevel == (int)TheGame.Level_Status.ChampGold)
 			{
 				materialPath = "Materials/UI/ui_champicon_gold";
 			}
@@ -113,33 +113,33 @@ public class TrackSelection : MonoBehaviour {
 			{
 				textRankCar.text = string.Empty;
 				
-				if(trackStatus > ScoresManager.KStatFirstAccess)
+				if(trackStatus > (int)TheGame.Level_Status.Locked)
 				{
-					if( trackStatus == ScoresManager.KStatNewPopupAccess)
+					if( trackStatus == (int)TheGame.Level_Status.New)
 					{
 						if(newPostNote)
 						{
 							newPostNote.SetActive(true);
 						}
 					}
-					else if ( trackStatus > ScoresManager.KStatPopupAccess)
+					else if ( trackStatus > (int)TheGame.Level_Status.Finished)
 					{
 						iconRanking.SetActive(true);
 
-						if (trackStatus == ScoresManager.KRankBronze)
+						if (trackStatus == (int)TheGame.Level_Status.ChampBronze)
 						{
 							// BRONZE !
-							_changeRankIconMaterial(ScoresManager.KRankLevelBronze);
+							_changeRankIconMaterial((int)TheGame.Level_Status.ChampBronze);
 						}
-						else if (trackStatus == ScoresManager.KRankSilver)
+						else if (trackStatus == (int)TheGame.Level_Status.ChampSilver)
 						{
 							// SILVER !
-							_changeRankIconMaterial(ScoresManager.KRankLevelSilver);
+							_changeRankIconMaterial((int)TheGame.Level_Status.ChampSilver);
 						}
-						else if (trackStatus == ScoresManager.KRankGold)
+						else if (trackStatus == (int)TheGame.Level_Status.ChampGold)
 						{
 							// GOLD !
-							_changeRankIconMaterial(ScoresManager.KRankLevelGold);
+							_changeRankIconMaterial((int)TheGame.Level_Status.ChampGold);
 						}
 					}
 					iconLocked.SetActive(false);
@@ -264,22 +264,22 @@ public class TrackSelection : MonoBehaviour {
 	
 	void _updateCurrTrackInfo()
 	{
-		if(TheGame.Instance.GetMode() == TheGame.KModeSingleStand)
+		if(TheGame.Instance.GetMode() == TheGame.GameMode_Single)
 		{
 			ScoresManager._stage pCupScores;
-			if(gameLevel == TheGame.KClassNormalID)
+			if(gameLevel == TheGame.GameLevel_Normal)
 			{
 				pCupScores = ScoresManager.Instance().SingleNormal;
 			}
-			else if(gameLevel == TheGame.KClassHardID)
+			else if(gameLevel == TheGame.GameLevel_Hard)
 			{
 				pCupScores = ScoresManager.Instance().SingleHard;
 			}
-			else if(gameLevel == TheGame.KClassSuperID)
+			else if(gameLevel == TheGame.GameLevel_Super)
 			{
 				pCupScores = ScoresManager.Instance().SingleSuper;
 			}
-			else if(gameLevel == TheGame.KClassExtraID)
+			else if(gameLevel == TheGame.GameLevel_Extra)
 			{
 				pCupScores = ScoresManager.Instance().SingleExtra;
 			}
@@ -416,7 +416,7 @@ public class TrackSelection : MonoBehaviour {
 	{
 		if(tutorActive)
 		{
-			if(TheGame.Instance.GetTutorID() != TheGame.TutorID_Track)
+			if(TheGame.Instance.GetTutorID() != (int)TutorialEnums.TTBase.B03_GoTutorTrack)
 			{
 				return;
 			}
@@ -443,57 +443,57 @@ public class TrackSelection : MonoBehaviour {
 		{
 			if(nLevel > 2)
 			{
-				nLevel = TheGame.KClassEasyID;
+				nLevel = TheGame.GameLevel_Easy;
 			}
 		}
-		else if((nUnlock & (TheGame.KUnlockBit_Hell)) > 0 )
+		else if((nUnlock & (TheGame.Unlock_ExtremeMode)) > 0 )
 		{
-			if(TheGame.Instance.GetTrackDataCount(TheGame.KClassExtraID) > 0)
+			if(TheGame.Instance.GetTrackDataCount(TheGame.GameLevel_Extra) > 0)
 			{
-				if(nLevel > TheGame.KClassExtraID)
+				if(nLevel > TheGame.GameLevel_Extra)
 				{
-					nLevel = TheGame.KClassEasyID;
+					nLevel = TheGame.GameLevel_Easy;
 				}
 			}
 			else
 			{
-				if(nLevel > TheGame.KClassSuperID)
+				if(nLevel > TheGame.GameLevel_Super)
 				{
-					nLevel = TheGame.KClassEasyID;
+					nLevel = TheGame.GameLevel_Easy;
 				}
 			}
 		}
-		else if((nUnlock & (TheGame.KUnlockBit_Super)) > 0 )
+		else if((nUnlock & (TheGame.Unlock_SuperMode)) > 0 )
 		{
-			if(TheGame.Instance.GetTrackDataCount(TheGame.KClassSuperID) > 0)
+			if(TheGame.Instance.GetTrackDataCount(TheGame.GameLevel_Super) > 0)
 			{
-				if(nLevel > TheGame.KClassSuperID)
+				if(nLevel > TheGame.GameLevel_Super)
 				{
-					nLevel = TheGame.KClassEasyID;
+					nLevel = TheGame.GameLevel_Easy;
 				}
 			}
 			else
 			{
-				if(nLevel > TheGame.KClassHardID)
+				if(nLevel > TheGame.GameLevel_Hard)
 				{
-					nLevel = TheGame.KClassEasyID;
+					nLevel = TheGame.GameLevel_Easy;
 				}
 			}
 		}
-		else if((nUnlock & (TheGame.KUnlockBit_Hard)) > 0 )
+		else if((nUnlock & (TheGame.Unlock_HardMode)) > 0 )
 		{
-			if(TheGame.Instance.GetTrackDataCount(TheGame.KClassHardID) > 0)
+			if(TheGame.Instance.GetTrackDataCount(TheGame.GameLevel_Hard) > 0)
 			{
-				if(nLevel > TheGame.KClassHardID)
+				if(nLevel > TheGame.GameLevel_Hard)
 				{
-					nLevel = TheGame.KClassEasyID;
+					nLevel = TheGame.GameLevel_Easy;
 				}
 			}
 			else
 			{
-				if(nLevel > TheGame.KClassNormalID)
+				if(nLevel > TheGame.GameLevel_Normal)
 				{
-					nLevel = TheGame.KClassEasyID;
+					nLevel = TheGame.GameLevel_Easy;
 				}
 			}
 		}
@@ -501,19 +501,19 @@ public class TrackSelection : MonoBehaviour {
 		TheGame.Instance.SetLevel(gameLevel);
 		switch(nLevel)
 		{
-		case TheGame.KClassEasyID:
+		case TheGame.GameLevel_Easy:
 			textButtonLevel.text = TheGame.KClassEasyName;
 			break;
-		case TheGame.KClassNormalID:
+		case TheGame.GameLevel_Normal:
 			textButtonLevel.text = TheGame.KClassNormalName;
 			break;
-		case TheGame.KClassHardID:
+		case TheGame.GameLevel_Hard:
 			textButtonLevel.text = TheGame.KClassHardName;
 			break;
-		case TheGame.KClassSuperID:
+		case TheGame.GameLevel_Super:
 			textButtonLevel.text = TheGame.KClassSuperName;
 			break;
-		case TheGame.KClassExtraID:
+		case TheGame.GameLevel_Extra:
 			textButtonLevel.text = TheGame.KClassExtraName;
 			break;
 		}
@@ -541,7 +541,7 @@ public class TrackSelection : MonoBehaviour {
 	{
 		_disableButtons();
 		int nTutorExID = TheGame.Instance.GetTutorExID();
-		if((nTutorExID & TheGame.KTutorBitShowSelectTrack) == 0)
+		if((nTutorExID & (int)TutorialEnums.TTEx.E01_ShowTrackSelect) == 0)
 		{
 			if(null == tutorEx)
 			{
@@ -553,7 +553,7 @@ public class TrackSelection : MonoBehaviour {
 			if(tutor)
 			{
 				tutor.Show(TutorialEnums.TTEx.E01_ShowTrackSelect);
-				TheGame.Instance.SetTutorExID(TheGame.KTutorBitShowSelectTrack);
+				TheGame.Instance.SetTutorExID((int)TutorialEnums.TTEx.E01_ShowTrackSelect);
 
 				HudEventsManager.Instance.AddListener(this, "OnTutorExEnded");
 			}
@@ -571,7 +571,7 @@ public class TrackSelection : MonoBehaviour {
 		tutorActive = false;
 		if(TheGame.Instance.IsTutorActive())
 		{
-			if(TheGame.Instance.GetTutorID() == TheGame.TutorID_Track)
+			if(TheGame.Instance.GetTutorID() == (int)TutorialEnums.TTBase.B03_GoTutorTrack)
 			{
 				foreach(GameObject nextObj in tutorIndexList)
 				{
@@ -638,19 +638,19 @@ public class TrackSelection : MonoBehaviour {
 		
 		switch(gameLevel)
 		{
-		case TheGame.KClassEasyID:
+		case TheGame.GameLevel_Easy:
 			textButtonLevel.text = TheGame.KClassEasyName;
 			break;
-		case TheGame.KClassNormalID:
+		case TheGame.GameLevel_Normal:
 			textButtonLevel.text = TheGame.KClassNormalName;
 			break;
-		case TheGame.KClassHardID:
+		case TheGame.GameLevel_Hard:
 			textButtonLevel.text = TheGame.KClassHardName;
 			break;
-		case TheGame.KClassSuperID:
+		case TheGame.GameLevel_Super:
 			textButtonLevel.text = TheGame.KClassSuperName;
 			break;
-		case TheGame.KClassExtraID:
+		case TheGame.GameLevel_Extra:
 			textButtonLevel.text = TheGame.KClassExtraName;
 			break;
 		}

@@ -123,6 +123,11 @@ public class TheGame : MonoBehaviour
 	public const int RaceAllFinished = 5;
 
 	public const int RaceFailed = 9;
+
+	public static class __RaceStatus
+	{
+		public const int Ready = 0;
+	}
 	
 	private static int RaceStatus = 0;
 
@@ -240,6 +245,16 @@ public class TheGame : MonoBehaviour
 	public const int Unlock_HardMode = 2;
 	public const int Unlock_SuperMode = 4;
 	public const int Unlock_ExtremeMode = 8;
+
+	public const string KClassEasyName = "EASY";
+	public const string KClassNormalName = "NORMAL";
+	public const string KClassHardName = "HARD";
+	public const string KClassSuperName = "SUPER";
+	public const string KClassExtraName = "EXTRA";
+
+	public const string KSceneNameNormal = "normal_";
+	public const string KSceneNameHard = "hard_";
+	public const string KSceneNameSuper = "super_";
 
 	public const int MaxVolSFX = 3;
 	public const int MaxVolBGM = 3;

@@ -79,9 +79,9 @@ public class RacingState : MonoBehaviour
 		AudioManager.Instance.FadeMusic();
 
 		// Status save for the played track
-		if (ScoresManager.Instance().GetScore(gameMode, gameLevel, currTrack)._status == (int)ScoresManager._Status.NEW)
+		if (ScoresManager.Instance().GetScore(gameMode, gameLevel, currTrack)._status == (int)TheGame.Level_Status.New)
 		{
-			ScoresManager.Instance().SetStatus(gameMode, gameLevel, currTrack, (int)ScoresManager._Status.PLAYED);
+			ScoresManager.Instance().SetStatus(gameMode, gameLevel, currTrack, (int)TheGame.Level_Status.Open);
 			ScoresManager.Instance().Save();
 		}
 
@@ -122,9 +122,9 @@ public class RacingState : MonoBehaviour
 		AudioManager.Instance.FadeMusic();
 
 		// Status save for the played track
-		if (ScoresManager.Instance().GetScore(gameMode, gameLevel, currTrack)._status == (int)ScoresManager._Status.NEW)
+		if (ScoresManager.Instance().GetScore(gameMode, gameLevel, currTrack)._status == (int)TheGame.Level_Status.New)
 		{
-			ScoresManager.Instance().SetStatus(gameMode, gameLevel, currTrack, (int)ScoresManager._Status.PLAYED);
+			ScoresManager.Instance().SetStatus(gameMode, gameLevel, currTrack, (int)TheGame.Level_Status.Open);
 			ScoresManager.Instance().Save();
 		}
 
@@ -390,7 +390,7 @@ public class RacingState : MonoBehaviour
 
     void _checkRacingMusic(int _gLevel)
     {
-        if (TheGame.Instance.GetMode() == TheGame.GameMode.GPRIX)
+        if (TheGame.Instance.GetMode() == TheGame.GameMode_Challenge)
         {
             if (TheGame.Instance.GetTrackID() >= 4) // 5th track
             {
@@ -463,7 +463,7 @@ public class RacingState : MonoBehaviour
 		gameMode = TheGame.Instance.GetMode();
 
 		// Check level
-		if (TheGame.Instance.GetMode() == TheGame.GameMode.CHAMPIONSHIP)
+		if (TheGame.Instance.GetMode() == TheGame.GameMode_Champ)
 		{
 			gameLevel = TheGame.Instance.GetChampLevel();
 		}
@@ -481,7 +481,7 @@ public class RacingState : MonoBehaviour
 			TheGame.Instance.SetTotalRank(totalRanking);
 
 			// Save Data
-			if (TheGame.Instance.GetMode() == TheGame.GameMode.CHAMPIONSHIP)
+			if (TheGame.Instance.GetMode() == TheGame.GameMode_Champ)
 			{
                 if (TheGame.Instance.IsChampNewGame())
                 {
@@ -490,17 +490,17 @@ public class RacingState : MonoBehaviour
                 }
 			}
 			else
-			if (TheGame.Instance.GetMode() == TheGame.GameMode.TRACK)
+			if (TheGame.Instance.GetMode() == TheGame.GameMode_Single)
 			{
 				int _status = GameSaveData.Instance().GetTrackStatus(currTrack);
-				if (_status == (int)GameSaveData._TrackData_Status.AVAILABLE)
+				if (_status == (int)TheGame.Level_Status.New)
 				{
-					GameSaveData.Instance().SetTrackStatus(currTrack, (int)GameSaveData._TrackData_Status.PLAYED);
+					GameSaveData.Instance().SetTrackStatus(currTrack, (int)TheGame.Level_Status.Open);
 					_newCarStatus = true;
 				}
 			}
 			else
-			if (TheGame.Instance.GetMode() == TheGame.GameMode.GPRIX)
+			if (TheGame.Instance.GetMode() == TheGame.GameMode_Challenge)
 			{
                 // nothing...
 			}
@@ -564,7 +564,7 @@ public class RacingState : MonoBehaviour
 		int _trackID = TheGame.Instance.GetTrackID();
 		TheGame._TrackData trackData = new TheGame._TrackData();
         bool _retTD = false;
-        if (TheGame.Instance.GetMode() == TheGame.GameMode.CHAMPIONSHIP)
+        if (TheGame.Instance.GetMode() == TheGame.GameMode_Champ)
         {
             _retTD = TheGame.Instance.GetTrackData(TheGame.Instance.GetChampLevel(), _trackID, ref trackData);
         }
@@ -832,7 +832,7 @@ public class RacingState : MonoBehaviour
 		{
        		TheGame.Instance.SetRaceStatus(0);
 
-			if (TheGame.Instance.GetMode() == TheGame.GameMode.CHAMPIONSHIP)
+			if (TheGame.Instance.GetMode() == TheGame.GameMode_Champ)
 			{
 				int _track = GameSaveData.Instance().GetChampTrack();
 				int _total = TheGame.Instance.GetTrackDataCount(GameSaveData.Instance().GetChampLevel());
@@ -860,7 +860,7 @@ public class RacingState : MonoBehaviour
 				}
 			}
 			else
-			if (TheGame.Instance.GetMode() == TheGame.GameMode.TRACK)
+			if (TheGame.Instance.GetMode() == TheGame.GameMode_Single)
 			{
 				LoadingFader.Instance.Rewind();
 
@@ -876,7 +876,7 @@ public class RacingState : MonoBehaviour
                 }
 			}
 			else
-			if (TheGame.Instance.GetMode() == TheGame.GameMode.GPRIX)
+			if (TheGame.Instance.GetMode() == TheGame.GameMode_Challenge)
 			{
                 LoadingFader.Instance.Rewind();
     			StateManager.Instance.Goto("ChallengeStartMenu", "loading", false);
@@ -976,7 +976,7 @@ public class RacingState : MonoBehaviour
 		CarAIManager.Instance.PrepareRankings();
 
         // TRACK and GPRIX modes Total-Rank register
-        if (TheGame.Instance.GetMode() == TheGame.GameMode.TRACK || TheGame.Instance.GetMode() == TheGame.GameMode.GPRIX)
+        if (TheGame.Instance.GetMode() == TheGame.GameMode_Single || TheGame.Instance.GetMode() == TheGame.GameMode_Challenge)
         {
             TheGame.Instance.SetTotalRank(CarAIManager.Instance.Count+1);
 
@@ -1011,7 +1011,7 @@ public class RacingState : MonoBehaviour
 	void OnLoadingOutEnded(Component sender)
 	{
 		int _id = TheGame.Instance.GetTutorExID();
-		if ((_id & (int)TheGame.Tutor.HUD) == 0)
+		if ((_id & (int)TutorialEnums.TTEx.E03_ShowRaceHUD) == 0)
 		{
 			HudEventsManager.Instance.Dispatch(this, "OnTutorShowBasicHUD");
 			HudEventsManager.Instance.AddListener(this, "OnTutorShowBasicHUDEnded");
@@ -1025,9 +1025,9 @@ public class RacingState : MonoBehaviour
 
 	void OnTutorShowBasicHUDEnded(Component sender)
 	{
-		if ((TheGame.Instance.GetTutorExID() & (int)TheGame.Tutor.HUD) == 0)
+		if ((TheGame.Instance.GetTutorExID() & (int)TutorialEnums.TTEx.E03_ShowRaceHUD) == 0)
 		{
-			TheGame.Instance.SetTutorExID((int)TheGame.Tutor.HUD);
+			TheGame.Instance.SetTutorExID((int)TutorialEnums.TTEx.E03_ShowRaceHUD);
 			TheGame.Instance.SaveConfig();
 		}
 

@@ -1,0 +1,127 @@
+// Plays the Unity player's part for Dusty and Dirt on the engine stand-in: makes the Boot scene
+// (or loads the scene named on the command line), runs frames, and reads commands from standard input.
+using System;
+using System.Globalization;
+using UnityEngine;
+
+public static class Program
+{
+	const float FrameTime = 1.0f / 30.0f;
+
+	public static int Main(string[] args)
+	{
+		Engine.deltaTime = FrameTime;
+		Engine.SceneScript = SceneScript;
+		Engine.SceneLoaded += name => Console.WriteLine("scene: " + name);
+
+		if(args.Length > 0)
+		{
+			Application.LoadLevel(args[0]);
+		}
+		else
+		{
+			GameObject boot = new GameObject("Boot");
+			Bootup bootup = boot.AddComponent<Bootup>();
+			bootup.logoDelay = 1;
+		}
+		Engine.RunFrame();
+
+		string line;
+		while((line = Console.ReadLine()) != null)
+		{
+			string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if(words.Length == 0) continue;
+
+			switch(words[0])
+			{
+			case "wait":
+				Engine.Wait(float.Parse(words[1], CultureInfo.InvariantCulture));
+				break;
+			case "tap":
+				HudEventsManager.Instance.Dispatch(null, words[1]);
+				Engine.RunFrame();
+				break;
+			case "click":
+				Engine.mousePosition = new Vector3(Screen.width / 2, Screen.height / 2, 0);
+				Engine.SetMouseButton(0, true);
+				Engine.RunFrame();
+				Engine.SetMouseButton(0, false);
+				Engine.RunFrame();
+				break;
+			case "press":
+			case "release":
+				Engine.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1]), words[0] == "press");
+				Engine.RunFrame();
+				break;
+			case "send":
+				Send(words);
+				Engine.RunFrame();
+				break;
+			case "show":
+				Show();
+				break;
+			case "quit":
+				return 0;
+			default:
+				Console.WriteLine("unknown command: " + line);
+				break;
+			}
+		}
+		return 0;
+	}
+
+	// The scripts of the scenes whose names differ from them.
+	static string SceneScript(string scene)
+	{
+		if(scene == "ChampionTrackInfo") return "ChampTrackInfo";
+		if(scene == "ChampionCarSelect") return "ChampCarSelection";
+		if(scene.StartsWith("easy_") || scene.StartsWith("normal_") || scene.StartsWith("hard_") || scene.StartsWith("super_"))
+			return "RacingState";
+		return scene;
+	}
+
+	// send OBJECT MESSAGE [OTHER]: a message the stand-in does not make itself (animation event, physics contact).
+	static void Send(string[] words)
+	{
+		GameObject target = GameObject.Find(words[1]);
+		if(!target)
+		{
+			Console.WriteLine("no object: " + words[1]);
+			return;
+		}
+		if(words.Length < 4)
+		{
+			Engine.SendMessage(target, words[2]);
+			return;
+		}
+		GameObject other = GameObject.Find(words[3]);
+		if(!other)
+		{
+			Console.WriteLine("no object: " + words[3]);
+			return;
+		}
+		Collider collider = other.GetComponent<Collider>();
+		if(words[2].StartsWith("OnCollision"))
+		{
+			Engine.SendMessage(target, words[2], new Collision(collider));
+		}
+		else
+		{
+			Engine.SendMessage(target, words[2], collider);
+		}
+	}
+
+	static void Show()
+	{
+		foreach(GameObject go in Engine.Objects)
+		{
+			foreach(TextMesh text in go.GetComponentsInChildren<TextMesh>())
+			{
+				if(text.gameObject == go && !string.IsNullOrEmpty(text.text))
+				{
+					Console.WriteLine(go.name + ": " + text.text.Replace("\n", "\\n"));
+				}
+			}
+		}
+	}
+}

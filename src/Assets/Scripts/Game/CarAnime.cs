@@ -1,0 +1,10 @@
+using UnityEngine;
+
+// The car model's animation states (GameCar keeps the current one).
+public class CarAnime : MonoBehaviour
+{
+	public enum CarAnimState
+	{
+		CAS_Idle
+	}
+}

@@ -1,0 +1,222 @@
+using UnityEngine;
+using System.Collections.Generic;
+using System.Reflection;
+
+// The listener bus that EventsManager, HudEventsManager and InputsManager share.
+// A listener is a Component and the name of an event; Dispatch calls the listener's
+// method named like the event (private or not), with the sender as its one parameter,
+// or with no parameter when the method has none. A listener without such a method is skipped.
+// Each bus is its own singleton, living on a DontDestroyOnLoad GameObject made on first use.
+public class ListenersManager<T> : MonoBehaviour where T : ListenersManager<T>
+{
+	private class _Listener
+	{
+		public Component listener;
+		public string eventName;
+
+		public _Listener(Component comp, string evName)
+		{
+			listener = comp;
+			eventName = evName;
+		}
+
+		public bool Matches(Component comp, string evName)
+		{
+			return object.ReferenceEquals(listener, comp) && eventName == evName;
+		}
+	}
+
+	public static T Instance
+	{
+		get
+		{
+			if (!_instance)
+			{
+				_container = new GameObject();
+				_container.name = typeof(T).Name;
+				T added = _container.AddComponent(typeof(T)) as T;
+				if (!_instance)
+				{
+					_instance = added;
+				}
+			}
+
+			return _instance;
+		}
+	}
+	private static T _instance = null;
+	private static GameObject _container = null;
+
+	// handlers found by (listener type, event name), missing ones included
+	private static Dictionary<System.Type, Dictionary<string, List<MethodInfo>>> _handlers
+		= new Dictionary<System.Type, Dictionary<string, List<MethodInfo>>>();
+
+	private List<_Listener> _listeners = new List<_Listener>();
+
+	public void AddListener(Component listener, string eventName)
+	{
+		if (null == (object)listener || string.IsNullOrEmpty(eventName))
+		{
+			Debug.LogWarning(typeof(T).Name + " : AddListener needs a listener and an event name.");
+			return;
+		}
+
+		if (_indexOf(listener, eventName) >= 0)
+		{
+			// already listening : one call per dispatch
+			return;
+		}
+
+		_listeners.Add(new _Listener(listener, eventName));
+	}
+
+	public void RemoveListener(Component listener, string eventName)
+	{
+		for (int i = _listeners.Count - 1; i >= 0; i--)
+		{
+			if (_listeners[i].Matches(listener, eventName))
+			{
+				_listeners.RemoveAt(i);
+			}
+		}
+	}
+
+	public void Dispatch(Component sender, string eventName)
+	{
+		// handlers may add or remove listeners : work on a copy
+		List<_Listener> targets = new List<_Listener>();
+		foreach (_Listener l in _listeners)
+		{
+			if (l.eventName == eventName)
+			{
+				targets.Add(l);
+			}
+		}
+
+		foreach (_Listener l in targets)
+		{
+			// destroyed listener
+			if (!l.listener)
+			{
+				continue;
+			}
+
+			// removed by a handler called before it
+			if (!_listeners.Contains(l))
+			{
+				continue;
+			}
+
+			_callHandler(l.listener, eventName, sender);
+		}
+	}
+
+	// Drop the listeners whose component has been destroyed (scene changes).
+	public void RemoveRedundancies()
+	{
+		for (int i = _listeners.Count - 1; i >= 0; i--)
+		{
+			if (!_listeners[i].listener)
+			{
+				_listeners.RemoveAt(i);
+			}
+		}
+	}
+
+	protected void Awake()
+	{
+		if (_instance && !object.ReferenceEquals(_instance, this))
+		{
+			Destroy(gameObject);
+			return;
+		}
+
+		_instance = (T)this;
+		DontDestroyOnLoad(gameObject);
+	}
+
+	private int _indexOf(Component listener, string eventName)
+	{
+		for (int i = 0; i < _listeners.Count; i++)
+		{
+			if (_listeners[i].Matches(listener, eventName))
+			{
+				return i;
+			}
+		}
+		return -1;
+	}
+
+	private void _callHandler(Component listener, string eventName, Component sender)
+	{
+		MethodInfo withSender = null;
+		MethodInfo noParam = null;
+
+		foreach (MethodInfo m in _getHandlers(listener.GetType(), eventName))
+		{
+			ParameterInfo[] pars = m.GetParameters();
+			if (pars.Length == 1 && null == withSender)
+			{
+				System.Type pt = pars[0].ParameterType;
+				bool fits = (null == (object)sender) ? !pt.IsValueType : pt.IsInstanceOfType(sender);
+				if (fits)
+				{
+					withSender = m;
+				}
+			}
+			else if (pars.Length == 0 && null == noParam)
+			{
+				noParam = m;
+			}
+		}
+
+		MethodInfo handler = (null != withSender) ? withSender : noParam;
+		if (null == handler)
+		{
+			// listening without a handler
+			return;
+		}
+
+		object[] args = (handler == withSender) ? new object[] { sender } : new object[0];
+		try
+		{
+			handler.Invoke(listener, args);
+		}
+		catch (TargetInvocationException e)
+		{
+			// as a Unity message : log it, the other listeners still get the event
+			System.Exception inner = (null != e.InnerException) ? e.InnerException : e;
+			Debug.LogError(typeof(T).Name + " : " + listener.GetType().Name + "." + eventName + " failed : " + inner);
+		}
+	}
+
+	private static List<MethodInfo> _getHandlers(System.Type type, string eventName)
+	{
+		Dictionary<string, List<MethodInfo>> byName;
+		if (!_handlers.TryGetValue(type, out byName))
+		{
+			byName = new Dictionary<string, List<MethodInfo>>();
+			_handlers[type] = byName;
+		}
+
+		List<MethodInfo> found;
+		if (!byName.TryGetValue(eventName, out found))
+		{
+			found = new List<MethodInfo>();
+			BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+			for (System.Type t = type; null != t; t = t.BaseType)
+			{
+				foreach (MethodInfo m in t.GetMethods(flags))
+				{
+					if (m.Name == eventName && !m.IsGenericMethodDefinition && m.GetParameters().Length <= 1)
+					{
+						found.Add(m);
+					}
+				}
+			}
+			byName[eventName] = found;
+		}
+
+		return found;
+	}
+}

@@ -1,0 +1,84 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+// The game's states : each state is a scene (Bootup adds them all).
+// Goto loads the state's scene and remembers the state it left.
+public class StateManager : MonoBehaviour
+{
+	public static StateManager Instance
+	{
+		get
+		{
+			if (!_instance)
+			{
+				_container = new GameObject();
+				_container.name = "StateManager";
+				StateManager added = _container.AddComponent(typeof(StateManager)) as StateManager;
+				if (!_instance)
+				{
+					_instance = added;
+				}
+			}
+
+			return _instance;
+		}
+	}
+	private static StateManager _instance = null;
+	private static GameObject _container = null;
+
+	// state name -> scene name
+	private Dictionary<string, string> _states = new Dictionary<string, string>();
+	private string _currState = string.Empty;
+	private string _prevState = string.Empty;
+
+	// extra : always empty in the game, nothing reads it
+	public void Add(string stateName, string sceneName, string extra)
+	{
+		if (string.IsNullOrEmpty(stateName) || string.IsNullOrEmpty(sceneName))
+		{
+			Debug.LogError("StateManager : a state needs a name and a scene.");
+			return;
+		}
+
+		_states[stateName] = sceneName;
+	}
+
+	public void Goto(string stateName, string transition)
+	{
+		Goto(stateName, transition, false);
+	}
+
+	// transition : "loading" between screens (the screens drive the LoadingFader themselves),
+	// empty from RaceLoad into a track; flag : always false in the game.
+	public void Goto(string stateName, string transition, bool flag)
+	{
+		string scene;
+		if (null == stateName || !_states.TryGetValue(stateName, out scene))
+		{
+			Debug.LogError("StateManager : unknown state '" + stateName + "', staying in '" + _currState + "'.");
+			return;
+		}
+
+		_prevState = _currState;
+		_currState = stateName;
+
+		Application.LoadLevel(scene);
+	}
+
+	public string GetPrevState()
+	{
+		return _prevState;
+	}
+
+	private void Awake()
+	{
+		if (_instance && !object.ReferenceEquals(_instance, this))
+		{
+			Destroy(gameObject);
+			return;
+		}
+
+		_instance = this;
+		DontDestroyOnLoad(gameObject);
+	}
+}
