@@ -6,7 +6,6 @@ public static class Helpers
 {
 	private const int KeySize = 32;		// AES-256
 	private const int BlockSize = 16;	// AES block, IV
-	private const int MacSize = 32;		// HMAC-SHA256
 
 	// ------------------------------------------------------------------
 	// Objects
@@ -100,126 +99,38 @@ public static class Helpers
 	}
 
 	// ------------------------------------------------------------------
-	// Save data encryption : AES-256 (CBC, random IV) with an HMAC-SHA256 over IV and
-	// cipher, Base64 text. A 32-character key is the AES key itself; any other key
-	// (the device id ...) is turned into one with SHA-256.
+	// Save data encryption : AES-256 (CBC, random IV before the cipher), Base64 text.
+	// A 32-character key is the AES key itself; any other key (the device id ...)
+	// is turned into one with SHA-256.
 
 	public static string Encrypt(string plain, string key)
 	{
-		if (null == plain)
-		{
-			throw new System.ArgumentNullException("plain");
-		}
-
-		byte[] aesKey = _aesKey(key);
-		byte[] data = Encoding.UTF8.GetBytes(plain);
-
-		byte[] iv;
-		byte[] cipher;
 		using (Aes aes = Aes.Create())
 		{
-			aes.Key = aesKey;
-			aes.Mode = CipherMode.CBC;
-			aes.Padding = PaddingMode.PKCS7;
-			aes.GenerateIV();
-			iv = aes.IV;
-
-			using (ICryptoTransform enc = aes.CreateEncryptor())
-			{
-				cipher = enc.TransformFinalBlock(data, 0, data.Length);
-			}
+			aes.Key = _aesKey(key);
+			byte[] cipher = aes.EncryptCbc(Encoding.UTF8.GetBytes(plain), aes.IV);
+			byte[] output = new byte[aes.IV.Length + cipher.Length];
+			aes.IV.CopyTo(output, 0);
+			cipher.CopyTo(output, aes.IV.Length);
+			return System.Convert.ToBase64String(output);
 		}
-
-		byte[] output = new byte[BlockSize + cipher.Length + MacSize];
-		System.Buffer.BlockCopy(iv, 0, output, 0, BlockSize);
-		System.Buffer.BlockCopy(cipher, 0, output, BlockSize, cipher.Length);
-
-		byte[] mac = _mac(aesKey, output, BlockSize + cipher.Length);
-		System.Buffer.BlockCopy(mac, 0, output, BlockSize + cipher.Length, MacSize);
-
-		return System.Convert.ToBase64String(output);
 	}
 
-	// Throws (FormatException, CryptographicException) on text that is not ours or another key's.
+	// Throws (FormatException, CryptographicException) on a text that is not ours or another key's.
 	public static string Decrypt(string cipherText, string key)
 	{
-		if (null == cipherText)
-		{
-			throw new System.ArgumentNullException("cipherText");
-		}
-
-		byte[] aesKey = _aesKey(key);
 		byte[] input = System.Convert.FromBase64String(cipherText.Trim());
-
-		int cipherLength = input.Length - BlockSize - MacSize;
-		if (cipherLength < BlockSize || 0 != (cipherLength % BlockSize))
-		{
-			throw new CryptographicException("Helpers.Decrypt : not an encrypted text.");
-		}
-
-		byte[] mac = _mac(aesKey, input, BlockSize + cipherLength);
-		byte[] storedMac = new byte[MacSize];
-		System.Buffer.BlockCopy(input, BlockSize + cipherLength, storedMac, 0, MacSize);
-		if (!CryptographicOperations.FixedTimeEquals(mac, storedMac))
-		{
-			throw new CryptographicException("Helpers.Decrypt : wrong key or damaged text.");
-		}
-
-		byte[] iv = new byte[BlockSize];
-		System.Buffer.BlockCopy(input, 0, iv, 0, BlockSize);
-
-		byte[] data;
 		using (Aes aes = Aes.Create())
 		{
-			aes.Key = aesKey;
-			aes.IV = iv;
-			aes.Mode = CipherMode.CBC;
-			aes.Padding = PaddingMode.PKCS7;
-
-			using (ICryptoTransform dec = aes.CreateDecryptor())
-			{
-				data = dec.TransformFinalBlock(input, BlockSize, cipherLength);
-			}
+			aes.Key = _aesKey(key);
+			byte[] iv = input[..BlockSize];
+			return Encoding.UTF8.GetString(aes.DecryptCbc(input[BlockSize..], iv));
 		}
-
-		return Encoding.UTF8.GetString(data);
 	}
 
 	private static byte[] _aesKey(string key)
 	{
-		if (null == key)
-		{
-			throw new System.ArgumentNullException("key");
-		}
-
 		byte[] raw = Encoding.UTF8.GetBytes(key);
-		if (raw.Length == KeySize)
-		{
-			return raw;
-		}
-
-		using (SHA256 sha = SHA256.Create())
-		{
-			return sha.ComputeHash(raw);
-		}
-	}
-
-	// the MAC key is derived from the AES key, so the two are never the same bytes
-	private static byte[] _mac(byte[] aesKey, byte[] buffer, int count)
-	{
-		byte[] macKey;
-		using (SHA256 sha = SHA256.Create())
-		{
-			byte[] label = Encoding.UTF8.GetBytes("Helpers.MAC");
-			byte[] seed = new byte[label.Length + aesKey.Length];
-			System.Buffer.BlockCopy(label, 0, seed, 0, label.Length);
-			System.Buffer.BlockCopy(aesKey, 0, seed, label.Length, aesKey.Length);
-			macKey = sha.ComputeHash(seed);
-		}
-
-		using (HMACSHA256 hmac = new HMACSHA256(macKey))
-		{
-			return hmac.ComputeHash(buffer, 0, count);
-		}
+		return (raw.Length == KeySize) ? raw : SHA256.HashData(raw);
 	}
 }
