@@ -1,0 +1,212 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The shop (sponsor cars, buy paints with rally points) and the in-app purchase menu (buy rally points).
+public class ShopTests : GameTest
+{
+	// Boots for real (data loaded), then gives the save more coins, as a test-like step.
+	private void Boot(int extraCoins)
+	{
+		GameObject boot = new GameObject("Boot");
+		boot.AddComponent<Bootup>().logoDelay = 1;
+		Engine.Wait(2.0f);
+		Assert.Equal("Title", Application.loadedLevelName);
+		GameSaveData.Instance().AddCoins(extraCoins);
+		GameSaveData.Instance().Save();
+	}
+
+	// The shop scene, its garage tutorial already seen; the fade out is over.
+	private ShopMainMenu OpenShop(int extraCoins)
+	{
+		Boot(extraCoins);
+		TheGame.Instance.SetTutorExID(16);
+		StateManager.Instance.Goto("ShopMainMenu", "loading", false);
+		Engine.Wait(1.5f);
+		return GameObject.Find("ShopMainMenu").GetComponent<ShopMainMenu>();
+	}
+
+	private static void Tap(string eventName, int times = 1)
+	{
+		for (int i = 0; i < times; i++)
+		{
+			HudEventsManager.Instance.Dispatch(null, eventName);
+			Engine.RunFrame();
+		}
+	}
+
+	// A real tap: Unity's OnMouseUpAsButton on the button, named as the scene names it.
+	private static void TapButton(ButtonBasic button, string name)
+	{
+		button.gameObject.name = name;
+		Engine.SendMessage(button.gameObject, "OnMouseUpAsButton");
+		Engine.RunFrame();
+	}
+
+	[Fact]
+	public void Shop_BrowsesCarsAndPaints_ThenBackToGameSelection()
+	{
+		ShopMainMenu shop = OpenShop(0);
+		Assert.Equal("100", shop.textOwnedPoints.text);
+		Assert.Equal("\nYou have sponsored.", shop.textWarnings.text);
+
+		Tap("ShopCarsRight_Tap");
+		Assert.Equal("Martini", shop.textCarDetails.text);
+		Assert.Equal("R.P. needed : 4500", shop.textItemCost.text);
+		Assert.Equal("\nNot enough Rally points !", shop.textWarnings.text);
+
+		Tap("ShopCarsLeft_Tap");
+		Tap("ShopButtonPaints_Tap");
+		Tap("ShopPaintsRight_Tap", 2);
+		Assert.Equal("Car decal. : 03", shop.textItemName.text);
+		Assert.Equal("R.P. needed : 1500", shop.textItemCost.text);
+
+		Tap("ShopButtonBack_Tap");
+		Engine.Wait(1.0f);
+		Assert.Equal("GameSelection", Application.loadedLevelName);
+		AssertNoException();
+	}
+
+	// cars: 0 Mini C owned, 1 Martini 4500 to sponsor, 2 Impreza locked until Hard mode is finished
+	[Theory]
+	[InlineData(5000, 1, "You have enough point\nto get this.", 4500)]
+	[InlineData(0, 1, "\nNot enough Rally points !", 0)]
+	[InlineData(5000, 0, "\nYou have sponsored.", 0)]
+	[InlineData(50000, 2, "Unlock by finish\nChampionShip Hard Mode !", 0)]
+	public void ShopCarsPage_SponsorsACarOnlyWhenItCanBeBought(int extraCoins, int carID, string notice, int price)
+	{
+		ShopMainMenu shop = OpenShop(extraCoins);
+		ShopCarsPage cars = shop.pageCars.GetComponent<ShopCarsPage>();
+		Tap("ShopCarsRight_Tap", carID);
+		Assert.Equal(notice, shop.textWarnings.text);
+		int status = GameSaveData.Instance().GetCarStatus(carID);
+		byte[] saved = File.ReadAllBytes(DataFile("gamesave.dat"));
+
+		TapButton(cars.buttonBuy, "ShopButtonBuyCar");
+
+		int coins = 100 + extraCoins - price;
+		GameSaveData.Instance().Load();
+		Assert.Equal(coins, GameSaveData.Instance().GetCoins());
+		if (price > 0)
+		{
+			Assert.Equal(1, GameSaveData.Instance().GetCarStatus(carID));
+			Assert.Equal(coins.ToString(), shop.textOwnedPoints.text);
+			Assert.Equal("\nYou have sponsored.", shop.textWarnings.text);
+		}
+		else
+		{
+			Assert.Equal(status, GameSaveData.Instance().GetCarStatus(carID));
+			Assert.Equal(saved, File.ReadAllBytes(DataFile("gamesave.dat")));
+		}
+		AssertNoException();
+	}
+
+	// paints of car 0: 0 owned, 1 for 1250; car 1 (not sponsored) paint 1 for 1750
+	[Theory]
+	[InlineData(5000, 0, 1, "You have enough point\nto get this.", 1250)]
+	[InlineData(0, 0, 1, "\nNot enough Rally points !", 0)]
+	[InlineData(5000, 0, 3, "\nYou owned this.", 0)]
+	[InlineData(50000, 1, 1, "Car not yet sponsored !", 0)]
+	public void ShopPaintsPage_BuysAPaintOnlyWhenItCanBeBought(int extraCoins, int carID, int paintSteps, string notice, int price)
+	{
+		ShopMainMenu shop = OpenShop(extraCoins);
+		ShopPaintsPage paints = shop.pagePaints.GetComponent<ShopPaintsPage>();
+		Tap("ShopCarsRight_Tap", carID);
+		Tap("ShopButtonPaints_Tap");
+		Tap("ShopPaintsRight_Tap", paintSteps);
+		int paintID = paints.paintID;
+		Assert.Equal(notice, shop.textWarnings.text);
+		int status = GameSaveData.Instance().GetCarPaintStatus(carID, paintID);
+		byte[] saved = File.ReadAllBytes(DataFile("gamesave.dat"));
+
+		TapButton(paints.buttonBuy, "ShopButtonBuyPaint");
+
+		int coins = 100 + extraCoins - price;
+		GameSaveData.Instance().Load();
+		Assert.Equal(coins, GameSaveData.Instance().GetCoins());
+		if (price > 0)
+		{
+			Assert.Equal(2, GameSaveData.Instance().GetCarPaintStatus(carID, paintID));
+			Assert.Equal(coins.ToString(), shop.textOwnedPoints.text);
+			Assert.Equal("\nYou owned this.", shop.textWarnings.text);
+		}
+		else
+		{
+			Assert.Equal(status, GameSaveData.Instance().GetCarPaintStatus(carID, paintID));
+			Assert.Equal(saved, File.ReadAllBytes(DataFile("gamesave.dat")));
+		}
+		AssertNoException();
+	}
+
+	// The billing stand-in as it is: no product details, so no item ready.
+	[Fact]
+	public void IAPMenu_WithNoItemReady_GoesBackToGameSelection()
+	{
+		Boot(0);
+		StateManager.Instance.Goto("IAPMenu", "loading", false);
+		Engine.Wait(1.0f);
+		Assert.Equal("GameSelection", Application.loadedLevelName);
+		Assert.Equal(100, GameSaveData.Instance().GetCoins());
+		AssertNoException();
+	}
+
+	private static T Child<T>(GameObject parent, string name) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.transform.parent = parent.transform;
+		return go.AddComponent<T>();
+	}
+
+	// The billing stand-in given the three products by the test; it answers the purchase paid or not.
+	[Theory]
+	[InlineData(false, "ItemButton1_Tap", 0)]
+	[InlineData(true, "ItemButton1_Tap", 5000)]
+	[InlineData(true, "ItemButton3_Tap", 40000)]
+	public void IAPMenu_Purchase_CreditsRallyPointsOnlyWhenPaid(bool paid, string item, int credited)
+	{
+		Boot(0);
+		AndroidInAppPurchaseManager billing = SA_Singleton<AndroidInAppPurchaseManager>.instance;
+		foreach (string size in new[] { "small", "medium", "large" })
+		{
+			GoogleProductTemplate product = new GoogleProductTemplate();
+			product.SKU = "vgdnda_rallypoints_" + size;
+			product.title = "Rally Points " + size + " (Dusty and Dirt)";
+			product.description = "Rally Points,for the shop";
+			product.price = "$0.99";
+			billing.AddTestProduct(product);
+		}
+		billing.TestPaid = paid;
+
+		// the scene is loaded at once (outside a frame); its inspector links the menu's arrays before Start
+		StateManager.Instance.Goto("IAPMenu", "loading", false);
+		GameObject go = GameObject.Find("IAPMenu");
+		IAPMenu menu = go.GetComponent<IAPMenu>();
+		menu.buttonsIAP = new ButtonBasic[3];
+		menu.titlesIAP = new TextMesh[3];
+		menu.textsIAP = new TextMesh[3];
+		menu.pricesIAP = new TextMesh[3];
+		for (int i = 0; i < 3; i++)
+		{
+			menu.buttonsIAP[i] = Child<ButtonBasic>(go, "ItemButton" + (i + 1));
+			menu.titlesIAP[i] = Child<TextMesh>(go, "title" + i);
+			menu.textsIAP[i] = Child<TextMesh>(go, "text" + i);
+			menu.pricesIAP[i] = Child<TextMesh>(go, "price" + i);
+		}
+		Engine.Wait(1.5f);
+		Assert.Equal("Rally Points large", menu.titlesIAP[2].text);
+		Assert.Equal("Rally Points\nfor the shop", menu.textsIAP[0].text);
+		Assert.True(menu.buttonsIAP[0].allowInputs);
+
+		HudEventsManager.Instance.Dispatch(null, item);
+		Assert.False(menu.buttonsIAP[0].allowInputs);
+		Assert.True(menu.loadingO.activeSelf);
+		Engine.Wait(1.0f);
+
+		Assert.True(menu.buttonsIAP[0].allowInputs);
+		Assert.False(menu.loadingO.activeSelf);
+		Assert.Equal((100 + credited).ToString(), menu.textOwnCoins.text);
+		GameSaveData.Instance().Load();
+		Assert.Equal(100 + credited, GameSaveData.Instance().GetCoins());
+		AssertNoException();
+	}
+}
