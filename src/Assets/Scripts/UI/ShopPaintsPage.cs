@@ -190,7 +190,7 @@ public class ShopPaintsPage : MonoBehaviour {
 		int price_val = paint.price;
 		
 		// reduce coins
-		GameSaveData.Instance().SpendCoins(price_val);
+		if(!GameSaveData.Instance().SpendCoins(price_val)) return;
 		
 		// unlock paint
 		GameSaveData.Instance().SetCarPaintStatus(carID, paintID, 2);

@@ -133,7 +133,7 @@ public class ShopCarsPage : MonoBehaviour {
 		TheGame._CarData carData=TheGame.Instance.GetCarData(carID);
 		int purchasePrice=carData.price;
 				
-		GameSaveData.Instance().SpendCoins(purchasePrice);
+		if(!GameSaveData.Instance().SpendCoins(purchasePrice)) return;
 		GameSaveData.Instance().SetCarStatus(carID,1);
 		GameSaveData.Instance().Save();
 		
