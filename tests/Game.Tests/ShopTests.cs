@@ -54,6 +54,9 @@ public class ShopTests : GameTest
 		Assert.Equal("Martini", shop.textCarDetails.text);
 		Assert.Equal("R.P. needed : 4500", shop.textItemCost.text);
 		Assert.Equal("\nNot enough Rally points !", shop.textWarnings.text);
+		// the player's tap reaches the handler even where the button is greyed: it buys nothing
+		Tap("ShopButtonBuyCar_Tap");
+		Assert.Equal(0, GameSaveData.Instance().GetCarStatus(1));
 
 		Tap("ShopCarsLeft_Tap");
 		Tap("ShopButtonPaints_Tap");
