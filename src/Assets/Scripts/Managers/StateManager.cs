@@ -55,7 +55,12 @@ public class StateManager : MonoBehaviour
 		string scene;
 		if (null == stateName || !_states.TryGetValue(stateName, out scene))
 		{
-			Debug.LogError("StateManager : unknown state '" + stateName + "', staying in '" + _currState + "'.");
+			// not added (a scene played on its own, without the Boot scene) : the scene of that name, as Bootup notes
+			scene = stateName;
+		}
+		if (string.IsNullOrEmpty(scene))
+		{
+			Debug.LogError("StateManager : no state to go to, staying in '" + _currState + "'.");
 			return;
 		}
 
