@@ -13,6 +13,7 @@ public static class Program
 		Engine.deltaTime = FrameTime;
 		Engine.SceneScript = SceneScript;
 		Engine.SceneLoaded += name => Console.WriteLine("scene: " + name);
+		Engine.SceneLoaded += LinkSceneLists;
 
 		if(args.Length > 0)
 		{
@@ -80,6 +81,41 @@ public static class Program
 		return scene;
 	}
 
+	// The lists a scene's inspector fills and its screen cannot go without (placeholder lists are empty):
+	// the challenge menu's six items (its ItemButton1_Tap ... ItemButton6_Tap) and the tutorial arrows' anchors named in the code.
+	static void LinkSceneLists(string scene)
+	{
+		GameObject root = GameObject.Find(scene);
+		switch(SceneScript(scene))
+		{
+		case "ChallengeStartMenu":
+			ChallengeStartMenu menu = root.GetComponent<ChallengeStartMenu>();
+			for(int i = 1; i <= 6; i++)
+			{
+				menu.itemButtons.Add(Child(root, "ItemButton" + i).GetComponent<ButtonBasic>());
+				menu.itemTexts.Add(Child(root, "ItemText" + i).GetComponent<TextMesh>());
+				menu.itemSigns.Add(Child(root, "ItemSign" + i));
+				menu.itemMarks.Add(Child(root, "ItemMark" + i));
+			}
+			break;
+		case "GameSelection":
+			root.GetComponent<GameSelection>().tutorIndexList.AddRange(new[] { Child(root, "B02_GoSingle"), Child(root, "B06_GoChampion") });
+			break;
+		case "TrackSelection":
+			root.GetComponent<TrackSelection>().tutorIndexList.Add(Child(root, "B03_GoTutorTrack"));
+			break;
+		case "CarSelection":
+			root.GetComponent<CarSelection>().tutorIndexList.Add(Child(root, "B04_GoTutorCar"));
+			break;
+		}
+	}
+
+	// A placeholder child of that name (Transform.Find makes it).
+	static GameObject Child(GameObject root, string name)
+	{
+		return root.transform.Find(name).gameObject;
+	}
+
 	// send OBJECT MESSAGE [OTHER]: a message the stand-in does not make itself (animation event, physics contact).
 	static void Send(string[] words)
 	{
@@ -120,6 +156,14 @@ public static class Program
 				if(text.gameObject == go && !string.IsNullOrEmpty(text.text))
 				{
 					Console.WriteLine(go.name + ": " + text.text.Replace("\n", "\\n"));
+				}
+			}
+			foreach(Renderer rend in go.GetComponentsInChildren<Renderer>())
+			{
+				string material = rend.sharedMaterial ? rend.sharedMaterial.name.Replace(" (Instance)", "") : "Blank";
+				if(rend.gameObject == go && material != "Blank")
+				{
+					Console.WriteLine(go.name + ": [" + material + "]");
 				}
 			}
 		}
