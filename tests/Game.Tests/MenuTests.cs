@@ -1,0 +1,373 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The menu screens, each as its scene holds it (the placeholder scene of the player, with the lists its
+// inspector fills), reached after the real boot, driven by the HUD taps their buttons send.
+public class MenuTests : GameTest, IDisposable
+{
+	public MenuTests()
+	{
+		Engine.SceneScript = name => name == "ChampionTrackInfo" ? "ChampTrackInfo" : name == "ChampionCarSelect" ? "ChampCarSelection" : name;
+		Engine.SceneLoaded += LinkLists;
+	}
+
+	void IDisposable.Dispose()
+	{
+		Engine.SceneLoaded -= LinkLists;
+		Engine.SceneScript = name => name;
+		Dispose();
+	}
+
+	// The lists the scenes' inspectors fill: the challenge items, the tutorial arrows' anchors.
+	static void LinkLists(string scene)
+	{
+		GameObject root = GameObject.Find(scene);
+		if (scene == "ChallengeStartMenu")
+		{
+			ChallengeStartMenu menu = root.GetComponent<ChallengeStartMenu>();
+			for (int i = 1; i <= 6; i++)
+			{
+				menu.itemButtons.Add(root.transform.Find("ItemButton" + i).GetComponent<ButtonBasic>());
+				menu.itemTexts.Add(root.transform.Find("ItemText" + i).GetComponent<TextMesh>());
+				menu.itemSigns.Add(root.transform.Find("ItemSign" + i).gameObject);
+				menu.itemMarks.Add(root.transform.Find("ItemMark" + i).gameObject);
+			}
+		}
+		else if (scene == "GameSelection")
+		{
+			root.GetComponent<GameSelection>().tutorIndexList.Add(root.transform.Find("B02_GoSingle").gameObject);
+		}
+		else if (scene == "TrackSelection")
+		{
+			root.GetComponent<TrackSelection>().tutorIndexList.Add(root.transform.Find("B03_GoTutorTrack").gameObject);
+		}
+	}
+
+	static void Boot(bool tutorialOff = true)
+	{
+		// the game's statics and save singletons outlive a test: the config's defaults, read over by the file if any
+		TheGame.Instance.SetConfig(new TheGame._Config(0, TheGame.Control_AcceleRotate, 2, 2));
+		new GameObject("Boot").AddComponent<Bootup>().logoDelay = 1;
+		Engine.Wait(2.5f);
+		Assert.Equal("Title", Application.loadedLevelName);
+		GameSaveData.Instance().SetRenew(false);
+		if (tutorialOff)
+		{
+			TheGame.Instance.SetTutorStatus(99);
+		}
+	}
+
+	static T Go<T>(string state) where T : Component
+	{
+		StateManager.Instance.Goto(state, "loading", false);
+		Engine.Wait(1);
+		return GameObject.Find(state).GetComponent<T>();
+	}
+
+	static void Tap(string hudEvent, float wait = 1)
+	{
+		HudEventsManager.Instance.Dispatch(null, hudEvent);
+		Engine.Wait(wait);
+	}
+
+	static void Click()
+	{
+		Engine.SetMouseButton(0, true);
+		Engine.RunFrame();
+		Engine.SetMouseButton(0, false);
+		Engine.Wait(0.5f);
+	}
+
+	string[] Config()
+	{
+		return File.ReadAllText(DataFile("gameconfig.cfg")).TrimEnd('\0').Split(':');
+	}
+
+	static string Material(GameObject obj)
+	{
+		return obj.renderer.sharedMaterial.name.Replace(" (Instance)", "");
+	}
+
+	[Fact]
+	public void GameSelection_CancelToTheTutorialQuestion_SavesTutorialOff()
+	{
+		Boot(false);
+		Tap("TitleButtonTap2Start_Tap", 2);
+		Assert.Equal("100", GameObject.Find("GameSelection").GetComponent<GameSelection>().textOwnCoins.text);
+		Assert.Equal("Do you want to try\nthe Tutorial track ?", UnityEngine.Object.FindObjectOfType<UIMessageBox>().textContent.text);
+
+		Tap("MessageBoxCancel_Tap");
+
+		Assert.Equal("99", Config()[13]);
+		Assert.False(TheGame.Instance.IsTutorActive());
+		AssertNoException();
+	}
+
+	[Fact]
+	public void GameSelection_OkToTheTutorialQuestion_LeavesOnlySingleRace()
+	{
+		Boot(false);
+		Tap("TitleButtonTap2Start_Tap", 2);
+		Tap("MessageBoxOK_Tap");
+		Assert.Equal(new[] { "1", "0" }, new[] { Config()[11], Config()[13] });
+
+		Tap("GameButtonChamp_Tap");
+		Tap("GameButtonChallenge_Tap");
+		Tap("GameButtonShop_Tap");
+		Assert.Equal("GameSelection", Application.loadedLevelName);
+		Assert.Single(GameObject.Find("B02_GoSingle").GetComponentsInChildren<TutorialIndicator>());
+
+		Tap("GameButtonSingle_Tap");
+		Assert.Equal("TrackSelection", Application.loadedLevelName);
+		Assert.Equal(2, TheGame.Instance.GetTutorID());
+		AssertNoException();
+	}
+
+	[Fact]
+	public void TutorialOverlay_ClosesOnAClick_AndTheScreenGoesOn()
+	{
+		Boot();
+		Tap("TitleButtonTap2Start_Tap", 2);
+		Tap("GameButtonSingle_Tap");
+		TrackSelection screen = GameObject.Find("TrackSelection").GetComponent<TrackSelection>();
+		TutorialExOverlay overlay = UnityEngine.Object.FindObjectOfType<TutorialExOverlay>();
+		Assert.True(overlay.gameObject.activeSelf);
+		Assert.False(screen.arrowRight.allowInputs);
+
+		Click();
+
+		Assert.False(overlay.gameObject.activeSelf);
+		Assert.True(screen.arrowRight.allowInputs);
+		AssertNoException();
+	}
+
+	[Fact]
+	public void TrackSelection_BrowsesTheLevelsTracks_AndGoesBack()
+	{
+		Boot();
+		Tap("TitleButtonTap2Start_Tap", 2);
+		Tap("GameButtonSingle_Tap");
+		TrackSelection screen = GameObject.Find("TrackSelection").GetComponent<TrackSelection>();
+		Assert.Equal("ui_track_easy_tutorial01", Material(screen.trackLayout));
+
+		Tap("TrackRightButton_Tap");
+		Assert.Equal("ui_track_easy_desert01", Material(screen.trackLayout));
+
+		Tap("TrackBackButton_Tap");
+		Assert.Equal("GameSelection", Application.loadedLevelName);
+		AssertNoException();
+	}
+
+	[Theory]
+	[InlineData(0, "EASY NORMAL")]
+	[InlineData(2, "EASY NORMAL HARD")]
+	[InlineData(4, "EASY NORMAL HARD SUPER")]
+	[InlineData(8, "EASY NORMAL HARD SUPER EXTRA")]
+	public void LevelButtons_OfferTheLevelsTheUnlockBitsOpen(int unlocks, string levels)
+	{
+		Boot();
+		GameSaveData.Instance().SetUnlocks(unlocks);
+
+		Assert.Equal(levels, CycleLevels("TrackButtonLevel_Tap", Go<TrackSelection>("TrackSelection").textButtonLevel));
+		Assert.Equal(levels, CycleLevels("ChampButtonLevel_Tap", Go<ChampionStartMenu>("ChampionStartMenu").textChampLevel));
+		AssertNoException();
+	}
+
+	static string CycleLevels(string tap, TextMesh label)
+	{
+		List<string> seen = new List<string> { label.text };
+		for (int i = 0; i < 6; i++)
+		{
+			Tap(tap, 0.1f);
+			if (label.text == seen[0])
+			{
+				break;
+			}
+			seen.Add(label.text);
+		}
+		return string.Join(" ", seen);
+	}
+
+	[Fact]
+	public void Options_BackSavesTheNewSettings_AndTheNextRunShowsThem()
+	{
+		Boot();
+		Tap("TitleButtonConfig_Tap");
+		foreach (string button in new[] { "Controls", "Cameras", "SpdoMeter", "Sounds", "Musics", "Tutor" })
+		{
+			Tap("OptionsButton" + button + "_Tap", 0.1f);
+		}
+		Tap("OptionsButtonBack_Tap");
+
+		Assert.Equal("Title", Application.loadedLevelName);
+		// controller, camera, sensitivity, sounds, music, km/h, tutorial on
+		Assert.Equal("1 1 1 0 0 8 0", string.Join(" ", Config()[4], Config()[5], Config()[6], Config()[7], Config()[8], Config()[9], Config()[13]));
+
+		Engine.Reset();
+		Boot(false);
+		Tap("TitleButtonConfig_Tap");
+		OptionsMenu options = GameObject.Find("OptionsMenu").GetComponent<OptionsMenu>();
+		Assert.Equal("ui_options_camera_02", Material(options.buttonCameras.gameObject));
+		Assert.Equal("ui_options_spdmeter_01", Material(options.buttonSpdMeter.gameObject));
+		Assert.Equal("ui_options_sfx_00", Material(options.buttonSounds.gameObject));
+		AssertNoException();
+	}
+
+	[Fact]
+	public void Credits_ShowTheCredits_AndGoBackToOptions()
+	{
+		Boot();
+		Tap("TitleButtonConfig_Tap");
+		Tap("OptionsButtonCredits_Tap");
+		Assert.StartsWith("Game Planner", GameObject.Find("CreditsPage").GetComponent<CreditsPage>().textCredits.text);
+
+		Tap("CreditsButtonBack_Tap");
+		Assert.Equal("OptionsMenu", Application.loadedLevelName);
+		AssertNoException();
+	}
+
+	[Fact]
+	public void ChampionStart_NewWithoutSave_StartsTheChosenLevelAtItsFirstTrack()
+	{
+		Boot();
+		Tap("TitleButtonTap2Start_Tap", 2);
+		Tap("GameButtonChamp_Tap");
+		ChampionStartMenu menu = GameObject.Find("ChampionStartMenu").GetComponent<ChampionStartMenu>();
+		Assert.Equal("NO SAVE", menu.textContInfo.text);
+
+		Tap("ChampButtonLevel_Tap", 0.1f);
+		Tap("ChampButtonNew_Tap");
+
+		Assert.Equal("ChampionTrackInfo", Application.loadedLevelName);
+		Assert.Equal(2, GameSaveData.Instance().GetChampLevel());
+		Assert.Equal("ui_track_normal_tutorial01", Material(GameObject.Find("ChampionTrackInfo").GetComponent<ChampTrackInfo>().trackLayout));
+		Tap("ChampTrackBackButton_Tap");
+		Assert.Equal("ChampionStartMenu", Application.loadedLevelName);
+		AssertNoException();
+	}
+
+	[Fact]
+	public void ChampionStart_NewWithASave_AsksFirst_ThenRenews()
+	{
+		Boot();
+		GameSaveData.Instance().SetChampTrack(2);
+		ChampionStartMenu menu = Go<ChampionStartMenu>("ChampionStartMenu");
+		Assert.Equal("Rank:24, Track:Snow Field", menu.textContInfo.text);
+
+		Tap("ChampButtonNew_Tap");
+		UIMessageBox box = UnityEngine.Object.FindObjectOfType<UIMessageBox>();
+		Assert.StartsWith("Start a new game", box.textContent.text);
+		Tap("MessageBoxCancel_Tap");
+		Assert.Equal("ChampionStartMenu", Application.loadedLevelName);
+		Assert.False(GameSaveData.Instance().IsRenew());
+
+		Tap("ChampButtonNew_Tap", 0.1f);
+		Tap("MessageBoxOK_Tap");
+		Assert.Equal("ChampionTrackInfo", Application.loadedLevelName);
+		Assert.True(GameSaveData.Instance().IsRenew());
+		Assert.Equal("CAR SELECT", GameObject.Find("ChampionTrackInfo").GetComponent<ChampTrackInfo>().textButtonNext.text);
+		AssertNoException();
+	}
+
+	[Fact]
+	public void ChallengeStart_ListsTheChallengesWithTheirLockState_AndGoesBack()
+	{
+		Boot();
+		Tap("TitleButtonTap2Start_Tap", 2);
+		Tap("GameButtonChallenge_Tap", 2);
+		ChallengeStartMenu menu = GameObject.Find("ChallengeStartMenu").GetComponent<ChallengeStartMenu>();
+		Assert.Equal(new[] { "First Steps", "Snow Trip", "Night\nMountains", "" }, menu.itemTexts.GetRange(0, 4).ConvertAll(t => t.text));
+		Assert.Equal("Start", menu.textBtnNext.text);
+
+		Tap("ItemButton2_Tap", 0.1f);
+		Assert.Equal("LOCKED", menu.textBtnNext.text);
+
+		Tap("ChallengeButtonBack_Tap", 2);
+		Assert.Equal("GameSelection", Application.loadedLevelName);
+		AssertNoException();
+	}
+
+	// The next button of a locked track or challenge is disabled: a click on it leads nowhere, one on an open one leads on.
+	[Theory]
+	[InlineData("GameButtonSingle_Tap", typeof(TrackSelection), "TrackRightButton_Tap", "TrackLeftButton_Tap", "TrackNextButton", "CarSelection")]
+	[InlineData("GameButtonChamp_Tap ChampButtonNew_Tap", typeof(ChampTrackInfo), "ChampTrackRightButton_Tap", "ChampTrackLeftButton_Tap", "ChampTrackNextButton", "ChampionCarSelect")]
+	[InlineData("GameButtonChallenge_Tap", typeof(ChallengeStartMenu), "ItemButton2_Tap", "ItemButton1_Tap", "ChallengeButtonNext", "CarSelection")]
+	public void LockedTrackOrChallenge_DoesNotLeadOn(string taps, Type script, string toLocked, string toOpen, string nextButton, string next)
+	{
+		Boot();
+		Tap("TitleButtonTap2Start_Tap", 2);
+		foreach (string tap in taps.Split(' '))
+		{
+			Tap(tap, 2);
+		}
+		string state = Application.loadedLevelName;
+		Component screen = GameObject.Find(state).GetComponent(script);
+		ButtonBasic button = (ButtonBasic)script.GetField("buttonNext").GetValue(screen);
+		button.gameObject.name = nextButton;
+		Click();
+
+		Tap(toLocked, 0.1f);
+		Engine.SendMessage(button.gameObject, "OnMouseUpAsButton");
+		Engine.Wait(1);
+		Assert.Equal(state, Application.loadedLevelName);
+
+		Tap(toOpen, 0.1f);
+		Engine.SendMessage(button.gameObject, "OnMouseUpAsButton");
+		Engine.Wait(1);
+		Assert.Equal(next, Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void UnlockBox_ShowsWhatWasUnlocked_AndOkGivesTheButtonsBack()
+	{
+		Boot();
+		TheGame.Instance.SetUnlockData("- Hard mode|- Car S.I.");
+		GameSelection menu = Go<GameSelection>("GameSelection");
+		UIUnlockBox box = UnityEngine.Object.FindObjectOfType<UIUnlockBox>();
+		Assert.Equal("- Hard mode\n- Car S.I.\n\n", box.textContext.text);
+		Assert.False(menu.buttonChamp.allowInputs);
+
+		Tap("UnlockButtonOK_Tap");
+
+		Assert.False((bool)box);
+		Assert.True(menu.buttonChamp.allowInputs);
+		AssertNoException();
+	}
+
+	[Fact]
+	public void ScoresView_PlayedOnItsOwn_TogglesTitles_AndBackGoesToGameSelection()
+	{
+		Application.LoadLevel("ScoresView");
+		Engine.RunFrame();
+		ScoresView view = GameObject.Find("ScoresView").GetComponent<ScoresView>();
+
+		Tap("ScoresButtonChamp_Tap", 0.1f);
+		Assert.True(view.titleChampON.activeSelf && view.titleSingleOFF.activeSelf);
+		Assert.False(view.titleChampOFF.activeSelf || view.titleSingleON.activeSelf);
+
+		Tap("ScoresButtonBack_Tap");
+		Assert.Equal("GameSelection", Application.loadedLevelName);
+		AssertNoException();
+	}
+
+	[Fact]
+	public void EncodeTool_PrintsTheItemCodeOfTheKey()
+	{
+		Application.LoadLevel("EncodeTool");
+		Engine.RunFrame();
+
+		Assert.Equal("YOUR_LICENSE_PUBLIC_KEY", Helpers.Decrypt(Logs[Logs.Count - 1], "YOUR_ITEM_ENCODE_KEY"));
+	}
+
+	[Fact]
+	public void Test01_SaysItStarted()
+	{
+		Application.LoadLevel("Test01");
+		Engine.RunFrame();
+
+		Assert.Contains("Scene - Test01 started.", Logs);
+	}
+}
