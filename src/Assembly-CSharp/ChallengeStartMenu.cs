@@ -207,7 +207,7 @@ public class ChallengeStartMenu : MonoBehaviour
 			itemNext.text = string.Empty;
 		}
 
-		if( trackStatus[ challengeIdx ] >= 1 )
+		if( trackStatus[ challengeIdx ] >= 1 && trackStatus[ challengeIdx ] != 2 )
 		{
 			if( trackStatus[ challengeIdx ] >= 3 && itemNext.text.Length == 0 )
 			{

@@ -273,9 +273,10 @@ public class MenuTests : GameTest, IDisposable
 	}
 
 	[Fact]
-	public void ChallengeStart_ListsTheChallengesWithTheirLockState_AndGoesBack()
+	public void ChallengeStart_ListsTheChallengesWithTheirState_AndGoesBack()
 	{
 		Boot();
+		ChallengeSaveData.Instance().SetStatus(2, ChallengeSaveData.Status_WIP);
 		Tap("TitleButtonTap2Start_Tap", 2);
 		Tap("GameButtonChallenge_Tap", 2);
 		ChallengeStartMenu menu = GameObject.Find("ChallengeStartMenu").GetComponent<ChallengeStartMenu>();
@@ -284,6 +285,8 @@ public class MenuTests : GameTest, IDisposable
 
 		Tap("ItemButton2_Tap", 0.1f);
 		Assert.Equal("LOCKED", menu.textBtnNext.text);
+		Tap("ItemButton3_Tap", 0.1f);
+		Assert.Equal("CONTINUE", menu.textBtnNext.text);
 
 		Tap("ChallengeButtonBack_Tap", 2);
 		Assert.Equal("GameSelection", Application.loadedLevelName);
