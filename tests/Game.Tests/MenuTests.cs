@@ -113,6 +113,9 @@ public class MenuTests : GameTest, IDisposable
 		Tap("TitleButtonTap2Start_Tap", 2);
 		Tap("MessageBoxOK_Tap");
 		Assert.Equal(new[] { "1", "0" }, new[] { Config()[11], Config()[13] });
+		GameSelection menu = GameObject.Find("GameSelection").GetComponent<GameSelection>();
+		Assert.True(menu.buttonSingle.allowInputs);
+		Assert.False(menu.buttonChamp.allowInputs || menu.buttonChallenge.allowInputs || menu.buttonGoBack.allowInputs);
 
 		Tap("GameButtonChamp_Tap");
 		Tap("GameButtonChallenge_Tap");
@@ -196,7 +199,7 @@ public class MenuTests : GameTest, IDisposable
 	{
 		Boot();
 		Tap("TitleButtonConfig_Tap");
-		foreach (string button in new[] { "Controls", "Cameras", "SpdoMeter", "Sounds", "Musics", "Tutor" })
+		foreach (string button in new[] { "Controls", "Cameras", "Sensitives", "SpdoMeter", "Sounds", "Musics", "Tutor" })
 		{
 			Tap("OptionsButton" + button + "_Tap", 0.1f);
 		}
@@ -204,7 +207,7 @@ public class MenuTests : GameTest, IDisposable
 
 		Assert.Equal("Title", Application.loadedLevelName);
 		// controller, camera, sensitivity, sounds, music, km/h, tutorial on
-		Assert.Equal("1 1 1 0 0 8 0", string.Join(" ", Config()[4], Config()[5], Config()[6], Config()[7], Config()[8], Config()[9], Config()[13]));
+		Assert.Equal("1 1 2 0 0 8 0", string.Join(" ", Config()[4], Config()[5], Config()[6], Config()[7], Config()[8], Config()[9], Config()[13]));
 
 		Engine.Reset();
 		Boot(false);
