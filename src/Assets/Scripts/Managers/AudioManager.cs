@@ -3,30 +3,9 @@ using System.Collections.Generic;
 
 // Music (BGM titles, on an AudioSource of the manager's object) and sound effects
 // (one-shot clips from Resources, sound prefabs registered by key), with the game's volumes.
-public class AudioManager : MonoBehaviour
+public class AudioManager : Singleton<AudioManager>
 {
 	private const float MusicFadeTime = 1.0f;
-
-	public static AudioManager Instance
-	{
-		get
-		{
-			if (!_instance)
-			{
-				_container = new GameObject();
-				_container.name = "AudioManager";
-				AudioManager added = _container.AddComponent(typeof(AudioManager)) as AudioManager;
-				if (!_instance)
-				{
-					_instance = added;
-				}
-			}
-
-			return _instance;
-		}
-	}
-	private static AudioManager _instance = null;
-	private static GameObject _container = null;
 
 	private float _volSFX = 1.0f;
 	private float _volBGM = 1.0f;
@@ -206,16 +185,9 @@ public class AudioManager : MonoBehaviour
 		_music.volume = _volBGM * fade;
 	}
 
-	private void Awake()
+	protected override void Awake()
 	{
-		if (_instance && !object.ReferenceEquals(_instance, this))
-		{
-			Destroy(gameObject);
-			return;
-		}
-
-		_instance = this;
-		DontDestroyOnLoad(gameObject);
+		base.Awake();
 
 		_music = gameObject.AddComponent(typeof(AudioSource)) as AudioSource;
 		_music.loop = true;

@@ -7,7 +7,7 @@ using System.Reflection;
 // method named like the event (private or not), with the sender as its one parameter,
 // or with no parameter when the method has none. A listener without such a method is skipped.
 // Each bus is its own singleton, living on a DontDestroyOnLoad GameObject made on first use.
-public class ListenersManager<T> : MonoBehaviour where T : ListenersManager<T>
+public class ListenersManager<T> : Singleton<T> where T : ListenersManager<T>
 {
 	private class _Listener
 	{
@@ -25,27 +25,6 @@ public class ListenersManager<T> : MonoBehaviour where T : ListenersManager<T>
 			return object.ReferenceEquals(listener, comp) && eventName == evName;
 		}
 	}
-
-	public static T Instance
-	{
-		get
-		{
-			if (!_instance)
-			{
-				_container = new GameObject();
-				_container.name = typeof(T).Name;
-				T added = _container.AddComponent(typeof(T)) as T;
-				if (!_instance)
-				{
-					_instance = added;
-				}
-			}
-
-			return _instance;
-		}
-	}
-	private static T _instance = null;
-	private static GameObject _container = null;
 
 	// handlers found by (listener type, event name), missing ones included
 	private static Dictionary<System.Type, Dictionary<string, List<MethodInfo>>> _handlers
@@ -121,18 +100,6 @@ public class ListenersManager<T> : MonoBehaviour where T : ListenersManager<T>
 				_listeners.RemoveAt(i);
 			}
 		}
-	}
-
-	protected void Awake()
-	{
-		if (_instance && !object.ReferenceEquals(_instance, this))
-		{
-			Destroy(gameObject);
-			return;
-		}
-
-		_instance = (T)this;
-		DontDestroyOnLoad(gameObject);
 	}
 
 	private int _indexOf(Component listener, string eventName)

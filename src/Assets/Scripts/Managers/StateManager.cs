@@ -3,29 +3,8 @@ using System.Collections.Generic;
 
 // The game's states : each state is a scene (Bootup adds them all).
 // Goto loads the state's scene and remembers the state it left.
-public class StateManager : MonoBehaviour
+public class StateManager : Singleton<StateManager>
 {
-	public static StateManager Instance
-	{
-		get
-		{
-			if (!_instance)
-			{
-				_container = new GameObject();
-				_container.name = "StateManager";
-				StateManager added = _container.AddComponent(typeof(StateManager)) as StateManager;
-				if (!_instance)
-				{
-					_instance = added;
-				}
-			}
-
-			return _instance;
-		}
-	}
-	private static StateManager _instance = null;
-	private static GameObject _container = null;
-
 	// state name -> scene name
 	private Dictionary<string, string> _states = new Dictionary<string, string>();
 	private string _currState = string.Empty;
@@ -73,17 +52,5 @@ public class StateManager : MonoBehaviour
 	public string GetPrevState()
 	{
 		return _prevState;
-	}
-
-	private void Awake()
-	{
-		if (_instance && !object.ReferenceEquals(_instance, this))
-		{
-			Destroy(gameObject);
-			return;
-		}
-
-		_instance = this;
-		DontDestroyOnLoad(gameObject);
 	}
 }

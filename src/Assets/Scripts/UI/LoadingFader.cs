@@ -3,7 +3,7 @@ using UnityEngine;
 // The loading cover between screens. StartFadeIn covers the screen, StartFadeOut uncovers it;
 // each fade runs over frames and, once done, dispatches its Hud event on a later frame than
 // the call (callers add their listener right after the call). Kept across scene loads.
-public class LoadingFader : MonoBehaviour
+public class LoadingFader : Singleton<LoadingFader>
 {
 	private const string LoadingInEnded = "OnLoadingInEnded";
 	private const string LoadingOutEnded = "OnLoadingOutEnded";
@@ -13,27 +13,6 @@ public class LoadingFader : MonoBehaviour
 	private const int FadeNone = 0;
 	private const int FadeIn = 1;
 	private const int FadeOut = 2;
-
-	public static LoadingFader Instance
-	{
-		get
-		{
-			if (!_instance)
-			{
-				_container = new GameObject();
-				_container.name = "LoadingFader";
-				LoadingFader added = _container.AddComponent(typeof(LoadingFader)) as LoadingFader;
-				if (!_instance)
-				{
-					_instance = added;
-				}
-			}
-
-			return _instance;
-		}
-	}
-	private static LoadingFader _instance = null;
-	private static GameObject _container = null;
 
 	// 0 : screen uncovered, 1 : screen covered
 	private float _cover = 0.0f;
@@ -77,16 +56,9 @@ public class LoadingFader : MonoBehaviour
 		_showParts(false, false);
 	}
 
-	private void Awake()
+	protected override void Awake()
 	{
-		if (_instance && !object.ReferenceEquals(_instance, this))
-		{
-			Destroy(gameObject);
-			return;
-		}
-
-		_instance = this;
-		DontDestroyOnLoad(gameObject);
+		base.Awake();
 
 		_car = _createPart("LoadingCar");
 		_tips = _createPart("LoadingTips");
