@@ -10,6 +10,7 @@ public static class Program
 
 	public static int Main(string[] args)
 	{
+		Engine.SceneLoaded += BuildTrack;
 		Engine.deltaTime = FrameTime;
 		Engine.SceneScript = SceneScript;
 		Engine.SceneLoaded += name => Console.WriteLine("scene: " + name);
@@ -68,6 +69,22 @@ public static class Program
 			}
 		}
 		return 0;
+	}
+
+	// The objects of a track scene that the race cannot go without and that no code looks up by a name
+	// the stand-in could answer: the path's start point (GameCar.Start places the car on the first child of
+	// "Path"), the first checkpoint's time (RaceTimeInfo starts the clock from "CheckPointFrame01"; its
+	// inspector value is not known: a minute) and the count down that starts the race (RaceCountDown).
+	static void BuildTrack(string scene)
+	{
+		if(SceneScript(scene) != "RacingState") return;
+
+		GameObject path = new GameObject("Path");
+		new GameObject("PathObj01").transform.parent = path.transform;
+		path.transform.GetChild(0).gameObject.AddComponent<PathObj>();
+		path.AddComponent<PathManager>();
+		new GameObject("CheckPointFrame01").AddComponent<CheckPointFrame>().value1 = 60;
+		new GameObject("RaceCountDown").AddComponent<RaceCountDown>();
 	}
 
 	// The scripts of the scenes whose names differ from them.
