@@ -1,0 +1,411 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The race's start, pause and retire, and the car selections before it. No track scene ships, so each
+// race builds the objects its scene holds and the code needs (a "Path" with PathObj children in order,
+// "CheckPointFrame01" with its time, the RaceCountDown, the "Base" ground); RacingState makes the car,
+// the HUD and the controller from their placeholder prefabs. Taps are dispatched as the player does.
+public class RaceTests : GameTest, IDisposable
+{
+	readonly Action<string> sceneLoaded;
+	string scene;
+	int logsBeforeScene;
+
+	public RaceTests()
+	{
+		Engine.SceneScript = name => name == "ChampionCarSelect" ? "ChampCarSelection" : name == "ChampionTrackInfo" ? "ChampTrackInfo"
+			: name.StartsWith("easy_") || name.StartsWith("normal_") || name.StartsWith("hard_") ? "RacingState" : name;
+		sceneLoaded = OnSceneLoaded;
+		Engine.SceneLoaded += sceneLoaded;
+		ResetConfig();
+		new GameObject("Boot").AddComponent<Bootup>().logoDelay = 1;
+		Engine.Wait(2.5f);
+		TheGame.Instance.SetTutorStatus(99);	// the first steps tutorial is over
+	}
+
+	void IDisposable.Dispose()
+	{
+		Engine.SceneLoaded -= sceneLoaded;
+		Engine.SceneScript = name => name;
+		ResetConfig();
+		Dispose();
+	}
+
+	// TheGame keeps its config in a static: back to the one a first start has (tutorials not seen).
+	static void ResetConfig()
+	{
+		TheGame.Instance.SetConfig(new TheGame._Config(0, TheGame.Control_AcceleRotate, 2, 2));
+		TheGame.Instance.SetPause(false);
+	}
+
+	void OnSceneLoaded(string name)
+	{
+		scene = name;
+		logsBeforeScene = Logs.Count;
+		if (Engine.SceneScript(name) != "RacingState")
+		{
+			return;
+		}
+		GameObject path = new GameObject("Path");
+		for (int i = 0; i < 3; i++)
+		{
+			GameObject p = new GameObject("PathObj0" + i);
+			p.transform.parent = path.transform;
+			p.transform.position = new Vector3(0f, 0f, 20f * i);
+			p.AddComponent<PathObj>();
+		}
+		path.AddComponent<PathManager>();
+		new GameObject("CheckPointFrame01").AddComponent<CheckPointFrame>().value1 = 60;
+		new GameObject("RaceCountDown").AddComponent<RaceCountDown>();
+		new GameObject("Base").AddComponent<MeshCollider>();
+	}
+
+	static GameObject Obj(string name)
+	{
+		return Engine.Objects.FirstOrDefault(o => o.name == name);
+	}
+
+	static void Tap(string hudEvent, float wait = 1f)
+	{
+		HudEventsManager.Instance.Dispatch(null, hudEvent);
+		Engine.Wait(wait);
+	}
+
+	static void Click()
+	{
+		Engine.SetMouseButton(0, true);
+		Engine.RunFrame();
+		Engine.SetMouseButton(0, false);
+		Engine.RunFrame();
+	}
+
+	static void Press(KeyCode key, bool down = true)
+	{
+		Engine.SetKey(key, down);
+		Engine.RunFrame();
+	}
+
+	static void Choose(int mode, int track)
+	{
+		TheGame.Instance.SetMode(mode);
+		TheGame.Instance.SetLevel(1);
+		TheGame.Instance.SetChampLevel(1);
+		TheGame.Instance.SetChallenge(0);
+		TheGame.Instance.SetTrack(track);
+		TheGame.Instance.SetCar(0);
+		TheGame.Instance.SetPaint(0);
+		TheGame.Instance.LoadChallengeData();	// as ChallengeStartMenu does
+	}
+
+	// From RaceLoad: the car lands, the fader opens, the first race's HUD tutorial is closed, the count down ends.
+	void StartRace(int mode, int track)
+	{
+		Choose(mode, track);
+		StateManager.Instance.Goto("RaceLoad", "loading", false);
+		Engine.Wait(0.2f);
+		Engine.SendMessage(Obj("GameCar"), "OnCollisionEnter", new Collision(Obj("Base").GetComponent<Collider>()));
+		Engine.Wait(1f);
+		Click();
+		Engine.Wait(3.5f);
+	}
+
+	[Fact]
+	public void CarSelection_BrowsesTheOwnedCarsAndPaints_ThenStartsTheSingleRace()
+	{
+		GameSaveData.Instance().SetCarStatus(2, 1);
+		GameSaveData.Instance().SetCarPaintStatus(2, 2, 2);
+		Choose(TheGame.GameMode_Single, 1);
+		TheGame.Instance.SetCar(-1);
+		StateManager.Instance.Goto("CarSelection", "loading");
+		Engine.Wait(1f);
+
+		Tap("CarRightButton_Tap");			// car 1 is not owned: car 2
+		Assert.Equal("Class 3", Obj("textCarClass").GetComponent<TextMesh>().text);
+		Tap("CarSelectPaintButton_Tap");	// paint 1 is not owned: paint 2
+		Tap("CarNextButton_Tap", 2f);
+
+		Assert.Equal(2, TheGame.Instance.GetCarID());
+		Assert.Equal(2, TheGame.Instance.GetPaintID());
+		Assert.Equal("easy_Desert01", scene);
+		AssertNoException();
+	}
+
+	[Fact]
+	public void CarSelection_InChallengeMode_StartsTheChallengesFirstTrackAndSavesItStarted()
+	{
+		Choose(TheGame.GameMode_Challenge, 0);
+		StateManager.Instance.Goto("CarSelection", "loading");
+		Engine.Wait(1f);
+
+		Tap("CarNextButton_Tap", 2f);
+
+		Assert.Equal("easy_Tutorial01", scene);
+		ChallengeSaveData.Instance().Load();
+		Assert.Equal(0, ChallengeSaveData.Instance().GetChallengeID());
+		Assert.Equal(ChallengeSaveData.Status_WIP, ChallengeSaveData.Instance().GetStatus(0));
+		Assert.Equal(ChallengeSaveData.Status_Disabled, ChallengeSaveData.Instance().GetStatus(0, 0));
+		AssertNoException();
+	}
+
+	[Fact]
+	public void ChampCarSelection_StartsTheChampionshipTrack_AndTheRaceSavesLevelTrackAndCar()
+	{
+		Choose(TheGame.GameMode_Champ, 1);
+		StateManager.Instance.Goto("ChampionCarSelect", "loading");
+		Engine.Wait(1f);
+
+		Tap("ChampCarNextButton_Tap", 2f);
+
+		Assert.Equal("easy_Desert01", scene);
+		GameSaveData.Instance().Load();
+		Assert.Equal(1, GameSaveData.Instance().GetChampLevel());
+		Assert.Equal(1, GameSaveData.Instance().GetChampTrack());
+		Assert.Equal(0, GameSaveData.Instance().GetChampCar());
+		Assert.Equal((int)GameSaveData._CarData_Status.USED, GameSaveData.Instance().GetCarStatus(0));
+		AssertNoException();
+	}
+
+	[Theory]
+	[InlineData("TrackSelection", "CarSelection", "CarBackButton_Tap", "TrackSelection")]
+	[InlineData("ChampionTrackInfo", "ChampionCarSelect", "ChampCarBackButton_Tap", "ChampionTrackInfo")]
+	public void CarSelections_GoBack_WithoutACar(string from, string selection, string back, string expected)
+	{
+		Choose(TheGame.GameMode_Single, 1);
+		StateManager.Instance.Goto(from, "loading");
+		Engine.Wait(1f);
+		StateManager.Instance.Goto(selection, "loading");
+		Engine.Wait(1f);
+
+		Tap(back, 2f);
+
+		Assert.Equal(expected, scene);
+		Assert.Equal(-1, TheGame.Instance.GetCarID());
+		AssertNoException();
+	}
+
+	[Fact]
+	public void Race_MakesCarHudAndController_TheCarLands_TheHudTutorialIsClicked_AndTheCountDownStartsIt()
+	{
+		Choose(TheGame.GameMode_Single, 0);
+		StateManager.Instance.Goto("RaceLoad", "loading", false);
+		Engine.Wait(0.2f);
+		Assert.Equal("easy_Tutorial01", scene);
+		Assert.True(Obj("GameCar").GetComponent<GameCar>());
+		Assert.Equal(Obj("ControllerHUD").transform, Obj("ControllerPanel").transform.parent);
+		Assert.Equal(new Vector3(0f, 2f, 0f), Obj("GameCar").transform.position);	// on the path's start
+
+		Engine.SendMessage(Obj("GameCar"), "OnCollisionEnter", new Collision(Obj("Base").GetComponent<Collider>()));
+		Engine.Wait(1f);
+		Assert.True(Obj("TutorialExOverlay(Clone)").activeSelf);
+		Assert.Equal(0, TheGame.Instance.GetRaceStatus());
+		Assert.Equal(1, TheGame.Instance.GetTotalRank());	// no opponent on this track: the car alone
+
+		Click();
+		Engine.Wait(1f);
+		Assert.Equal(1, TheGame.Instance.GetRaceStatus());
+		Assert.Equal(8, TheGame.Instance.GetTutorExID() & 8);
+		Engine.Wait(2.5f);
+		Assert.Equal(2, TheGame.Instance.GetRaceStatus());
+		AssertNoException();
+	}
+
+	[Fact]
+	public void Pause_QOpensTheMenu_ItsSettingsChangeAndAreSaved_AndBackResumes()
+	{
+		StartRace(TheGame.GameMode_Single, 1);
+		Press(KeyCode.Q);
+		Press(KeyCode.Q, false);
+		Assert.True(TheGame.Instance.IsPaused());
+		TheGame._Config before = TheGame.Instance.GetConfig();
+
+		foreach (string button in new[] { "Controls", "Cameras", "Sounds", "Musics" })
+		{
+			Tap("PauseButton" + button + "_Tap", 0.1f);
+		}
+		Assert.False(Obj("CarCameraFollow").GetComponent<CarCameraFollow>().camera.enabled);	// the front camera
+		Tap("PauseButtonBack_Tap");
+
+		Assert.False(TheGame.Instance.IsPaused());
+		Assert.Equal(2, TheGame.Instance.GetRaceStatus());
+		TheGame.Instance.LoadConfig();
+		TheGame._Config after = TheGame.Instance.GetConfig();
+		Assert.Equal(new[] { (before.controller + 1) % 3, 1 - before.camStyle, (before.volSFX + 1) % 3, (before.volBGM + 1) % 3 },
+			new[] { after.controller, after.camStyle, after.volSFX, after.volBGM });
+		AssertNoException();
+	}
+
+	[Theory]
+	[InlineData(TheGame.GameMode_Single, false, "TrackSelection")]
+	[InlineData(TheGame.GameMode_Single, true, "GameSelection")]
+	[InlineData(TheGame.GameMode_Challenge, false, "ChallengeStartMenu")]
+	[InlineData(TheGame.GameMode_Champ, false, "ChampionTrackInfo")]
+	public void Retire_TwoTapsFailTheRace_ThenAKeyLeavesToTheModesScreen(int mode, bool tutorial, string expected)
+	{
+		StartRace(mode, mode == TheGame.GameMode_Champ ? 1 : 0);
+		TheGame.Instance.SetTutorStatus(tutorial ? 4 : 99);
+		Press(KeyCode.Q);
+		Press(KeyCode.Q, false);
+
+		Tap("PauseButtonRetire_Tap");
+		Assert.Equal("RETIRE ?", Obj("textRetire").GetComponent<TextMesh>().text);
+		Tap("PauseButtonRetire_Trigger", 4f);
+		Assert.True(TheGame.Instance.RaceIsFailed());
+		Press(KeyCode.X);
+		Engine.Wait(2f);
+
+		Assert.Equal(expected, scene);
+		if (mode == TheGame.GameMode_Single)
+		{
+			ScoresManager.Instance().Load();
+			Assert.Equal((int)TheGame.Level_Status.Open, ScoresManager.Instance().GetScore(mode, 1, 0)._status);
+		}
+		Assert.DoesNotContain(Logs.Take(logsBeforeScene), line => line.Contains("Exception"));	// up to the screen gone back to
+	}
+
+	// A listener of the events bus, keeping the events it got in order.
+	class Recorder : MonoBehaviour
+	{
+		public readonly List<string> events = new List<string>();
+
+		public void Listen(params string[] names)
+		{
+			foreach (string name in names)
+			{
+				EventsManager.Instance.AddListener(this, name);
+				HudEventsManager.Instance.AddListener(this, name);
+			}
+		}
+
+		void RaceCountDone(Component sender) { events.Add("RaceCountDone"); }
+		void CarAccelDown(Component sender) { events.Add("CarAccelDown"); }
+		void CarBrakeDown(Component sender) { events.Add("CarBrakeDown"); }
+		void CarPadLeftDown(Component sender) { events.Add("CarPadLeftDown"); }
+		void CarPadRightDown(Component sender) { events.Add("CarPadRightDown"); }
+		void PauseButtonRetire_Tap(Component sender) { events.Add("Tap"); }
+		void PauseButtonRetire_Trigger(Component sender) { events.Add("Trigger"); }
+	}
+
+	[Fact]
+	public void CountDown_AfterRacingPrepared_DispatchesRaceCountDoneOnceAfterThreeSeconds_AndTheRaceStarts()
+	{
+		Recorder recorder = new GameObject("Recorder").AddComponent<Recorder>();
+		recorder.Listen("RaceCountDone");
+		new GameObject("RaceCountDown").AddComponent<RaceCountDown>();
+		Engine.Wait(2f);
+		Assert.Empty(recorder.events);		// nothing before the race is prepared
+
+		TheGame.Instance.SetRaceStatus(1);
+		HudEventsManager.Instance.Dispatch(null, RacingState.PrepareStarted);
+		Engine.Wait(2.8f);
+		Assert.Empty(recorder.events);
+		Engine.Wait(3f);
+
+		Assert.Equal(new[] { "RaceCountDone" }, recorder.events);
+		Assert.True(TheGame.Instance.RaceIsStarted());
+	}
+
+	[Theory]
+	[InlineData(KeyCode.X, 2, "CarAccelDown")]
+	[InlineData(KeyCode.Z, 1, "CarBrakeDown")]
+	[InlineData(KeyCode.LeftArrow, 2, "CarPadLeftDown")]
+	[InlineData(KeyCode.RightArrow, 2, "CarPadRightDown")]
+	[InlineData(KeyCode.X, 0, null)]
+	public void ControllerPanel_HeldKeysDispatchTheirDownEvent_WhileTheRaceIsPreparedOrStarted(KeyCode key, int raceStatus, string expected)
+	{
+		new GameObject("ControllerPanel").AddComponent<ControllerPanel>();
+		Recorder recorder = new GameObject("Recorder").AddComponent<Recorder>();
+		recorder.Listen("CarAccelDown", "CarBrakeDown", "CarPadLeftDown", "CarPadRightDown");
+		TheGame.Instance.SetRaceStatus(raceStatus);
+		Engine.RunFrame();
+
+		Press(key);
+		Engine.RunFrame();
+
+		Assert.Equal(expected == null ? new string[0] : new[] { expected, expected }, recorder.events);
+	}
+
+	[Fact]
+	public void ButtonTrigger_FirstTapAsks_NextOneTriggers_AndResetStartsOver()
+	{
+		ButtonTrigger button = new GameObject("PauseButtonRetire").AddComponent<ButtonTrigger>();
+		Recorder recorder = new GameObject("Recorder").AddComponent<Recorder>();
+		recorder.Listen("PauseButtonRetire_Tap", "PauseButtonRetire_Trigger");
+
+		Engine.SendMessage(button.gameObject, "OnMouseUpAsButton");
+		Engine.SendMessage(button.gameObject, "OnMouseUpAsButton");
+		Engine.SendMessage(button.gameObject, "OnMouseUpAsButton");
+		button.ResetTrigger();
+		Engine.SendMessage(button.gameObject, "OnMouseUpAsButton");
+		button.allowInputs = false;
+		Engine.SendMessage(button.gameObject, "OnMouseUpAsButton");
+
+		Assert.Equal(new[] { "Tap", "Trigger", "Tap", "Tap" }, recorder.events);
+	}
+
+	// The opponents of a race built here: a Path of 6, CarAI cars with their MeshCollider named after them.
+	static List<CarAI> Opponents(int count, out List<GameObject> path)
+	{
+		CarAIManager.Instance.Clear();
+		GameObject pathGO = new GameObject("Path");
+		path = new List<GameObject>();
+		for (int i = 0; i < 6; i++)
+		{
+			GameObject p = new GameObject("PathObj0" + i);
+			p.transform.parent = pathGO.transform;
+			p.AddComponent<PathObj>();
+			path.Add(p);
+		}
+		pathGO.AddComponent<PathManager>();
+		List<CarAI> cars = new List<CarAI>();
+		for (int i = 0; i < count; i++)
+		{
+			GameObject car = new GameObject("CarAI0" + i);
+			car.AddComponent<MeshCollider>();
+			cars.Add(car.AddComponent<CarAI>());
+		}
+		Engine.RunFrame();
+		return cars;
+	}
+
+	[Fact]
+	public void CarAI_CountsThePathObjectsItsOwnColliderEnters_OneOrTwoAhead()
+	{
+		List<GameObject> path;
+		List<CarAI> cars = Opponents(2, out path);
+		Collider own = cars[0].GetComponent<MeshCollider>();
+
+		foreach (int id in new[] { 1, 2, 4, 5, 0, 3 })		// 4 and 5 passed, 0 (a lap) and 3 too far on
+		{
+			Engine.SendMessage(path[id], "OnTriggerEnter", own);
+		}
+		Engine.SendMessage(path[1], "OnTriggerEnter", cars[1].GetComponent<MeshCollider>());
+
+		Assert.Equal(new[] { 6, 1 }, cars.Select(c => c.pathCount));
+	}
+
+	[Theory]
+	[InlineData(TheGame.GameMode_Single, 0, new[] { 2, 1, 3 })]
+	[InlineData(TheGame.GameMode_Champ, 2, new[] { 3, 1, 4 })]
+	public void CarAIManager_RanksTheOpponentsByTheirPlaceOnThePath_AroundThePlayersRank(int mode, int champRank, int[] ranks)
+	{
+		List<GameObject> path;
+		List<CarAI> cars = Opponents(3, out path);
+		cars[0].pathCount = 2; cars[0].distToNext = 5f;
+		cars[1].pathCount = 2; cars[1].distToNext = 1f;
+		cars[2].pathCount = 1; cars[2].distToNext = 0f;
+		TheGame.Instance.SetMode(mode);
+		TheGame.Instance.SetRank(champRank);
+
+		CarAIManager.Instance.PrepareRankings();
+		CarAIManager.Instance.FinishedRacing();
+
+		Assert.Equal(3, CarAIManager.Instance.Count);
+		Assert.Equal(ranks, Enumerable.Range(0, 3).Select(i => CarAIManager.Instance.GetCar(i).rank));
+		Assert.All(cars, car => Assert.True(car.deactivate));
+		Assert.Null(CarAIManager.Instance.GetCar(3));
+	}
+}
