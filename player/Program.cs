@@ -80,8 +80,9 @@ public static class Program
 		if(SceneScript(scene) != "RacingState") return;
 
 		GameObject path = new GameObject("Path");
-		new GameObject("PathObj01").transform.parent = path.transform;
-		path.transform.GetChild(0).gameObject.AddComponent<PathObj>();
+		GameObject start = new GameObject("PathObj01");
+		start.transform.parent = path.transform;
+		start.AddComponent<PathObj>();
 		path.AddComponent<PathManager>();
 		new GameObject("CheckPointFrame01").AddComponent<CheckPointFrame>().value1 = 60;
 		new GameObject("RaceCountDown").AddComponent<RaceCountDown>();
