@@ -637,13 +637,19 @@ namespace UnityEngine
 		}
 
 		// Rule 3: a placeholder gets a blank component of a type it lacks on first asking.
+		// Its game script is one: the first asked of it (a renamed prefab's); another one asked is not there.
 		internal static Component AddBlank(GameObject go, Type type)
 		{
-			if (!go.placeholder || go.destroyed || !CanBeBlank(type))
+			if (!go.placeholder || go.destroyed || !CanBeBlank(type) || (IsGameScript(type) && go.components.Exists(c => IsGameScript(c.GetType()) && !c.destroyed)))
 			{
 				return null;
 			}
 			return AddComponent(go, type);
+		}
+
+		static bool IsGameScript(Type type)
+		{
+			return typeof(MonoBehaviour).IsAssignableFrom(type) && type.Assembly != engineAssembly;
 		}
 
 		static bool CanBeBlank(Type type)
@@ -654,11 +660,14 @@ namespace UnityEngine
 
 		// Rule 2: the public object fields of a script on a placeholder get blank placeholder children named after them; arrays and lists are empty.
 		// A script field whose type the object or one above it already carries is linked to that one instead.
+		// On a child found by name (rule 4, named after its script) the game-script fields stay empty: the game links them at run time.
 		static void FillPlaceholderFields(Component script)
 		{
+			bool found = script.go.transform.parentValue is not null && script.go.name == script.GetType().Name;
 			foreach (FieldInfo f in script.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
 			{
-				if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsDefined(typeof(HideInInspector), true) || f.GetValue(script) is not null)
+				if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsDefined(typeof(HideInInspector), true) || f.GetValue(script) is not null
+					|| (found && IsGameScript(f.FieldType)))
 				{
 					continue;
 				}
