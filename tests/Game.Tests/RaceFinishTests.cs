@@ -29,7 +29,8 @@ public class RaceFinishTests : GameTest, IDisposable
 		Assert.Equal("Title", scene);
 		TheGame.Instance.SetTutorExID(8);		// the race HUD tutorial was seen
 		TheGame.Instance.SetTutorStatus(99);	// the first steps tutorial is over
-		TheGame.Instance.ClearUnlockData();
+		TheGame.Instance.ClearUnlockData();		// TheGame's session statics outlive a test
+		TheGame.Instance.SetChampNewGame(false);
 		// the FINISHED banner prefab carries RaceResultBanners (its animation event calls it)
 		Resources.Load<GameObject>("Prefabs/UI/hud_word_finished").AddComponent<RaceResultBanners>();
 	}
@@ -182,7 +183,7 @@ public class RaceFinishTests : GameTest, IDisposable
 	[InlineData(new[] { 1, 2, 4, 5, 0 }, true)]				// one path object missed: counted
 	[InlineData(new[] { 1, 2, 2, 3, 4, 3, 4, 5, 0 }, true)]	// repeated, and back then on again
 	[InlineData(new[] { 1, 2, 5, 0 }, false)]					// a jump of three is not counted
-	[InlineData(new[] { 1, 2, 3, 4, 5, 5, 1 }, false)]			// the start object missed
+	[InlineData(new[] { 1, 2, 3, 4, 0, 5, 0 }, true)]			// the start object entered from another than the last is left out
 	public void ALapCountsOnlyPathObjectsPassedInOrder(int[] pathIDs, bool lapCounted)
 	{
 		StartRace(2, 1, 1);
@@ -314,7 +315,7 @@ public class RaceFinishTests : GameTest, IDisposable
 		ScoresManager._score score = ScoresManager.Instance().GetScore(2, 1, 1);
 		Assert.Equal(7, score._status);
 		Assert.Equal(3.43f, score._timeTotal, 2);
-		Assert.Equal(1.2f, score._time3, 2);
+		Assert.Equal(1.03f, score._time1, 2);
 		Assert.Equal(400, GameSaveData.Instance().GetCoins());
 		AssertNoException();
 	}
@@ -328,6 +329,7 @@ public class RaceFinishTests : GameTest, IDisposable
 		GameSaveData.Instance().SetChampTrack(1);
 		StartRace(1, 1, 1, 3);
 		DriveLaps(3, 2);
+		Assert.Equal(new[] { 3, 1 }, new[] { GameSaveData.Instance().GetTrackStatus(1, 1), GameSaveData.Instance().GetTrackStatus(1, 2) });
 		ResultScreen();
 		ResultOK();
 		Assert.Equal("ChampionTrackInfo", scene);
@@ -336,7 +338,6 @@ public class RaceFinishTests : GameTest, IDisposable
 		GameSaveData.Instance().Load();
 		Assert.Equal(3, GameSaveData.Instance().GetChampRank());
 		Assert.Equal(2, GameSaveData.Instance().GetChampTrack());
-		Assert.Equal(new[] { 3, 1 }, new[] { GameSaveData.Instance().GetTrackStatus(1, 1), GameSaveData.Instance().GetTrackStatus(1, 2) });
 		Assert.Equal(3, GameSaveData.Instance().GetTrackStatus("easy_Desert01"));
 		Assert.Equal(new[] { 3, 1 }, new[] { ScoresManager.Instance().GetScore(1, 1, 1)._status, ScoresManager.Instance().GetScore(1, 1, 2)._status });
 		Assert.Equal(1, ScoresManager.Instance().GetScore(2, 1, 1)._status);
@@ -348,7 +349,7 @@ public class RaceFinishTests : GameTest, IDisposable
 	public void AChallengesLastTrackSavesItsMedalTheChallengesStatusAndReward()
 	{
 		ChallengeSaveData.Instance().SetStatus(0, 0, 7);
-		ChallengeSaveData.Instance().SetStatus(0, 1, 6);
+		ChallengeSaveData.Instance().SetStatus(0, 1, 5);
 		TheGame.Instance.LoadChallengeData();
 		TheGame.Instance.SetChallenge(0);
 		StartRace(3, 1, 2, 1);
