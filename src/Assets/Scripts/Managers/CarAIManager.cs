@@ -3,30 +3,8 @@ using System.Collections.Generic;
 
 // Keeps the opponent cars (CarAI) of the race: they add themselves when the race scene
 // loads; the rankings are given out when the player's car is ready.
-public class CarAIManager : MonoBehaviour
+public class CarAIManager : Singleton<CarAIManager>
 {
-	public static CarAIManager Instance
-	{
-		get
-		{
-			if (_instance == null)
-			{
-				_instance = (CarAIManager)Helpers.GetComponentByName("CarAIManager", typeof(CarAIManager));
-
-				if (_instance == null)
-				{
-					_container = new GameObject();
-					_container.name = "CarAIManager";
-					_instance = _container.AddComponent(typeof(CarAIManager)) as CarAIManager;
-				}
-			}
-
-			return _instance;
-		}
-	}
-	private static CarAIManager _instance = null;
-	private static GameObject _container = null;
-
 	private List<CarAI> cars = new List<CarAI>();
 
 	public int Count
@@ -104,18 +82,5 @@ public class CarAIManager : MonoBehaviour
 		if (car.pathCount != other.pathCount)
 			return car.pathCount > other.pathCount;
 		return car.distToNext < other.distToNext;
-	}
-
-	void Awake()
-	{
-		if (_instance && _instance != this)
-		{
-			DestroyImmediate(gameObject);
-		}
-		else
-		{
-			_instance = this;
-			DontDestroyOnLoad(gameObject);
-		}
 	}
 }
