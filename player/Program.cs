@@ -76,7 +76,7 @@ public static class Program
 	// the stand-in could answer: the path's start point (GameCar.Start places the car on the first child of
 	// "Path"), the first checkpoint's time (RaceTimeInfo starts the clock from "CheckPointFrame01"; its
 	// inspector value is not known: a minute) and the count down that starts the race (RaceCountDown).
-	static void BuildTrack(string scene)
+	public static void BuildTrack(string scene)
 	{
 		if(SceneScript(scene) != "RacingState") return;
 
@@ -90,7 +90,7 @@ public static class Program
 	}
 
 	// The scripts of the scenes whose names differ from them.
-	static string SceneScript(string scene)
+	public static string SceneScript(string scene)
 	{
 		if(scene == "ChampionTrackInfo") return "ChampTrackInfo";
 		if(scene == "ChampionCarSelect") return "ChampCarSelection";
@@ -101,7 +101,7 @@ public static class Program
 
 	// The lists a scene's inspector fills and its screen cannot go without (placeholder lists are empty):
 	// the challenge menu's six items (its ItemButton1_Tap ... ItemButton6_Tap) and the tutorial arrows' anchors named in the code.
-	static void LinkSceneLists(string scene)
+	public static void LinkSceneLists(string scene)
 	{
 		GameObject root = GameObject.Find(scene);
 		switch(SceneScript(scene))

@@ -4,83 +4,10 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// The menu screens, each as its scene holds it (the placeholder scene of the player, with the lists its
-// inspector fills), reached after the real boot, driven by the HUD taps their buttons send.
-public class MenuTests : GameTest, IDisposable
+// The menu screens, each as the player loads its scene, reached after the real boot, driven by the HUD taps
+// their buttons send.
+public class MenuTests : GameTest
 {
-	public MenuTests()
-	{
-		Engine.SceneScript = name => name == "ChampionTrackInfo" ? "ChampTrackInfo" : name == "ChampionCarSelect" ? "ChampCarSelection" : name;
-		Engine.SceneLoaded += LinkLists;
-	}
-
-	void IDisposable.Dispose()
-	{
-		Engine.SceneLoaded -= LinkLists;
-		Engine.SceneScript = name => name;
-		Dispose();
-	}
-
-	// The lists the scenes' inspectors fill: the challenge items, the tutorial arrows' anchors.
-	static void LinkLists(string scene)
-	{
-		GameObject root = GameObject.Find(scene);
-		if (scene == "ChallengeStartMenu")
-		{
-			ChallengeStartMenu menu = root.GetComponent<ChallengeStartMenu>();
-			for (int i = 1; i <= 6; i++)
-			{
-				menu.itemButtons.Add(root.transform.Find("ItemButton" + i).GetComponent<ButtonBasic>());
-				menu.itemTexts.Add(root.transform.Find("ItemText" + i).GetComponent<TextMesh>());
-				menu.itemSigns.Add(root.transform.Find("ItemSign" + i).gameObject);
-				menu.itemMarks.Add(root.transform.Find("ItemMark" + i).gameObject);
-			}
-		}
-		else if (scene == "GameSelection")
-		{
-			root.GetComponent<GameSelection>().tutorIndexList.Add(root.transform.Find("B02_GoSingle").gameObject);
-		}
-		else if (scene == "TrackSelection")
-		{
-			root.GetComponent<TrackSelection>().tutorIndexList.Add(root.transform.Find("B03_GoTutorTrack").gameObject);
-		}
-	}
-
-	static void Boot(bool tutorialOff = true)
-	{
-		// the game's statics and save singletons outlive a test: the config's defaults, read over by the file if any
-		TheGame.Instance.SetConfig(new TheGame._Config(0, TheGame.Control_AcceleRotate, 2, 2));
-		new GameObject("Boot").AddComponent<Bootup>().logoDelay = 1;
-		Engine.Wait(2.5f);
-		Assert.Equal("Title", Application.loadedLevelName);
-		GameSaveData.Instance().SetRenew(false);
-		if (tutorialOff)
-		{
-			TheGame.Instance.SetTutorStatus(99);
-		}
-	}
-
-	static T Go<T>(string state) where T : Component
-	{
-		StateManager.Instance.Goto(state, "loading", false);
-		Engine.Wait(1);
-		return GameObject.Find(state).GetComponent<T>();
-	}
-
-	static void Tap(string hudEvent, float wait = 1)
-	{
-		HudEventsManager.Instance.Dispatch(null, hudEvent);
-		Engine.Wait(wait);
-	}
-
-	static void Click()
-	{
-		Engine.SetMouseButton(0, true);
-		Engine.RunFrame();
-		Engine.SetMouseButton(0, false);
-		Engine.Wait(0.5f);
-	}
-
 	string[] Config()
 	{
 		return File.ReadAllText(DataFile("gameconfig.cfg")).TrimEnd('\0').Split(':');
@@ -94,7 +21,7 @@ public class MenuTests : GameTest, IDisposable
 	[Fact]
 	public void GameSelection_CancelToTheTutorialQuestion_SavesTutorialOff()
 	{
-		Boot(false);
+		Boot();
 		Tap("TitleButtonTap2Start_Tap", 2);
 		Assert.Equal("100", GameObject.Find("GameSelection").GetComponent<GameSelection>().textOwnCoins.text);
 		Assert.Equal("Do you want to try\nthe Tutorial track ?", UnityEngine.Object.FindObjectOfType<UIMessageBox>().textContent.text);
@@ -109,7 +36,7 @@ public class MenuTests : GameTest, IDisposable
 	[Fact]
 	public void GameSelection_OkToTheTutorialQuestion_LeavesOnlySingleRace()
 	{
-		Boot(false);
+		Boot();
 		Tap("TitleButtonTap2Start_Tap", 2);
 		Tap("MessageBoxOK_Tap");
 		Assert.Equal(new[] { "1", "0" }, new[] { Config()[11], Config()[13] });
@@ -132,7 +59,7 @@ public class MenuTests : GameTest, IDisposable
 	[Fact]
 	public void TutorialOverlay_ClosesOnAClick_AndTheScreenGoesOn()
 	{
-		Boot();
+		Boot(tutorialOver: true);
 		Tap("TitleButtonTap2Start_Tap", 2);
 		Tap("GameButtonSingle_Tap");
 		TrackSelection screen = GameObject.Find("TrackSelection").GetComponent<TrackSelection>();
@@ -150,7 +77,7 @@ public class MenuTests : GameTest, IDisposable
 	[Fact]
 	public void TrackSelection_BrowsesTheLevelsTracks_AndGoesBack()
 	{
-		Boot();
+		Boot(tutorialOver: true);
 		Tap("TitleButtonTap2Start_Tap", 2);
 		Tap("GameButtonSingle_Tap");
 		TrackSelection screen = GameObject.Find("TrackSelection").GetComponent<TrackSelection>();
@@ -171,11 +98,11 @@ public class MenuTests : GameTest, IDisposable
 	[InlineData(8, "EASY NORMAL HARD SUPER EXTRA")]
 	public void LevelButtons_OfferTheLevelsTheUnlockBitsOpen(int unlocks, string levels)
 	{
-		Boot();
+		Boot(tutorialOver: true);
 		GameSaveData.Instance().SetUnlocks(unlocks);
 
-		Assert.Equal(levels, CycleLevels("TrackButtonLevel_Tap", Go<TrackSelection>("TrackSelection").textButtonLevel));
-		Assert.Equal(levels, CycleLevels("ChampButtonLevel_Tap", Go<ChampionStartMenu>("ChampionStartMenu").textChampLevel));
+		Assert.Equal(levels, CycleLevels("TrackButtonLevel_Tap", Go("TrackSelection").GetComponent<TrackSelection>().textButtonLevel));
+		Assert.Equal(levels, CycleLevels("ChampButtonLevel_Tap", Go("ChampionStartMenu").GetComponent<ChampionStartMenu>().textChampLevel));
 		AssertNoException();
 	}
 
@@ -197,7 +124,7 @@ public class MenuTests : GameTest, IDisposable
 	[Fact]
 	public void Options_BackSavesTheNewSettings_AndTheNextRunShowsThem()
 	{
-		Boot();
+		Boot(tutorialOver: true);
 		Tap("TitleButtonConfig_Tap");
 		foreach (string button in new[] { "Controls", "Cameras", "Sensitives", "SpdoMeter", "Sounds", "Musics", "Tutor" })
 		{
@@ -209,8 +136,8 @@ public class MenuTests : GameTest, IDisposable
 		// controller, camera, sensitivity, sounds, music, km/h, tutorial on
 		Assert.Equal("1 1 2 0 0 8 0", string.Join(" ", Config()[4], Config()[5], Config()[6], Config()[7], Config()[8], Config()[9], Config()[13]));
 
-		Engine.Reset();
-		Boot(false);
+		Restart();
+		Boot();
 		Tap("TitleButtonConfig_Tap");
 		OptionsMenu options = GameObject.Find("OptionsMenu").GetComponent<OptionsMenu>();
 		Assert.Equal("ui_options_camera_02", Material(options.buttonCameras.gameObject));
@@ -222,7 +149,7 @@ public class MenuTests : GameTest, IDisposable
 	[Fact]
 	public void Credits_ShowTheCredits_AndGoBackToOptions()
 	{
-		Boot();
+		Boot(tutorialOver: true);
 		Tap("TitleButtonConfig_Tap");
 		Tap("OptionsButtonCredits_Tap");
 		Assert.StartsWith("Game Planner", GameObject.Find("CreditsPage").GetComponent<CreditsPage>().textCredits.text);
@@ -235,7 +162,7 @@ public class MenuTests : GameTest, IDisposable
 	[Fact]
 	public void ChampionStart_NewWithoutSave_StartsTheChosenLevelAtItsFirstTrack()
 	{
-		Boot();
+		Boot(tutorialOver: true);
 		Tap("TitleButtonTap2Start_Tap", 2);
 		Tap("GameButtonChamp_Tap");
 		ChampionStartMenu menu = GameObject.Find("ChampionStartMenu").GetComponent<ChampionStartMenu>();
@@ -255,9 +182,9 @@ public class MenuTests : GameTest, IDisposable
 	[Fact]
 	public void ChampionStart_NewWithASave_AsksFirst_ThenRenews()
 	{
-		Boot();
+		Boot(tutorialOver: true);
 		GameSaveData.Instance().SetChampTrack(2);
-		ChampionStartMenu menu = Go<ChampionStartMenu>("ChampionStartMenu");
+		ChampionStartMenu menu = Go("ChampionStartMenu").GetComponent<ChampionStartMenu>();
 		Assert.Equal("Rank:24, Track:Snow Field", menu.textContInfo.text);
 
 		Tap("ChampButtonNew_Tap");
@@ -278,7 +205,7 @@ public class MenuTests : GameTest, IDisposable
 	[Fact]
 	public void ChallengeStart_ListsTheChallengesWithTheirState_AndGoesBack()
 	{
-		Boot();
+		Boot(tutorialOver: true);
 		ChallengeSaveData.Instance().SetStatus(2, ChallengeSaveData.Status_WIP);
 		Tap("TitleButtonTap2Start_Tap", 2);
 		Tap("GameButtonChallenge_Tap", 2);
@@ -303,7 +230,7 @@ public class MenuTests : GameTest, IDisposable
 	[InlineData("GameButtonChallenge_Tap", typeof(ChallengeStartMenu), "ItemButton2_Tap", "ItemButton1_Tap", "ChallengeButtonNext", "CarSelection")]
 	public void LockedTrackOrChallenge_DoesNotLeadOn(string taps, Type script, string toLocked, string toOpen, string nextButton, string next)
 	{
-		Boot();
+		Boot(tutorialOver: true);
 		Tap("TitleButtonTap2Start_Tap", 2);
 		foreach (string tap in taps.Split(' '))
 		{
@@ -312,16 +239,15 @@ public class MenuTests : GameTest, IDisposable
 		string state = Application.loadedLevelName;
 		Component screen = GameObject.Find(state).GetComponent(script);
 		ButtonBasic button = (ButtonBasic)script.GetField("buttonNext").GetValue(screen);
-		button.gameObject.name = nextButton;
 		Click();
 
 		Tap(toLocked, 0.1f);
-		Engine.SendMessage(button.gameObject, "OnMouseUpAsButton");
+		TapButton(button, nextButton);
 		Engine.Wait(1);
 		Assert.Equal(state, Application.loadedLevelName);
 
 		Tap(toOpen, 0.1f);
-		Engine.SendMessage(button.gameObject, "OnMouseUpAsButton");
+		TapButton(button, nextButton);
 		Engine.Wait(1);
 		Assert.Equal(next, Application.loadedLevelName);
 	}
@@ -329,9 +255,9 @@ public class MenuTests : GameTest, IDisposable
 	[Fact]
 	public void UnlockBox_ShowsWhatWasUnlocked_AndOkGivesTheButtonsBack()
 	{
-		Boot();
+		Boot(tutorialOver: true);
 		TheGame.Instance.SetUnlockData("- Hard mode|- Car S.I.");
-		GameSelection menu = Go<GameSelection>("GameSelection");
+		GameSelection menu = Go("GameSelection").GetComponent<GameSelection>();
 		UIUnlockBox box = UnityEngine.Object.FindObjectOfType<UIUnlockBox>();
 		Assert.Equal("- Hard mode\n- Car S.I.\n\n", box.textContext.text);
 		Assert.False(menu.buttonChamp.allowInputs);

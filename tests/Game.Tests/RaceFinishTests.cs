@@ -8,49 +8,32 @@ using Xunit;
 // holds them (a "Path" with PathManager and PathObj children in order, "CheckPointFrame01",
 // a RaceCountDown, CarAI opponents, the "Base" ground) and sends the contacts that physics would
 // send (the car's MeshCollider "GameCar" entering PathObj and CheckPointFrame triggers).
-public class RaceFinishTests : GameTest, IDisposable
+public class RaceFinishTests : GameTest
 {
 	const int PathCount = 6;
 	readonly List<GameObject> path = new List<GameObject>();
 	readonly List<CarAI> opponents = new List<CarAI>();
-	readonly Action<string> sceneLoaded;
-	string scene;
 	MeshCollider carCollider;
 	int opponentCount, totalRanking, seconds = 90;
 	float opponentSpeed;
 
 	public RaceFinishTests()
 	{
-		Engine.SceneScript = name => name.StartsWith("easy_") || name.StartsWith("normal_") || name.StartsWith("hard_") || name.StartsWith("super_") ? "RacingState" : name;
-		sceneLoaded = OnSceneLoaded;
-		Engine.SceneLoaded += sceneLoaded;
-		new GameObject("Boot").AddComponent<Bootup>().logoDelay = 1;
-		Engine.Wait(2.5f);
-		Assert.Equal("Title", scene);
+		OnSceneLoaded(BuildTrack);
+		Boot(tutorialOver: true);
 		TheGame.Instance.SetTutorExID(8);		// the race HUD tutorial was seen
-		TheGame.Instance.SetTutorStatus(99);	// the first steps tutorial is over
-		TheGame.Instance.ClearUnlockData();		// TheGame's session statics outlive a test
-		TheGame.Instance.SetChampNewGame(false);
 		// the FINISHED banner prefab carries RaceResultBanners (its animation event calls it)
 		Resources.Load<GameObject>("Prefabs/UI/hud_word_finished").AddComponent<RaceResultBanners>();
 	}
 
-	void IDisposable.Dispose()
+	// A richer track than the player's: a round path, the clock's seconds, the ground and opponents.
+	void BuildTrack(string name)
 	{
-		Engine.SceneLoaded -= sceneLoaded;
-		Engine.SceneScript = name => name;
-		Dispose();
-	}
-
-	void OnSceneLoaded(string name)
-	{
-		scene = name;
-		GameObject root = Obj(name);
-		if (!root.GetComponentsInChildren<RacingState>().Any())
+		if (Program.SceneScript(name) != "RacingState")
 		{
 			return;
 		}
-		root.GetComponent<RacingState>().totalRanking = totalRanking;
+		Obj(name).GetComponent<RacingState>().totalRanking = totalRanking;
 		GameObject pathGO = new GameObject("Path");
 		for (int i = 0; i < PathCount; i++)
 		{
@@ -76,16 +59,6 @@ public class RaceFinishTests : GameTest, IDisposable
 		}
 	}
 
-	static GameObject Obj(string name)
-	{
-		return Engine.Objects.FirstOrDefault(o => o.name == name);
-	}
-
-	static string Text(string name)
-	{
-		return Obj(name).GetComponent<TextMesh>().text;
-	}
-
 	static RaceTimeInfo TimeInfo()
 	{
 		return Obj("RaceTimeInfo").GetComponent<RaceTimeInfo>();
@@ -101,16 +74,24 @@ public class RaceFinishTests : GameTest, IDisposable
 		TheGame.Instance.SetTrack(track);
 		TheGame.Instance.SetCar(0);
 		TheGame.Instance.SetPaint(0);
-		StateManager.Instance.Goto("RaceLoad", "loading", false);
-		Engine.Wait(0.2f);
-		GameObject car = Obj("GameCar");
-		carCollider = car.GetComponent<MeshCollider>();
-		Engine.SendMessage(car, "OnCollisionEnter", new Collision(Obj("Base").GetComponent<Collider>()));
+		Go("RaceLoad", 0.2f);
+		carCollider = Obj("GameCar").GetComponent<MeshCollider>();
+		Land();
 		for (int i = 0; i < 300 && !TheGame.Instance.RaceIsStarted(); i++)
 		{
 			Engine.RunFrame();
 		}
 		Assert.True(TheGame.Instance.RaceIsStarted());
+	}
+
+	// A championship race under way in the save at that level and track: the player fourth of four.
+	void StartChampionship(int level, int track)
+	{
+		totalRanking = 4;
+		GameSaveData.Instance().SetChampRank(4);
+		GameSaveData.Instance().SetChampLevel(level);
+		GameSaveData.Instance().SetChampTrack(track);
+		StartRace(1, level, track, 3);
 	}
 
 	void Drive(params int[] pathIDs)
@@ -150,17 +131,11 @@ public class RaceFinishTests : GameTest, IDisposable
 		}
 	}
 
-	// The FINISHED banner's animation ends: the result screen; its OK leaves the race.
+	// The FINISHED banner's animation ends: the result screen.
 	void ResultScreen()
 	{
 		Engine.SendMessage(Obj("hud_word_finished(Clone)"), "OnRaceFinishedEnded", new AnimationEvent());
 		Engine.RunFrame();
-	}
-
-	void ResultOK()
-	{
-		HudEventsManager.Instance.Dispatch(null, "ResultButtonOK_Tap");
-		Engine.Wait(2f);
 	}
 
 	[Fact]
@@ -223,9 +198,9 @@ public class RaceFinishTests : GameTest, IDisposable
 		Assert.True(TheGame.Instance.RaceIsFailed());
 		Engine.SetKey(KeyCode.X, true);
 		Engine.Wait(1f);
-		Assert.Equal("easy_Desert01", scene);
+		Assert.Equal("easy_Desert01", Application.loadedLevelName);
 		Engine.Wait(3f);
-		Assert.Equal("TrackSelection", scene);
+		Assert.Equal("TrackSelection", Application.loadedLevelName);
 		ScoresManager.Instance().Load();
 		GameSaveData.Instance().Load();
 		Assert.Equal(2, ScoresManager.Instance().GetScore(2, 1, 1)._status);
@@ -281,12 +256,8 @@ public class RaceFinishTests : GameTest, IDisposable
 	[Fact]
 	public void TheBannersEndShowsTheResultScreenAndItsOKLeaves()
 	{
-		totalRanking = 4;
-		GameSaveData.Instance().SetChampRank(4);
 		GameSaveData.Instance().SetChampDriftBonus(40);
-		GameSaveData.Instance().SetChampLevel(1);
-		GameSaveData.Instance().SetChampTrack(4);
-		StartRace(1, 1, 4, 3);
+		StartChampionship(1, 4);
 		DriveLaps(3, 1);
 		ResultScreen();
 		Assert.Equal("City", Text("txtTrackTitle"));
@@ -296,8 +267,8 @@ public class RaceFinishTests : GameTest, IDisposable
 		Assert.Equal("Good\nJob", Text("txtPostNote"));
 		Assert.Equal("00:01:03", Text("txtDataBestTime"));
 		Assert.Equal("00:03:43", Text("txtDataTotalTime"));
-		ResultOK();
-		Assert.Equal("ChampionStartMenu", scene);
+		Tap("ResultButtonOK_Tap", 2f);
+		Assert.Equal("ChampionStartMenu", Application.loadedLevelName);
 		AssertNoException();
 	}
 
@@ -308,8 +279,8 @@ public class RaceFinishTests : GameTest, IDisposable
 		StartRace(2, 1, 1, 1);
 		DriveLaps(3);
 		ResultScreen();
-		ResultOK();
-		Assert.Equal("TrackSelection", scene);
+		Tap("ResultButtonOK_Tap", 2f);
+		Assert.Equal("TrackSelection", Application.loadedLevelName);
 		ScoresManager.Instance().Load();
 		GameSaveData.Instance().Load();
 		ScoresManager._score score = ScoresManager.Instance().GetScore(2, 1, 1);
@@ -323,16 +294,12 @@ public class RaceFinishTests : GameTest, IDisposable
 	[Fact]
 	public void AChampionshipRaceSavesTheRankAndOpensTheNextTrack()
 	{
-		totalRanking = 4;
-		GameSaveData.Instance().SetChampRank(4);
-		GameSaveData.Instance().SetChampLevel(1);
-		GameSaveData.Instance().SetChampTrack(1);
-		StartRace(1, 1, 1, 3);
+		StartChampionship(1, 1);
 		DriveLaps(3, 2);
 		Assert.Equal(new[] { 3, 1 }, new[] { GameSaveData.Instance().GetTrackStatus(1, 1), GameSaveData.Instance().GetTrackStatus(1, 2) });
 		ResultScreen();
-		ResultOK();
-		Assert.Equal("ChampionTrackInfo", scene);
+		Tap("ResultButtonOK_Tap", 2f);
+		Assert.Equal("ChampionTrackInfo", Application.loadedLevelName);
 		Assert.Equal(2, TheGame.Instance.GetTrackID());
 		ScoresManager.Instance().Load();
 		GameSaveData.Instance().Load();
@@ -362,8 +329,8 @@ public class RaceFinishTests : GameTest, IDisposable
 		Assert.Equal(8, ChallengeSaveData.Instance().GetStatus(0));
 		Assert.Equal(350, GameSaveData.Instance().GetCoins());
 		AssertNoException();
-		ResultOK();
-		Assert.Equal("ChallengeStartMenu", scene);
+		Tap("ResultButtonOK_Tap", 2f);
+		Assert.Equal("ChallengeStartMenu", Application.loadedLevelName);
 	}
 
 	[Theory]
@@ -389,15 +356,11 @@ public class RaceFinishTests : GameTest, IDisposable
 	[InlineData(3, 5, 4, 0, 0, null, -1)]
 	public void AChampionshipsLastTrackInTheTopThreeGivesCoinsTheNextLevelAndCars(int level, int track, int rank, int coins, int unlocks, string unlockText, int carUnlocked)
 	{
-		totalRanking = 4;
-		GameSaveData.Instance().SetChampRank(4);
-		GameSaveData.Instance().SetChampLevel(level);
-		GameSaveData.Instance().SetChampTrack(track);
-		StartRace(1, level, track, 3);
+		StartChampionship(level, track);
 		DriveLaps(3, rank - 1);
 		ResultScreen();
-		ResultOK();
-		Assert.Equal("ChampionStartMenu", scene);
+		Tap("ResultButtonOK_Tap", 2f);
+		Assert.Equal("ChampionStartMenu", Application.loadedLevelName);
 		Assert.Equal(unlockText, Obj("textContext")?.GetComponent<TextMesh>().text);
 		GameSaveData.Instance().Load();
 		ScoresManager.Instance().Load();

@@ -1,86 +1,20 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The race's start, pause and retire, and the car selections before it. No track scene ships, so each
-// race builds the objects its scene holds and the code needs (a "Path" with PathObj children in order,
-// "CheckPointFrame01" with its time, the RaceCountDown, the "Base" ground); RacingState makes the car,
-// the HUD and the controller from their placeholder prefabs. Taps are dispatched as the player does.
-public class RaceTests : GameTest, IDisposable
+// The race's start, pause and retire, and the car selections before it. No track scene ships: each track
+// gets the objects the player gives it (a "Path" with its start point, "CheckPointFrame01", the
+// RaceCountDown); RacingState makes the car, the HUD and the controller from their placeholder prefabs.
+public class RaceTests : GameTest
 {
-	readonly Action<string> sceneLoaded;
-	string scene;
 	int logsBeforeScene;
 
 	public RaceTests()
 	{
-		Engine.SceneScript = name => name == "ChampionCarSelect" ? "ChampCarSelection" : name == "ChampionTrackInfo" ? "ChampTrackInfo"
-			: name.StartsWith("easy_") || name.StartsWith("normal_") || name.StartsWith("hard_") ? "RacingState" : name;
-		sceneLoaded = OnSceneLoaded;
-		Engine.SceneLoaded += sceneLoaded;
-		ResetConfig();
-		new GameObject("Boot").AddComponent<Bootup>().logoDelay = 1;
-		Engine.Wait(2.5f);
-		TheGame.Instance.SetTutorStatus(99);	// the first steps tutorial is over
-	}
-
-	void IDisposable.Dispose()
-	{
-		Engine.SceneLoaded -= sceneLoaded;
-		Engine.SceneScript = name => name;
-		ResetConfig();
-		Dispose();
-	}
-
-	// TheGame keeps its config in a static: back to the one a first start has (tutorials not seen).
-	static void ResetConfig()
-	{
-		TheGame.Instance.SetConfig(new TheGame._Config(0, TheGame.Control_AcceleRotate, 2, 2));
-		TheGame.Instance.SetPause(false);
-	}
-
-	void OnSceneLoaded(string name)
-	{
-		scene = name;
-		logsBeforeScene = Logs.Count;
-		if (Engine.SceneScript(name) != "RacingState")
-		{
-			return;
-		}
-		GameObject path = new GameObject("Path");
-		for (int i = 0; i < 3; i++)
-		{
-			GameObject p = new GameObject("PathObj0" + i);
-			p.transform.parent = path.transform;
-			p.transform.position = new Vector3(0f, 0f, 20f * i);
-			p.AddComponent<PathObj>();
-		}
-		path.AddComponent<PathManager>();
-		new GameObject("CheckPointFrame01").AddComponent<CheckPointFrame>().value1 = 60;
-		new GameObject("RaceCountDown").AddComponent<RaceCountDown>();
-		new GameObject("Base").AddComponent<MeshCollider>();
-	}
-
-	static GameObject Obj(string name)
-	{
-		return Engine.Objects.FirstOrDefault(o => o.name == name);
-	}
-
-	static void Tap(string hudEvent, float wait = 1f)
-	{
-		HudEventsManager.Instance.Dispatch(null, hudEvent);
-		Engine.Wait(wait);
-	}
-
-	static void Click()
-	{
-		Engine.SetMouseButton(0, true);
-		Engine.RunFrame();
-		Engine.SetMouseButton(0, false);
-		Engine.RunFrame();
+		OnSceneLoaded(Program.BuildTrack);
+		OnSceneLoaded(name => logsBeforeScene = Logs.Count);
+		Boot(tutorialOver: true);
 	}
 
 	static void Press(KeyCode key, bool down = true)
@@ -102,12 +36,11 @@ public class RaceTests : GameTest, IDisposable
 	}
 
 	// From RaceLoad: the car lands, the fader opens, the first race's HUD tutorial is closed, the count down ends.
-	void StartRace(int mode, int track)
+	static void StartRace(int mode, int track)
 	{
 		Choose(mode, track);
-		StateManager.Instance.Goto("RaceLoad", "loading", false);
-		Engine.Wait(0.2f);
-		Engine.SendMessage(Obj("GameCar"), "OnCollisionEnter", new Collision(Obj("Base").GetComponent<Collider>()));
+		Go("RaceLoad", 0.2f);
+		Land();
 		Engine.Wait(1f);
 		Click();
 		Engine.Wait(3.5f);
@@ -120,17 +53,16 @@ public class RaceTests : GameTest, IDisposable
 		GameSaveData.Instance().SetCarPaintStatus(2, 2, 2);
 		Choose(TheGame.GameMode_Single, 1);
 		TheGame.Instance.SetCar(-1);
-		StateManager.Instance.Goto("CarSelection", "loading");
-		Engine.Wait(1f);
+		Go("CarSelection");
 
 		Tap("CarRightButton_Tap");			// car 1 is not owned: car 2
-		Assert.Equal("Class 3", Obj("textCarClass").GetComponent<TextMesh>().text);
+		Assert.Equal("Class 3", Text("textCarClass"));
 		Tap("CarSelectPaintButton_Tap");	// paint 1 is not owned: paint 2
 		Tap("CarNextButton_Tap", 2f);
 
 		Assert.Equal(2, TheGame.Instance.GetCarID());
 		Assert.Equal(2, TheGame.Instance.GetPaintID());
-		Assert.Equal("easy_Desert01", scene);
+		Assert.Equal("easy_Desert01", Application.loadedLevelName);
 		AssertNoException();
 	}
 
@@ -138,12 +70,11 @@ public class RaceTests : GameTest, IDisposable
 	public void CarSelection_InChallengeMode_StartsTheChallengesFirstTrackAndSavesItStarted()
 	{
 		Choose(TheGame.GameMode_Challenge, 0);
-		StateManager.Instance.Goto("CarSelection", "loading");
-		Engine.Wait(1f);
+		Go("CarSelection");
 
 		Tap("CarNextButton_Tap", 2f);
 
-		Assert.Equal("easy_Tutorial01", scene);
+		Assert.Equal("easy_Tutorial01", Application.loadedLevelName);
 		ChallengeSaveData.Instance().Load();
 		Assert.Equal(0, ChallengeSaveData.Instance().GetChallengeID());
 		Assert.Equal(ChallengeSaveData.Status_WIP, ChallengeSaveData.Instance().GetStatus(0));
@@ -155,12 +86,11 @@ public class RaceTests : GameTest, IDisposable
 	public void ChampCarSelection_StartsTheChampionshipTrack_AndTheRaceSavesLevelTrackAndCar()
 	{
 		Choose(TheGame.GameMode_Champ, 1);
-		StateManager.Instance.Goto("ChampionCarSelect", "loading");
-		Engine.Wait(1f);
+		Go("ChampionCarSelect");
 
 		Tap("ChampCarNextButton_Tap", 2f);
 
-		Assert.Equal("easy_Desert01", scene);
+		Assert.Equal("easy_Desert01", Application.loadedLevelName);
 		GameSaveData.Instance().Load();
 		Assert.Equal(1, GameSaveData.Instance().GetChampLevel());
 		Assert.Equal(1, GameSaveData.Instance().GetChampTrack());
@@ -175,14 +105,12 @@ public class RaceTests : GameTest, IDisposable
 	public void CarSelections_GoBack_WithoutACar(string from, string selection, string back, string expected)
 	{
 		Choose(TheGame.GameMode_Single, 1);
-		StateManager.Instance.Goto(from, "loading");
-		Engine.Wait(1f);
-		StateManager.Instance.Goto(selection, "loading");
-		Engine.Wait(1f);
+		Go(from);
+		Go(selection);
 
 		Tap(back, 2f);
 
-		Assert.Equal(expected, scene);
+		Assert.Equal(expected, Application.loadedLevelName);
 		Assert.Equal(-1, TheGame.Instance.GetCarID());
 		AssertNoException();
 	}
@@ -191,14 +119,13 @@ public class RaceTests : GameTest, IDisposable
 	public void Race_MakesCarHudAndController_TheCarLands_TheHudTutorialIsClicked_AndTheCountDownStartsIt()
 	{
 		Choose(TheGame.GameMode_Single, 0);
-		StateManager.Instance.Goto("RaceLoad", "loading", false);
-		Engine.Wait(0.2f);
-		Assert.Equal("easy_Tutorial01", scene);
+		Go("RaceLoad", 0.2f);
+		Assert.Equal("easy_Tutorial01", Application.loadedLevelName);
 		Assert.True(Obj("GameCar").GetComponent<GameCar>());
 		Assert.Equal(Obj("ControllerHUD").transform, Obj("ControllerPanel").transform.parent);
 		Assert.Equal(new Vector3(0f, 2f, 0f), Obj("GameCar").transform.position);	// on the path's start
 
-		Engine.SendMessage(Obj("GameCar"), "OnCollisionEnter", new Collision(Obj("Base").GetComponent<Collider>()));
+		Land();
 		Engine.Wait(1f);
 		Assert.True(Obj("TutorialExOverlay(Clone)").activeSelf);
 		Assert.Equal(0, TheGame.Instance.GetRaceStatus());
@@ -251,13 +178,13 @@ public class RaceTests : GameTest, IDisposable
 		Press(KeyCode.Q, false);
 
 		Tap("PauseButtonRetire_Tap");
-		Assert.Equal("RETIRE ?", Obj("textRetire").GetComponent<TextMesh>().text);
+		Assert.Equal("RETIRE ?", Text("textRetire"));
 		Tap("PauseButtonRetire_Trigger", 4f);
 		Assert.True(TheGame.Instance.RaceIsFailed());
 		Press(KeyCode.X);
 		Engine.Wait(2f);
 
-		Assert.Equal(expected, scene);
+		Assert.Equal(expected, Application.loadedLevelName);
 		if (mode == TheGame.GameMode_Single)
 		{
 			ScoresManager.Instance().Load();

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -5,42 +6,47 @@ using Xunit;
 // The shop (sponsor cars, buy paints with rally points) and the in-app purchase menu (buy rally points).
 public class ShopTests : GameTest
 {
-	// Boots for real (data loaded), then gives the save more coins, as a test-like step.
-	private void Boot(int extraCoins)
+	// Boots for real, gives the save more coins (a test-like step), opens the shop, its garage tutorial already seen.
+	private static ShopMainMenu OpenShop(int extraCoins)
 	{
-		GameObject boot = new GameObject("Boot");
-		boot.AddComponent<Bootup>().logoDelay = 1;
-		Engine.Wait(2.0f);
-		Assert.Equal("Title", Application.loadedLevelName);
+		Boot();
 		GameSaveData.Instance().AddCoins(extraCoins);
 		GameSaveData.Instance().Save();
-	}
-
-	// The shop scene, its garage tutorial already seen; the fade out is over.
-	private ShopMainMenu OpenShop(int extraCoins)
-	{
-		Boot(extraCoins);
 		TheGame.Instance.SetTutorExID(16);
-		StateManager.Instance.Goto("ShopMainMenu", "loading", false);
-		Engine.Wait(1.5f);
-		return GameObject.Find("ShopMainMenu").GetComponent<ShopMainMenu>();
+		return Go("ShopMainMenu", 1.5f).GetComponent<ShopMainMenu>();
 	}
 
-	private static void Tap(string eventName, int times = 1)
+	// A browser's arrow tapped that many times.
+	private static void Step(string hudEvent, int times)
 	{
 		for (int i = 0; i < times; i++)
 		{
-			HudEventsManager.Instance.Dispatch(null, eventName);
-			Engine.RunFrame();
+			Tap(hudEvent, 0.1f);
 		}
 	}
 
-	// A real tap: Unity's OnMouseUpAsButton on the button, named as the scene names it.
-	private static void TapButton(ButtonBasic button, string name)
+	// The buy button's real tap: a price paid is saved with the item's new status and shown; else the save stays as it was.
+	private void Buy(ShopMainMenu shop, ButtonBasic button, string name, Func<int> status, int extraCoins, int price, int bought, string boughtNotice)
 	{
-		button.gameObject.name = name;
-		Engine.SendMessage(button.gameObject, "OnMouseUpAsButton");
-		Engine.RunFrame();
+		int before = status();
+		byte[] saved = File.ReadAllBytes(DataFile("gamesave.dat"));
+
+		TapButton(button, name);
+
+		int coins = 100 + extraCoins - price;
+		GameSaveData.Instance().Load();
+		Assert.Equal(coins, GameSaveData.Instance().GetCoins());
+		Assert.Equal(price > 0 ? bought : before, status());
+		if (price > 0)
+		{
+			Assert.Equal(coins.ToString(), shop.textOwnedPoints.text);
+			Assert.Equal(boughtNotice, shop.textWarnings.text);
+		}
+		else
+		{
+			Assert.Equal(saved, File.ReadAllBytes(DataFile("gamesave.dat")));
+		}
+		AssertNoException();
 	}
 
 	[Fact]
@@ -50,22 +56,21 @@ public class ShopTests : GameTest
 		Assert.Equal("100", shop.textOwnedPoints.text);
 		Assert.Equal("\nYou have sponsored.", shop.textWarnings.text);
 
-		Tap("ShopCarsRight_Tap");
+		Tap("ShopCarsRight_Tap", 0.1f);
 		Assert.Equal("Martini", shop.textCarDetails.text);
 		Assert.Equal("R.P. needed : 4500", shop.textItemCost.text);
 		Assert.Equal("\nNot enough Rally points !", shop.textWarnings.text);
 		// the player's tap reaches the handler even where the button is greyed: it buys nothing
-		Tap("ShopButtonBuyCar_Tap");
+		Tap("ShopButtonBuyCar_Tap", 0.1f);
 		Assert.Equal(0, GameSaveData.Instance().GetCarStatus(1));
 
-		Tap("ShopCarsLeft_Tap");
-		Tap("ShopButtonPaints_Tap");
-		Tap("ShopPaintsRight_Tap", 2);
+		Tap("ShopCarsLeft_Tap", 0.1f);
+		Tap("ShopButtonPaints_Tap", 0.1f);
+		Step("ShopPaintsRight_Tap", 2);
 		Assert.Equal("Car decal. : 03", shop.textItemName.text);
 		Assert.Equal("R.P. needed : 1500", shop.textItemCost.text);
 
 		Tap("ShopButtonBack_Tap");
-		Engine.Wait(1.0f);
 		Assert.Equal("GameSelection", Application.loadedLevelName);
 		AssertNoException();
 	}
@@ -80,28 +85,9 @@ public class ShopTests : GameTest
 	{
 		ShopMainMenu shop = OpenShop(extraCoins);
 		ShopCarsPage cars = shop.pageCars.GetComponent<ShopCarsPage>();
-		Tap("ShopCarsRight_Tap", carID);
+		Step("ShopCarsRight_Tap", carID);
 		Assert.Equal(notice, shop.textWarnings.text);
-		int status = GameSaveData.Instance().GetCarStatus(carID);
-		byte[] saved = File.ReadAllBytes(DataFile("gamesave.dat"));
-
-		TapButton(cars.buttonBuy, "ShopButtonBuyCar");
-
-		int coins = 100 + extraCoins - price;
-		GameSaveData.Instance().Load();
-		Assert.Equal(coins, GameSaveData.Instance().GetCoins());
-		if (price > 0)
-		{
-			Assert.Equal(1, GameSaveData.Instance().GetCarStatus(carID));
-			Assert.Equal(coins.ToString(), shop.textOwnedPoints.text);
-			Assert.Equal("\nYou have sponsored.", shop.textWarnings.text);
-		}
-		else
-		{
-			Assert.Equal(status, GameSaveData.Instance().GetCarStatus(carID));
-			Assert.Equal(saved, File.ReadAllBytes(DataFile("gamesave.dat")));
-		}
-		AssertNoException();
+		Buy(shop, cars.buttonBuy, "ShopButtonBuyCar", () => GameSaveData.Instance().GetCarStatus(carID), extraCoins, price, 1, "\nYou have sponsored.");
 	}
 
 	// paints of car 0: 0 owned, 1 for 1250; car 1 (not sponsored) paint 1 for 1750
@@ -114,40 +100,20 @@ public class ShopTests : GameTest
 	{
 		ShopMainMenu shop = OpenShop(extraCoins);
 		ShopPaintsPage paints = shop.pagePaints.GetComponent<ShopPaintsPage>();
-		Tap("ShopCarsRight_Tap", carID);
-		Tap("ShopButtonPaints_Tap");
-		Tap("ShopPaintsRight_Tap", paintSteps);
+		Step("ShopCarsRight_Tap", carID);
+		Tap("ShopButtonPaints_Tap", 0.1f);
+		Step("ShopPaintsRight_Tap", paintSteps);
 		int paintID = paints.paintID;
 		Assert.Equal(notice, shop.textWarnings.text);
-		int status = GameSaveData.Instance().GetCarPaintStatus(carID, paintID);
-		byte[] saved = File.ReadAllBytes(DataFile("gamesave.dat"));
-
-		TapButton(paints.buttonBuy, "ShopButtonBuyPaint");
-
-		int coins = 100 + extraCoins - price;
-		GameSaveData.Instance().Load();
-		Assert.Equal(coins, GameSaveData.Instance().GetCoins());
-		if (price > 0)
-		{
-			Assert.Equal(2, GameSaveData.Instance().GetCarPaintStatus(carID, paintID));
-			Assert.Equal(coins.ToString(), shop.textOwnedPoints.text);
-			Assert.Equal("\nYou owned this.", shop.textWarnings.text);
-		}
-		else
-		{
-			Assert.Equal(status, GameSaveData.Instance().GetCarPaintStatus(carID, paintID));
-			Assert.Equal(saved, File.ReadAllBytes(DataFile("gamesave.dat")));
-		}
-		AssertNoException();
+		Buy(shop, paints.buttonBuy, "ShopButtonBuyPaint", () => GameSaveData.Instance().GetCarPaintStatus(carID, paintID), extraCoins, price, 2, "\nYou owned this.");
 	}
 
 	// The billing stand-in as it is: no product details, so no item ready.
 	[Fact]
 	public void IAPMenu_WithNoItemReady_GoesBackToGameSelection()
 	{
-		Boot(0);
-		StateManager.Instance.Goto("IAPMenu", "loading", false);
-		Engine.Wait(1.0f);
+		Boot();
+		Go("IAPMenu");
 		Assert.Equal("GameSelection", Application.loadedLevelName);
 		Assert.Equal(100, GameSaveData.Instance().GetCoins());
 		AssertNoException();
@@ -167,7 +133,7 @@ public class ShopTests : GameTest
 	[InlineData(true, "ItemButton3_Tap", 40000)]
 	public void IAPMenu_Purchase_CreditsRallyPointsOnlyWhenPaid(bool paid, string item, int credited)
 	{
-		Boot(0);
+		Boot();
 		AndroidInAppPurchaseManager billing = SA_Singleton<AndroidInAppPurchaseManager>.instance;
 		foreach (string size in new[] { "small", "medium", "large" })
 		{

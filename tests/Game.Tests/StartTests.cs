@@ -5,28 +5,11 @@ using Xunit;
 // The start: Bootup, the event buses, the save files and the config.
 public class StartTests : GameTest
 {
-	string scene;
-
-	void Boot()
-	{
-		Engine.SceneLoaded += OnScene;
-		GameObject boot = new GameObject("Boot");
-		boot.AddComponent<Bootup>().logoDelay = 1;
-		Engine.Wait(3);
-		Engine.SceneLoaded -= OnScene;
-	}
-
-	void OnScene(string name)
-	{
-		scene = name;
-	}
-
 	[Fact]
 	public void BootWritesConfigAndSavesAndReachesTitle()
 	{
 		Boot();
 
-		Assert.Equal("Title", scene);
 		foreach (string file in new[] { "gameconfig.cfg", "gamesave.dat", "tracksave.dat", "challengesave.dat", "champ_easy.score", "single_extra.score" })
 		{
 			Assert.True(File.Exists(DataFile(file)), file);
