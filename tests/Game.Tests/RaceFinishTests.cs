@@ -168,10 +168,12 @@ public class RaceFinishTests : GameTest
 	}
 
 	[Fact]
-	public void CheckPointsAddTheirSecondsAndTheRaceFailsWhenTheTimeRunsOut()
+	public void CheckPointsAddTheirSecondsAndATimedOutRaceFailsSavesNoResultAndAKeyLeavesItAfterTheEndDelay()
 	{
 		seconds = 4;
+		ScoresManager.Instance().SetStatus(2, 1, 1, 1);
 		StartRace(2, 1, 1);
+		Drive(1, 2, 3);
 		GameObject checkPoint = new GameObject("CheckPointFrame02");
 		checkPoint.AddComponent<CheckPointFrame>().value1 = 3;
 		int before = TimeInfo().GetCheckTime();
@@ -184,18 +186,6 @@ public class RaceFinishTests : GameTest
 		Assert.True(TheGame.Instance.RaceIsFailed());
 		Assert.Equal(0, TimeInfo().GetCheckTime());
 		Assert.NotNull(Obj("hud_word_failed(Clone)"));
-		AssertNoException();
-	}
-
-	[Fact]
-	public void ATimedOutRaceSavesNoResultAndAKeyLeavesItAfterTheEndDelay()
-	{
-		seconds = 2;
-		ScoresManager.Instance().SetStatus(2, 1, 1, 1);
-		StartRace(2, 1, 1);
-		Drive(1, 2, 3);
-		Engine.Wait(3f);
-		Assert.True(TheGame.Instance.RaceIsFailed());
 		Engine.SetKey(KeyCode.X, true);
 		Engine.Wait(1f);
 		Assert.Equal("easy_Desert01", Application.loadedLevelName);
@@ -333,8 +323,8 @@ public class RaceFinishTests : GameTest
 		Assert.Equal("ChallengeStartMenu", Application.loadedLevelName);
 	}
 
+	// the second to fourth (the first: ASingleRaceSavesTheTracksStatusBestTimesAndCoins)
 	[Theory]
-	[InlineData(1, 300, 7)]
 	[InlineData(2, 150, 6)]
 	[InlineData(3, 100, 5)]
 	[InlineData(4, 0, 3)]

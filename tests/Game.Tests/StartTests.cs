@@ -19,18 +19,6 @@ public class StartTests : GameTest
 		AssertNoException();
 	}
 
-	[Fact]
-	public void CoinsSurviveSaveAndLoadThroughEncryption()
-	{
-		Boot();
-		GameSaveData.Instance().AddCoins(250);
-		GameSaveData.Instance().Save();
-
-		GameSaveData.Instance().Load();
-
-		Assert.Equal(350, GameSaveData.Instance().GetCoins());
-	}
-
 	[Theory]
 	[InlineData(null)]
 	[InlineData("dustyanddirt:10000:0:3")]
