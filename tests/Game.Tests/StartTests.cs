@@ -6,7 +6,7 @@ using Xunit;
 public class StartTests : GameTest
 {
 	[Fact]
-	public void BootWritesConfigAndSavesAndReachesTitle()
+	public void BootWritesConfigAndSavesAndReachesTitle_ASecondRunReadsThemBack()
 	{
 		Boot();
 
@@ -16,6 +16,14 @@ public class StartTests : GameTest
 		}
 		Assert.DoesNotContain("CHAMPIONSAVE", File.ReadAllText(DataFile("gamesave.dat")));
 		Assert.Equal(100, GameSaveData.Instance().GetCoins());
+
+		// coins survive Save and Load through Encrypt/Decrypt
+		GameSaveData.Instance().AddCoins(250);
+		GameSaveData.Instance().Save();
+		Restart();
+		Boot();
+
+		Assert.Equal(350, GameSaveData.Instance().GetCoins());
 		AssertNoException();
 	}
 
