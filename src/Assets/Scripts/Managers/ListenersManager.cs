@@ -26,20 +26,10 @@ public class ListenersManager<T> : Singleton<T> where T : ListenersManager<T>
 		}
 	}
 
-	// handlers found by (listener type, event name), missing ones included
-	private static Dictionary<System.Type, Dictionary<string, List<MethodInfo>>> _handlers
-		= new Dictionary<System.Type, Dictionary<string, List<MethodInfo>>>();
-
 	private List<_Listener> _listeners = new List<_Listener>();
 
 	public void AddListener(Component listener, string eventName)
 	{
-		if (null == (object)listener || string.IsNullOrEmpty(eventName))
-		{
-			Debug.LogWarning(typeof(T).Name + " : AddListener needs a listener and an event name.");
-			return;
-		}
-
 		if (_indexOf(listener, eventName) >= 0)
 		{
 			// already listening : one call per dispatch
@@ -114,76 +104,31 @@ public class ListenersManager<T> : Singleton<T> where T : ListenersManager<T>
 		return -1;
 	}
 
+	// The listener's method named like the event (private or inherited), taking the sender or nothing.
 	private void _callHandler(Component listener, string eventName, Component sender)
 	{
-		MethodInfo withSender = null;
-		MethodInfo noParam = null;
-
-		foreach (MethodInfo m in _getHandlers(listener.GetType(), eventName))
+		BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+		for (System.Type t = listener.GetType(); null != t; t = t.BaseType)
 		{
-			ParameterInfo[] pars = m.GetParameters();
-			if (pars.Length == 1 && null == withSender)
+			foreach (MethodInfo m in t.GetMethods(flags))
 			{
-				System.Type pt = pars[0].ParameterType;
-				bool fits = (null == (object)sender) ? !pt.IsValueType : pt.IsInstanceOfType(sender);
-				if (fits)
+				int pars = m.GetParameters().Length;
+				if (m.Name != eventName || pars > 1)
 				{
-					withSender = m;
+					continue;
 				}
-			}
-			else if (pars.Length == 0 && null == noParam)
-			{
-				noParam = m;
-			}
-		}
 
-		MethodInfo handler = (null != withSender) ? withSender : noParam;
-		if (null == handler)
-		{
-			// listening without a handler
-			return;
-		}
-
-		object[] args = (handler == withSender) ? new object[] { sender } : new object[0];
-		try
-		{
-			handler.Invoke(listener, args);
-		}
-		catch (TargetInvocationException e)
-		{
-			// as a Unity message : log it, the other listeners still get the event
-			System.Exception inner = (null != e.InnerException) ? e.InnerException : e;
-			Debug.LogError(typeof(T).Name + " : " + listener.GetType().Name + "." + eventName + " failed : " + inner);
-		}
-	}
-
-	private static List<MethodInfo> _getHandlers(System.Type type, string eventName)
-	{
-		Dictionary<string, List<MethodInfo>> byName;
-		if (!_handlers.TryGetValue(type, out byName))
-		{
-			byName = new Dictionary<string, List<MethodInfo>>();
-			_handlers[type] = byName;
-		}
-
-		List<MethodInfo> found;
-		if (!byName.TryGetValue(eventName, out found))
-		{
-			found = new List<MethodInfo>();
-			BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-			for (System.Type t = type; null != t; t = t.BaseType)
-			{
-				foreach (MethodInfo m in t.GetMethods(flags))
+				try
 				{
-					if (m.Name == eventName && !m.IsGenericMethodDefinition && m.GetParameters().Length <= 1)
-					{
-						found.Add(m);
-					}
+					m.Invoke(listener, (1 == pars) ? new object[] { sender } : new object[0]);
 				}
+				catch (TargetInvocationException e)
+				{
+					// as a Unity message : log it, the other listeners still get the event
+					Debug.LogError(typeof(T).Name + " : " + listener.GetType().Name + "." + eventName + " failed : " + e.InnerException);
+				}
+				return;
 			}
-			byName[eventName] = found;
 		}
-
-		return found;
 	}
 }
