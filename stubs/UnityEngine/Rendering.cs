@@ -94,20 +94,8 @@ namespace UnityEngine
 
 	public class TextMesh : Component
 	{
-		string textValue = "";
-		Color colorValue = Color.white;
-
-		public string text
-		{
-			get { return textValue; }
-			set { textValue = value; }
-		}
-
-		public Color color
-		{
-			get { return colorValue; }
-			set { colorValue = value; }
-		}
+		public string text { get; set; } = "";
+		public Color color { get; set; } = Color.white;
 	}
 
 	public class Camera : Behaviour
