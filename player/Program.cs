@@ -73,17 +73,23 @@ public static class Program
 	}
 
 	// The objects of a track scene that the race cannot go without and that no code looks up by a name
-	// the stand-in could answer: the path's start point (GameCar.Start places the car on the first child of
-	// "Path"), the first checkpoint's time (RaceTimeInfo starts the clock from "CheckPointFrame01"; its
-	// inspector value is not known: a minute) and the count down that starts the race (RaceCountDown).
+	// the stand-in could answer: the path's loop of path objects in order (GameCar.Start places the car on
+	// the first child of "Path"; a lap counts when the car comes back to the first from the last), the
+	// first checkpoint's time (RaceTimeInfo starts the clock from "CheckPointFrame01"; its inspector value
+	// is not known: a minute), the count down that starts the race (RaceCountDown), and the scene's
+	// inspector value of the cars the track holds (RacingState.totalRanking: the player's car alone).
 	public static void BuildTrack(string scene)
 	{
 		if(SceneScript(scene) != "RacingState") return;
 
+		GameObject.Find(scene).GetComponent<RacingState>().totalRanking = 1;
 		GameObject path = new GameObject("Path");
-		GameObject start = new GameObject("PathObj01");
-		start.transform.parent = path.transform;
-		start.AddComponent<PathObj>();
+		for(int i = 1; i <= 4; i++)
+		{
+			GameObject pathObj = new GameObject("PathObj0" + i);
+			pathObj.transform.parent = path.transform;
+			pathObj.AddComponent<PathObj>();
+		}
 		path.AddComponent<PathManager>();
 		new GameObject("CheckPointFrame01").AddComponent<CheckPointFrame>().value1 = 60;
 		new GameObject("RaceCountDown").AddComponent<RaceCountDown>();
@@ -154,7 +160,8 @@ public static class Program
 			Console.WriteLine("no object: " + words[3]);
 			return;
 		}
-		Collider collider = other.GetComponent<Collider>();
+		// the contact carries OTHER's body collider, as the cars' is (a MeshCollider)
+		Collider collider = other.GetComponent<MeshCollider>();
 		if(words[2].StartsWith("OnCollision"))
 		{
 			Engine.SendMessage(target, words[2], new Collision(collider));

@@ -4,8 +4,8 @@ using UnityEngine;
 using Xunit;
 
 // The race's start, pause and retire, and the car selections before it. No track scene ships: each track
-// gets the objects the player gives it (a "Path" with its start point, "CheckPointFrame01", the
-// RaceCountDown); RacingState makes the car, the HUD and the controller from their placeholder prefabs.
+// gets the objects the player gives it (a "Path" loop of four path objects, "CheckPointFrame01", the
+// RaceCountDown, the track's one car); RacingState makes the car, the HUD and the controller from their placeholder prefabs.
 public class RaceTests : GameTest
 {
 	int logsBeforeScene;
@@ -137,6 +137,32 @@ public class RaceTests : GameTest
 		Assert.Equal(8, TheGame.Instance.GetTutorExID() & 8);
 		Engine.Wait(2.5f);
 		Assert.Equal(2, TheGame.Instance.GetRaceStatus());
+		AssertNoException();
+	}
+
+	// The player's "send PathObj0N OnTriggerEnter GameCar": three laps of its track finish a new championship's
+	// first race, first of the track's one car.
+	[Fact]
+	public void PlayersTrack_ThreeLapsOfItsPathObjectsFinishTheRace_AndTheResultRanksTheCarFirstOfOne()
+	{
+		TheGame.Instance.SetChampNewGame(true);
+		GameSaveData.Instance().SetChampLevel(1);	// as ChampCarSelection saves the chosen track
+		GameSaveData.Instance().SetChampTrack(1);
+		StartRace(TheGame.GameMode_Champ, 1);
+		MeshCollider car = Obj("GameCar").GetComponent<MeshCollider>();
+		for (int lap = 0; lap < 3; lap++)
+		{
+			foreach (string pathObj in new[] { "PathObj02", "PathObj03", "PathObj04", "PathObj01" })
+			{
+				Engine.SendMessage(Obj(pathObj), "OnTriggerEnter", car);
+				Engine.Wait(0.2f);
+			}
+		}
+		Assert.True(TheGame.Instance.RaceIsFinished());
+
+		Engine.Wait(3f);
+		Tap("OnRaceResultBannersEnded");
+		Assert.Equal("01 / 01", Text("txtDataRanking"));
 		AssertNoException();
 	}
 
