@@ -106,7 +106,8 @@ public static class Program
 	}
 
 	// The lists a scene's inspector fills and its screen cannot go without (placeholder lists are empty):
-	// the challenge menu's six items (its ItemButton1_Tap ... ItemButton6_Tap) and the tutorial arrows' anchors named in the code.
+	// the challenge menu's six items (its ItemButton1_Tap ... ItemButton6_Tap), the IAP menu's three packs (its ItemButton1_Tap ...
+	// ItemButton3_Tap) and the tutorial arrows' anchors named in the code.
 	public static void LinkSceneLists(string scene)
 	{
 		GameObject root = GameObject.Find(scene);
@@ -120,6 +121,20 @@ public static class Program
 				menu.itemTexts.Add(Child(root, "ItemText" + i).GetComponent<TextMesh>());
 				menu.itemSigns.Add(Child(root, "ItemSign" + i));
 				menu.itemMarks.Add(Child(root, "ItemMark" + i));
+			}
+			break;
+		case "IAPMenu":
+			IAPMenu iap = root.GetComponent<IAPMenu>();
+			iap.buttonsIAP = new ButtonBasic[3];
+			iap.titlesIAP = new TextMesh[3];
+			iap.textsIAP = new TextMesh[3];
+			iap.pricesIAP = new TextMesh[3];
+			for(int i = 0; i < 3; i++)
+			{
+				iap.buttonsIAP[i] = Child(root, "ItemButton" + (i + 1)).GetComponent<ButtonBasic>();
+				iap.titlesIAP[i] = Child(root, "ItemTitle" + (i + 1)).GetComponent<TextMesh>();
+				iap.textsIAP[i] = Child(root, "ItemText" + (i + 1)).GetComponent<TextMesh>();
+				iap.pricesIAP[i] = Child(root, "ItemPrice" + (i + 1)).GetComponent<TextMesh>();
 			}
 			break;
 		case "GameSelection":

@@ -1,8 +1,9 @@
 // Stands in for the Android Native billing plugin (AndroidInAppPurchaseManager): a plain
 // billing service. Its answers come back as a real one's do, later (at its next Update),
-// through the Action* events. The billing connection is always set up; the store knows no
-// product details (the inventory stays empty) and answers every purchase unpaid (failed).
-// Only a test's own call gives it products (AddTestProduct) or paid answers (TestPaid).
+// through the Action* events. The billing connection is always set up; the store holds the
+// listing of the products this game sells (the three Rally Points packs; their prices are
+// placeholders) and answers loadStore with those asked for. It answers every purchase unpaid
+// (failed): only a test's own call gives it paid answers (TestPaid).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -27,20 +28,20 @@ public class AndroidInAppPurchaseManager : SA_Singleton<AndroidInAppPurchaseMana
 	private bool connected = false;
 	private int session = 0;
 	private List<string> requestedSKUs = new List<string>();
-	private List<GoogleProductTemplate> knownProducts = new List<GoogleProductTemplate>();
+	// the store's listing of the app's products: title "NAME (APP NAME)", description lines
+	// separated by commas, price text
+	public List<GoogleProductTemplate> listing = new List<GoogleProductTemplate>()
+	{
+		_product("vgdnda_rallypoints_small", "Small Rally Points Pack", "5000 Rally Points,to sponsor cars and paints", "$0.99"),
+		_product("vgdnda_rallypoints_medium", "Medium Rally Points Pack", "15000 Rally Points,to sponsor cars and paints", "$1.99"),
+		_product("vgdnda_rallypoints_large", "Large Rally Points Pack", "40000 Rally Points,to sponsor cars and paints", "$3.99")
+	};
 	private List<string> ownedSKUs = new List<string>();
 	private List<Action> answers = new List<Action>();
 
 	public bool IsConnected
 	{
 		get { return connected; }
-	}
-
-	// for tests only: a product the store knows the details of
-	public void AddTestProduct(GoogleProductTemplate product)
-	{
-		if (null != product)
-			knownProducts.Add(product);
 	}
 
 	// a product the store is asked about at loadStore
@@ -113,9 +114,19 @@ public class AndroidInAppPurchaseManager : SA_Singleton<AndroidInAppPurchaseMana
 		inventory.products.Clear();
 	}
 
+	private static GoogleProductTemplate _product(string sku, string name, string description, string price)
+	{
+		GoogleProductTemplate product = new GoogleProductTemplate();
+		product.SKU = sku;
+		product.title = name + " (Dusty and Dirt)";
+		product.description = description;
+		product.price = price;
+		return product;
+	}
+
 	private GoogleProductTemplate _knownProduct(string sku)
 	{
-		foreach (GoogleProductTemplate product in knownProducts)
+		foreach (GoogleProductTemplate product in listing)
 		{
 			if (product.SKU == sku)
 				return product;

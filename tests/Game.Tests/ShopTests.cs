@@ -108,25 +108,19 @@ public class ShopTests : GameTest
 		Buy(shop, paints.buttonBuy, "ShopButtonBuyPaint", () => GameSaveData.Instance().GetCarPaintStatus(carID, paintID), extraCoins, price, 2, "\nYou owned this.");
 	}
 
-	// The billing stand-in as it is: no product details, so no item ready.
+	// The store lacks a pack: no item ready.
 	[Fact]
 	public void IAPMenu_WithNoItemReady_GoesBackToGameSelection()
 	{
 		Boot();
+		SA_Singleton<AndroidInAppPurchaseManager>.instance.listing.RemoveAt(1);
 		Go("IAPMenu");
 		Assert.Equal("GameSelection", Application.loadedLevelName);
 		Assert.Equal(100, GameSaveData.Instance().GetCoins());
 		AssertNoException();
 	}
 
-	private static T Child<T>(GameObject parent, string name) where T : Component
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go.AddComponent<T>();
-	}
-
-	// The billing stand-in given the three products by the test; it answers the purchase paid or not.
+	// The store's listing of the three packs; the billing stand-in answers the purchase paid or not.
 	[Theory]
 	[InlineData(false, "ItemButton1_Tap", 0)]
 	[InlineData(true, "ItemButton1_Tap", 5000)]
@@ -134,36 +128,10 @@ public class ShopTests : GameTest
 	public void IAPMenu_Purchase_CreditsRallyPointsOnlyWhenPaid(bool paid, string item, int credited)
 	{
 		Boot();
-		AndroidInAppPurchaseManager billing = SA_Singleton<AndroidInAppPurchaseManager>.instance;
-		foreach (string size in new[] { "small", "medium", "large" })
-		{
-			GoogleProductTemplate product = new GoogleProductTemplate();
-			product.SKU = "vgdnda_rallypoints_" + size;
-			product.title = "Rally Points " + size + " (Dusty and Dirt)";
-			product.description = "Rally Points,for the shop";
-			product.price = "$0.99";
-			billing.AddTestProduct(product);
-		}
-		billing.TestPaid = paid;
-
-		// the scene is loaded at once (outside a frame); its inspector links the menu's arrays before Start
-		StateManager.Instance.Goto("IAPMenu", "loading", false);
-		GameObject go = GameObject.Find("IAPMenu");
-		IAPMenu menu = go.GetComponent<IAPMenu>();
-		menu.buttonsIAP = new ButtonBasic[3];
-		menu.titlesIAP = new TextMesh[3];
-		menu.textsIAP = new TextMesh[3];
-		menu.pricesIAP = new TextMesh[3];
-		for (int i = 0; i < 3; i++)
-		{
-			menu.buttonsIAP[i] = Child<ButtonBasic>(go, "ItemButton" + (i + 1));
-			menu.titlesIAP[i] = Child<TextMesh>(go, "title" + i);
-			menu.textsIAP[i] = Child<TextMesh>(go, "text" + i);
-			menu.pricesIAP[i] = Child<TextMesh>(go, "price" + i);
-		}
-		Engine.Wait(1.5f);
-		Assert.Equal("Rally Points large", menu.titlesIAP[2].text);
-		Assert.Equal("Rally Points\nfor the shop", menu.textsIAP[0].text);
+		SA_Singleton<AndroidInAppPurchaseManager>.instance.TestPaid = paid;
+		IAPMenu menu = Go("IAPMenu", 1.5f).GetComponent<IAPMenu>();
+		Assert.Equal("Large Rally Points Pack", menu.titlesIAP[2].text);
+		Assert.Equal("5000 Rally Points\nto sponsor cars and paints", menu.textsIAP[0].text);
 		Assert.True(menu.buttonsIAP[0].allowInputs);
 
 		HudEventsManager.Instance.Dispatch(null, item);
