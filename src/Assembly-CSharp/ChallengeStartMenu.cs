@@ -395,7 +395,8 @@ public class ChallengeStartMenu : MonoBehaviour
 		}
 		else if( TheGame.Instance.GetChallengeID() > 0 )
 		{
-			challengeIdx = TheGame.Instance.GetChallengeID();
+			pageCurrent = TheGame.Instance.GetChallengeID() / itemButtons.Count;
+			challengeIdx = TheGame.Instance.GetChallengeID() % itemButtons.Count;
 		}
 		else
 		{

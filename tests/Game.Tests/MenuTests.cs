@@ -223,6 +223,37 @@ public class MenuTests : GameTest
 		AssertNoException();
 	}
 
+	// A menu of two items a page: back from the car selection of the third challenge (none started yet), its page and item again.
+	[Fact]
+	public void ChallengeStart_BackFromTheCarSelection_ShowsTheChosenChallengesPage()
+	{
+		OnSceneLoaded(scene =>
+		{
+			ChallengeStartMenu items = GameObject.Find(scene).GetComponent<ChallengeStartMenu>();
+			if (items)
+			{
+				items.itemButtons.RemoveRange(2, 4);
+				items.itemTexts.RemoveRange(2, 4);
+				items.itemSigns.RemoveRange(2, 4);
+				items.itemMarks.RemoveRange(2, 4);
+			}
+		});
+		Boot(tutorialOver: true);
+		Tap("TitleButtonTap2Start_Tap", 2);
+		Tap("GameButtonChallenge_Tap", 2);
+		Tap("ChallengeButtonRight_Tap", 0.1f);
+		Tap("ItemButton1_Tap", 0.1f);
+		Tap("ChallengeButtonNext_Tap", 2);
+		Click();
+		Tap("CarBackButton_Tap", 2);
+
+		ChallengeStartMenu menu = GameObject.Find("ChallengeStartMenu").GetComponent<ChallengeStartMenu>();
+		Assert.Equal("2/2", menu.pageText.text);
+		Assert.Same(menu.itemMarks[0].transform, menu.markCurrent.transform.parent);
+		Assert.StartsWith("- City Mirror (H)", menu.itemDetails.text);
+		AssertNoException();
+	}
+
 	// The next button of a locked track or challenge is disabled: a click on it leads nowhere, one on an open one leads on.
 	[Theory]
 	[InlineData("GameButtonSingle_Tap", typeof(TrackSelection), "TrackRightButton_Tap", "TrackLeftButton_Tap", "TrackNextButton", "CarSelection")]
