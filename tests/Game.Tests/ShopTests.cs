@@ -90,8 +90,9 @@ public class ShopTests : GameTest
 		Buy(shop, cars.buttonBuy, "ShopButtonBuyCar", () => GameSaveData.Instance().GetCarStatus(carID), extraCoins, price, 1, "\nYou have sponsored.");
 	}
 
-	// paints of car 0: 0 owned, 1 for 1250; car 1 (not sponsored) paint 1 for 1750
+	// paints of car 0: 0 owned, 1 for 1250; car 1 (not sponsored) paint 1 for 1750; the buy button greyed where it cannot buy
 	[Theory]
+	[InlineData(5000, 0, 0, "\nYou owned this.", 0)]
 	[InlineData(5000, 0, 1, "You have enough point\nto get this.", 1250)]
 	[InlineData(0, 0, 1, "\nNot enough Rally points !", 0)]
 	[InlineData(5000, 0, 3, "\nYou owned this.", 0)]
@@ -105,6 +106,7 @@ public class ShopTests : GameTest
 		Step("ShopPaintsRight_Tap", paintSteps);
 		int paintID = paints.paintID;
 		Assert.Equal(notice, shop.textWarnings.text);
+		Assert.Equal(price > 0 ? 1f : 0.5f, paints.buttonBuy.renderer.material.color.r);
 		Buy(shop, paints.buttonBuy, "ShopButtonBuyPaint", () => GameSaveData.Instance().GetCarPaintStatus(carID, paintID), extraCoins, price, 2, "\nYou owned this.");
 	}
 

@@ -125,7 +125,6 @@ public class ShopPaintsPage : MonoBehaviour {
 		{
 			buttonLeft.SetEnable(true);
 			buttonRight.SetEnable(true);	
-			buttonBuy.SetEnable(true);
 			_enableButtons();
 		}
 		else
