@@ -58,6 +58,7 @@ public class ChampCarSelection : MonoBehaviour
 		
 		int lastCarID = 0;
 		int carStatusCount = 0;
+		int carLeftCount = 0;
 		
 		for( int index = 0; index < TheGame.Instance.GetCarDataCount(); index++ )
 		{
@@ -66,6 +67,7 @@ public class ChampCarSelection : MonoBehaviour
 			if( lastCarID > 0 )
 			{
 				carStatusCount++;
+				if( index < carID ) carLeftCount++;
 			}
 		}
 		
@@ -76,8 +78,8 @@ public class ChampCarSelection : MonoBehaviour
 		}
 		else
 		{
-			isMin = ( carID <= 0 );
-			isMax = ( carID >= carStatusCount - 1 );
+			isMin = ( carLeftCount <= 0 );
+			isMax = ( carLeftCount >= carStatusCount - 1 );
 			
 			if( !isMax )
 			{
@@ -232,7 +234,7 @@ public class ChampCarSelection : MonoBehaviour
 				
 				if( carID < 0 )
 				{
-					carID = 0;
+					carID = prevSelected;
 					break;
 				}
 				
@@ -337,7 +339,7 @@ public class ChampCarSelection : MonoBehaviour
 
 			if( _carObj.renderer.materials.Length > 1 )
 			{
-				Material[] _materials = new Material[ _carObj.renderer.materials.Length ];
+				Material[] _materials = _carObj.renderer.materials;
 				_materials[ 0 ] = _carObj.renderer.materials[ 0 ];
 				_materials[ 1 ] = _whiteMaterial;
 

@@ -99,6 +99,53 @@ public class RaceTests : GameTest
 		AssertNoException();
 	}
 
+	static string Details()
+	{
+		return Obj("carDetails").renderer.sharedMaterial.name;
+	}
+
+	// Cars 2 and 3 owned, car 1 not, car 0 locked: from car 2 the right arrow leads on to car 3, and left
+	// from car 2 finds no owned car before it and stays.
+	[Theory]
+	[InlineData(TheGame.GameMode_Single, "CarSelection", typeof(CarSelection), "Car")]
+	[InlineData(TheGame.GameMode_Champ, "ChampionCarSelect", typeof(ChampCarSelection), "ChampCar")]
+	public void CarSelections_ArrowsLeadOnlyToOwnedCars_OnEachSide(int mode, string selection, System.Type script, string prefix)
+	{
+		GameSaveData.Instance().SetCarStatus(0, 0);
+		GameSaveData.Instance().SetCarStatus(2, 1);
+		GameSaveData.Instance().SetCarStatus(3, 1);
+		Choose(mode, 1);
+		TheGame.Instance.SetCar(2);
+		GameSaveData.Instance().SetChampCar(2);
+		Component screen = Go(selection).GetComponent(script);
+		Click();	// the car selection's tutorial overlay
+		Assert.Equal("ui_car_impressr01", Details());
+
+		TapButton((ButtonBasic)script.GetField("arrowRight").GetValue(screen), prefix + "RightButton");
+		Assert.Equal("ui_car_focusr01", Details());
+
+		Tap(prefix + "LeftButton_Tap");
+		Tap(prefix + "LeftButton_Tap");
+		Assert.Equal("ui_car_impressr01", Details());
+		AssertNoException();
+	}
+
+	// A show car's part of more than two materials: its darken layer (1) is made clean, its lights (2 ...) stay.
+	[Theory]
+	[InlineData("CarSelection")]
+	[InlineData("ShopMainMenu")]
+	public void ShowCars_KeepTheirLightMaterials(string screen)
+	{
+		Choose(TheGame.GameMode_Single, 1);
+		GameObject body = Resources.Load<GameObject>("Prefabs/Cars/ShowMinicR01").GetComponent<ShowCar>().carBody;
+		body.renderer.materials = new[] { "paint", "darken", "lights" }.Select(m => Resources.Load<Material>("Materials/Car/" + m)).ToArray();
+
+		Go(screen);
+
+		Assert.Equal(new[] { "paint", "CarCleanWhite", "lights" }, Obj("ShowMinicR01(Clone)").GetComponent<ShowCar>().carBody.renderer.materials.Select(m => m.name.Replace(" (Instance)", "")));
+		AssertNoException();
+	}
+
 	[Theory]
 	[InlineData("TrackSelection", "CarSelection", "CarBackButton_Tap", "TrackSelection")]
 	[InlineData("ChampionTrackInfo", "ChampionCarSelect", "ChampCarBackButton_Tap", "ChampionTrackInfo")]

@@ -63,12 +63,14 @@ public class CarSelection : MonoBehaviour {
 
         int car_status = 0;
         int num_avaible_car = 0;
+        int num_avaible_left = 0;
         for (int i = 0; i < TheGame.Instance.GetCarDataCount(); i++)
         {
             car_status = GameSaveData.Instance().GetCarStatus(i);
             if (car_status > 0)
             {
                 num_avaible_car++;
+                if (i < carID) num_avaible_left++;
             }
         }
 
@@ -79,8 +81,8 @@ public class CarSelection : MonoBehaviour {
         }
         else
         {
-            isMin = (carID <= 0);
-            isMax = (carID >= (num_avaible_car - 1));
+            isMin = (num_avaible_left <= 0);
+            isMax = (num_avaible_left >= (num_avaible_car - 1));
             if (!isMax)
             {
                 isMax = (num_avaible_car <= 1);
@@ -224,7 +226,7 @@ public class CarSelection : MonoBehaviour {
             carID--;
             if (carID < 0 )
             {
-                carID = 0;
+                carID = carID_pre;
                 break;
             }
             car_status = GameSaveData.Instance().GetCarStatus(carID);
@@ -339,7 +341,7 @@ public class CarSelection : MonoBehaviour {
             Material cleanMat = Resources.Load("Materials/Car/CarCleanWhite") as Material;
             if (_carObj.renderer.materials.Length > 1)
             {
-                Material[] newMats = new Material[_carObj.renderer.materials.Length];
+                Material[] newMats = _carObj.renderer.materials;
                 newMats[0] = _carObj.renderer.materials[0];
                 // 1 means the darken layer, 1 ~ n meaning lights.
                 newMats[1] = cleanMat;

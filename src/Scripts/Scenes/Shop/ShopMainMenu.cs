@@ -80,7 +80,7 @@ public class ShopMainMenu : MonoBehaviour {
 			Material alphaMat=(Material)Resources.Load("Materials/Car/CarCleanWhite");
 			if (_carObj.renderer.materials.Length>1)
 			{
-				Material []temp=new Material[_carObj.renderer.materials.Length];
+				Material []temp=_carObj.renderer.materials;
 				temp[0]=_carObj.renderer.materials[0];
 				temp[1]=alphaMat;
 				_carObj.renderer.materials=temp;
