@@ -36,6 +36,7 @@ public abstract class GameTest : IDisposable
 		TheGame.Instance.SetPause(false);
 		TheGame.Instance.ClearUnlockData();
 		TheGame.Instance.SetChampNewGame(false);
+		TheGame.Instance.SetChallenge(-1);
 		GameSaveData.Instance().SetRenew(false);
 	}
 
