@@ -150,7 +150,7 @@ public class ShopCarsPage : MonoBehaviour {
 		{
 			carID=carId;
 			carStatus=GameSaveData.Instance().GetCarStatus(carID);
-			if (carStatus==0) // not owned yet
+			if (carStatus!=0) // locked or owned
 			{
 				buttonBuy.SetEnable(false); 
 				Color c = textButtonBuy.color;

@@ -509,6 +509,10 @@ public class GameSelection : MonoBehaviour
 
 	void	OnLoadingOutEnded(Component sender)
 	{
+		if(null!=(Object)tutorMsgBox && true==tutorMsgBox.gameObject.activeSelf)
+		{
+			return;	// the tutorial question waits for its answer
+		}
 		_enableButtons();
 	}
 
