@@ -326,7 +326,7 @@ public class ChallengeSaveData : ScriptableObject
     {
         if (chgID < SavData.challengeStates.Count)
         {
-            for (int j = 0; j < SavData.challengeStates.Count; j++)
+            int j = chgID;
             {
                 _challengeState chgSt = SavData.challengeStates[j];
                 

@@ -31,7 +31,7 @@ public class PathManager : MonoBehaviour
 	{
 		Transform thatTrans ;
 
-		if(pathId>0 && pathIndexMap.Count>0 && pathIndexMap.TryGetValue(pathId, out thatTrans))
+		if(pathId>=0 && pathIndexMap.Count>0 && pathIndexMap.TryGetValue(pathId, out thatTrans))
 		{
 			return thatTrans;
 		}

@@ -15,7 +15,15 @@ public class Bootup : MonoBehaviour
         bool targetEdtiorMode   = Application.platform == RuntimePlatform.WindowsEditor     || Application.platform == RuntimePlatform.OSXEditor;
         if ( targetStandalone || targetEdtiorMode )
         {
-            File.WriteAllText(Application.dataPath + "/persistpath.txt", Application.persistentDataPath);
+            try
+            {
+                File.WriteAllText(Application.dataPath + "/persistpath.txt", Application.persistentDataPath);
+            }
+            catch (System.Exception e)
+            {
+                // a read-only install (an app bundle, a protected folder): the note is left out, the boot goes on
+                Debug.LogWarning("Bootup : persistpath.txt not written : " + e.Message);
+            }
         }
 
         // Add states to manager
