@@ -71,6 +71,10 @@ public class MenuTests : GameTest
 
 		Assert.False(overlay.gameObject.activeSelf);
 		Assert.True(screen.arrowRight.allowInputs);
+		// shown again, it waits for its own click
+		overlay.Show(TutorialEnums.TTEx.E01_ShowTrackSelect);
+		Engine.Wait(1f);
+		Assert.True(overlay.gameObject.activeSelf);
 		AssertNoException();
 	}
 

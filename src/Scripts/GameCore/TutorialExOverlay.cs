@@ -58,6 +58,7 @@ public class TutorialExOverlay : MonoBehaviour
 	public bool Show(TutorialEnums.TTEx tutorID)
 	{
 		gameObject.SetActive(true);
+		stateEnd = false;
 
 		string spriteName = "Materials/UI/";
 		if ((tutorID & TutorialEnums.TTEx.E01_ShowTrackSelect) != 0)
