@@ -135,7 +135,7 @@ public class RaceTimeInfo : MonoBehaviour
 					float num4 = (float)trackData.level / (float)carData.level;
 					float num5 = _score._coins * num4;
 					int num6 = (int)Math.Round((double)(num5 + 0.5f));
-					float num7 = num6 / num;
+					float num7 = (float)num6 / num;
 					num6 = (int)Math.Round((double)(num7 + 0.5f));
 					GameSaveData.Instance().AddCoins(num6);
 					resultData.points = num6;
@@ -198,7 +198,7 @@ public class RaceTimeInfo : MonoBehaviour
 					float num9 = (float)trackData3.level / (float)carData2.level;
 					float num10 = _score2._coins * num9;
 					int num11 = (int)Math.Round((double)(num10 + 0.5f));
-					float num12 = num11 / num;
+					float num12 = (float)num11 / num;
 					num11 = (int)Math.Round((double)(num12 + 0.5f));
 					int num13 = Mathf.RoundToInt(gameCar.GetDriftBonus());
 					GameSaveData.Instance().AddCoins(num13);
@@ -563,6 +563,7 @@ public class RaceTimeInfo : MonoBehaviour
 		if (TheGame.Instance.RaceIsTimeOut())
 		{
 			this.currLapTime._delta += Time.deltaTime;
+			this.currLapTime._total += Time.deltaTime;
 			this.currLapTime._mss = (int)(this.currLapTime._delta * 100f);
 			if (this.currLapTime._delta > 1f)
 			{

@@ -378,7 +378,7 @@ public class Wheel : MonoBehaviour
 		}
 	}
 
-	void OnDestory() 
+	void OnDestroy() 
 	{
 		CancelInvoke();
 	}

@@ -123,7 +123,7 @@ public class CarGear : MonoBehaviour
 		float	mph		= speed * 7.81f;
 		
 		mph				= mph + 0.5f;
-		return (int)Math.Round(mph);
+		return (int)Math.Floor(mph);
 	}
 	
 	public int GetKMPH()
@@ -131,7 +131,7 @@ public class CarGear : MonoBehaviour
 		float	mph		= speed * 7.81f * 1.6f;
 		
 		mph				= mph + 0.5f;
-		return (int)Math.Round(mph);
+		return (int)Math.Floor(mph);
 	}
 
 	public void SetLanded(bool landed)
@@ -147,7 +147,7 @@ public class CarGear : MonoBehaviour
     void PauseChangedVol(Component sender)
     {
 		if(gameObject.audio)
-			gameObject.audio.volume	= TheGame.Instance.GetVolSFX();
+			gameObject.audio.volume	= TheGame.Instance.GetVolSFX() * sfxScaler;
     }
 	
 	void OnCarReady(Component sender)

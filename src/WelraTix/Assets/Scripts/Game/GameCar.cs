@@ -153,7 +153,7 @@ public class GameCar : MonoBehaviour
 	// Refactory for replay functions
 	public void SetDriftBonus(float bonus)
 	{
-		driftBonus = driftBonusLast;  // backup
+		driftBonusLast = driftBonus;  // backup
 		driftBonus = bonus;
 	}
 	
@@ -779,7 +779,7 @@ public class GameCar : MonoBehaviour
 		{				
 			Material mat = (Material)Resources.Load(materialName);
 						
-			Material[] newMats = new Material[carBody.renderer.materials.Length];
+			Material[] newMats = carBody.renderer.materials;
 			newMats[0] = carBody.renderer.materials[0];  // base material keep
 			newMats[1] = mat;  // new material load
 			carBody.renderer.materials = newMats;
