@@ -107,7 +107,7 @@ public class GameSelection : MonoBehaviour
 	{
 		if(true==tutorActive)
 		{
-			if(5!=TheGame.Instance.GetTutorID())
+			if((int)TutorialEnums.TTBase.B06_GoChampion!=TheGame.Instance.GetTutorID())
 			{
 				return;
 			}
@@ -118,8 +118,8 @@ public class GameSelection : MonoBehaviour
 		{
 			AudioManager.Instance.PlayClip(sfxClip, Vector3.zero);
 		}
-		gameID		= 1;
-		TheGame.Instance.SetMode(1);
+		gameID		= TheGame.GameMode_Champ;
+		TheGame.Instance.SetMode(TheGame.GameMode_Champ);
 
 		stateEnd	= true;
 		stateValue	= GoGame;
@@ -131,7 +131,7 @@ public class GameSelection : MonoBehaviour
 	{
 		if(true==tutorActive)
 		{
-			if(1!=TheGame.Instance.GetTutorID())
+			if((int)TutorialEnums.TTBase.B02_GoSingle!=TheGame.Instance.GetTutorID())
 			{
 				return;
 			}
@@ -142,8 +142,8 @@ public class GameSelection : MonoBehaviour
 		{
 			AudioManager.Instance.PlayClip(sfxClip, Vector3.zero);
 		}
-		gameID		= 2;
-		TheGame.Instance.SetMode(2);
+		gameID		= TheGame.GameMode_Single;
+		TheGame.Instance.SetMode(TheGame.GameMode_Single);
 
 		stateEnd	= true;
 		stateValue	= GoGame;
@@ -162,8 +162,8 @@ public class GameSelection : MonoBehaviour
 		{
 			AudioManager.Instance.PlayClip(sfxClip, Vector3.zero);
 		}
-		gameID		= 3;
-		TheGame.Instance.SetMode(3);
+		gameID		= TheGame.GameMode_Challenge;
+		TheGame.Instance.SetMode(TheGame.GameMode_Challenge);
 
 		stateValue	= GoGame;
 		smallDelay	= 0.5f;
@@ -238,10 +238,10 @@ public class GameSelection : MonoBehaviour
 
 		if(true == TheGame.Instance.IsTutorActive())
 		{
-			TheGame.Instance.SetLevel(1);
+			TheGame.Instance.SetLevel(TheGame.GameLevel_Easy);
 			TheGame.Instance.SetTrack(0);
 
-			if(1==TheGame.Instance.GetTutorID())
+			if((int)TutorialEnums.TTBase.B02_GoSingle==TheGame.Instance.GetTutorID())
 			{
 				//	single
 				foreach(GameObject go in tutorIndexList)
@@ -256,7 +256,7 @@ public class GameSelection : MonoBehaviour
 					}
 				}
 			}
-			else if(5==TheGame.Instance.GetTutorID())
+			else if((int)TutorialEnums.TTBase.B06_GoChampion==TheGame.Instance.GetTutorID())
 			{
 				//	champion
 				foreach(GameObject go in tutorIndexList)
@@ -302,7 +302,7 @@ public class GameSelection : MonoBehaviour
 		{
 			if( 1==mb.decision)
 			{
-				TheGame.Instance.SetTutorID(1);
+				TheGame.Instance.SetTutorID((int)TutorialEnums.TTBase.B02_GoSingle);
 				TheGame.Instance.SaveConfig();
 
 				_checkTutorial();
@@ -462,17 +462,17 @@ public class GameSelection : MonoBehaviour
 						StateManager.Instance.Goto("IAPMenu", "loading", false);
 					}
 				}
-				else if(1==gameID)
+				else if(TheGame.GameMode_Champ==gameID)
 				{
 					TheGame.Instance.SaveConfig();
 					StateManager.Instance.Goto("ChampionStartMenu", "loading", false);
 				}
-				else if(2==gameID)
+				else if(TheGame.GameMode_Single==gameID)
 				{
 					TheGame.Instance.SaveConfig();
 					StateManager.Instance.Goto("TrackSelection", "loading", false);
 				}
-				else if(3==gameID)
+				else if(TheGame.GameMode_Challenge==gameID)
 				{
 					TheGame.Instance.SaveConfig();
 					StateManager.Instance.Goto("ChallengeStartMenu", "loading", false);

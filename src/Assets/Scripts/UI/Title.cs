@@ -157,14 +157,14 @@ public class Title : MonoBehaviour {
 			{
 				if(stateToGo == GoGameSelect)
 				{
-					if(TheGame.Instance.IsTutorActive() && TheGame.Instance.GetTutorID() < 1)
+					if(TheGame.Instance.IsTutorActive() && TheGame.Instance.GetTutorID() < (int)TutorialEnums.TTBase.B02_GoSingle)
 					{
 						TheGame.Instance.GoNextTutor();
 					}
 					
 					if(restartTutor)
 					{
-						TheGame.Instance.SetTutorID(1);
+						TheGame.Instance.SetTutorID((int)TutorialEnums.TTBase.B02_GoSingle);
 						TheGame.Instance.ResetTutorExID();
 						TheGame.Instance.SaveConfig();
 					}

@@ -441,7 +441,7 @@ public class TrackSelection : MonoBehaviour {
 		
 		if (nUnlock == 0)
 		{
-			if(nLevel > 2)
+			if(nLevel > TheGame.GameLevel_Normal)
 			{
 				nLevel = TheGame.GameLevel_Easy;
 			}
