@@ -112,7 +112,7 @@ public class ChampCarSelection : MonoBehaviour
 		{
 			int checkCount = 0;
 
-			for( int index = 0; index < 5; index++ )
+			for( int index = 0; index < GameSaveData.PaintTotal; index++ )
 			{
 				int paintStatus = GameSaveData.Instance().GetCarPaintStatus( carID, index );
 
@@ -201,12 +201,12 @@ public class ChampCarSelection : MonoBehaviour
 	
 	private void ChampCarPaintButton_Tap(Component sender)
 	{
-		while( paintID < 5 )
+		while( paintID < GameSaveData.PaintTotal )
 		{
 			paintID++;
 
 			// disable-mode
-			if( paintID >= 5 )
+			if( paintID >= GameSaveData.PaintTotal )
 			{
 				paintID = 0;
 				break;
@@ -313,7 +313,7 @@ public class ChampCarSelection : MonoBehaviour
 		// check renew !
 		if( GameSaveData.Instance().IsRenew() )
 		{
-			ScoresManager.Instance().ResetScores( 1, TheGame.Instance.GetChampLevel() );
+			ScoresManager.Instance().ResetScores( TheGame.GameMode_Champ, TheGame.Instance.GetChampLevel() );
 			ScoresManager.Instance().Save();
 			
 			GameSaveData.Instance().ApplyRenew();
@@ -445,7 +445,7 @@ public class ChampCarSelection : MonoBehaviour
 	void _prepareToRace()
 	{
 		TheGame.Instance.SetCar( carID );
-		TheGame.Instance.SetRaceStatus( 1 );
+		TheGame.Instance.SetRaceStatus( TheGame.RacePrepare );
 	}
 
 	void Start()

@@ -62,8 +62,8 @@ public class ChampTrackInfo : MonoBehaviour {
 			
 			// next button;
 			if (iconLocked) {
-				if (trackStatus == 1 ||
-					trackStatus == 2) {
+				if (trackStatus == (int)TheGame.Level_Status.New ||
+					trackStatus == (int)TheGame.Level_Status.Open) {
 					iconLocked.SetActive (false);
 					buttonNext.SetEnable (true);
 					textButtonNext.text = "CAR SELECT";
@@ -71,7 +71,7 @@ public class ChampTrackInfo : MonoBehaviour {
 					c.a = 1f;
 					textButtonNext.color = c;
 				}
-				else if (trackStatus == 3) {
+				else if (trackStatus == (int)TheGame.Level_Status.Finished) {
 					iconLocked.SetActive (false);
 					buttonNext.SetEnable (false);
 					textButtonNext.text = "FINISHED";
@@ -109,19 +109,19 @@ public class ChampTrackInfo : MonoBehaviour {
 				}
 				
 				// set text;
-				if (d.scene.Contains ("normal_")) {
+				if (d.scene.Contains (TheGame.KSceneNameNormal)) {
 					textClass.text = "CLASS 2";
 				}
-				else if (d.scene.Contains ("hard_")) {
+				else if (d.scene.Contains (TheGame.KSceneNameHard)) {
 					textClass.text = "CLASS 3";
 				}
-				else if (d.scene.Contains ("super_")) {
+				else if (d.scene.Contains (TheGame.KSceneNameSuper)) {
 					textClass.text = "CLASS 3";
 				}
 				else {
 					textClass.text = "CLASS 1";
 				}
-				ScoresManager._score bestScore = ScoresManager.Instance().GetScore (1, gameLevel, trackID);
+				ScoresManager._score bestScore = ScoresManager.Instance().GetScore (TheGame.GameMode_Champ, gameLevel, trackID);
 				textPoints.text = "Total RP : " + bestScore._coins.ToString ();
 			}
 			
@@ -190,19 +190,19 @@ public class ChampTrackInfo : MonoBehaviour {
 	// ===================
 	void _updateCurrTrackInfo () {
 		if (GameSaveData.Instance().IsRenew()) {
-			int get = gameLevel == 1 ? 1 : 0;
+			int get = gameLevel == TheGame.GameLevel_Easy ? 1 : 0;
 			if (trackID <= get) {
-				trackStatus = 1;
+				trackStatus = (int)TheGame.Level_Status.New;
 			}
 			else {
-				trackStatus = 0;
+				trackStatus = (int)TheGame.Level_Status.Locked;
 			}
 		}
 		else {
 			trackStatus = GameSaveData.Instance().GetTrackStatus (trackID);
 		}
 		
-		if (trackStatus == 1) {
+		if (trackStatus == (int)TheGame.Level_Status.New) {
 			newPostNote.SetActive (true);
 		}
 		else {
@@ -219,7 +219,7 @@ public class ChampTrackInfo : MonoBehaviour {
 				textBestTimes.text += "--:--:--";
 			}
 			else {
-				int mode = 1;
+				int mode = TheGame.GameMode_Champ;
 				ScoresManager._score s = ScoresManager.Instance().GetScore (mode, gameLevel, trackID);
 				float lap1 = s._time1;
 				if (s._time2 < lap1) {
@@ -252,7 +252,7 @@ public class ChampTrackInfo : MonoBehaviour {
 	void ChampTrackLeftButton_Tap (Component sender) {
 		trackID--;
 		isMax = false;
-		int get = gameLevel == 1 ? 1 : 0;
+		int get = gameLevel == TheGame.GameLevel_Easy ? 1 : 0;
 		if (trackID <= get) {
 			if (!isMin) {
 				isMin = true;
@@ -308,7 +308,7 @@ public class ChampTrackInfo : MonoBehaviour {
 		
 		if (GameSaveData.Instance().IsRenew()) {
 			gameLevel = TheGame.Instance.GetChampLevel();
-			trackID = gameLevel == 1 ? 1 : 0;
+			trackID = gameLevel == TheGame.GameLevel_Easy ? 1 : 0;
 		}
 		else {
 			gameLevel = GameSaveData.Instance().GetChampLevel();
@@ -317,7 +317,7 @@ public class ChampTrackInfo : MonoBehaviour {
 		
 		// track limit;
 		trackCount = TheGame.Instance.GetTrackDataCount (gameLevel);
-		int get = gameLevel == 1 ? 1 : 0;
+		int get = gameLevel == TheGame.GameLevel_Easy ? 1 : 0;
 		if (trackID < get) {
 			trackID = get;
 		}

@@ -115,7 +115,7 @@ public class ChampionStartMenu : MonoBehaviour {
 	void ChampButtonNew_Tap (Component sender) {
 		// tutorial;
 		if (TheGame.Instance.IsTutorActive()) {
-			if (TheGame.Instance.GetTutorID() != 6) {
+			if (TheGame.Instance.GetTutorID() != (int)TutorialEnums.TTBase.B07_GoChampNew) {
 				return;
 			}
 			else {
@@ -171,44 +171,44 @@ public class ChampionStartMenu : MonoBehaviour {
 		int unlocks = GameSaveData.Instance().GetUnlocks ();
 		
 		if (unlocks == 0) {
-			if (level > 2) {
-				level = 1;
+			if (level > TheGame.GameLevel_Normal) {
+				level = TheGame.GameLevel_Easy;
 			}
 		}
 		else {
-			if ((unlocks & 8) > 0) {
-				if (TheGame.Instance.GetTrackDataCount (5) > 0) {
-					if (level > 5) {
-						level = 1;
+			if ((unlocks & TheGame.Unlock_ExtremeMode) > 0) {
+				if (TheGame.Instance.GetTrackDataCount (TheGame.GameLevel_Extra) > 0) {
+					if (level > TheGame.GameLevel_Extra) {
+						level = TheGame.GameLevel_Easy;
 					}
 				}
 				else {
-					if (level > 4) {
-						level = 1;
+					if (level > TheGame.GameLevel_Super) {
+						level = TheGame.GameLevel_Easy;
 					}
 				}
 			}
-			else if ((unlocks & 4) > 0) {
-				if (TheGame.Instance.GetTrackDataCount (4) > 0) {
-					if (level > 4) {
-						level = 1;
+			else if ((unlocks & TheGame.Unlock_SuperMode) > 0) {
+				if (TheGame.Instance.GetTrackDataCount (TheGame.GameLevel_Super) > 0) {
+					if (level > TheGame.GameLevel_Super) {
+						level = TheGame.GameLevel_Easy;
 					}
 				}
 				else {
-					if (level > 3) {
-						level = 1;
+					if (level > TheGame.GameLevel_Hard) {
+						level = TheGame.GameLevel_Easy;
 					}
 				}
 			}
-			else if ((unlocks & 2) > 0) {
-				if (TheGame.Instance.GetTrackDataCount (3) > 0) {
-					if (level > 3) {
-						level = 1;
+			else if ((unlocks & TheGame.Unlock_HardMode) > 0) {
+				if (TheGame.Instance.GetTrackDataCount (TheGame.GameLevel_Hard) > 0) {
+					if (level > TheGame.GameLevel_Hard) {
+						level = TheGame.GameLevel_Easy;
 					}
 				}
 				else {
-					if (level > 2) {
-						level = 1;
+					if (level > TheGame.GameLevel_Normal) {
+						level = TheGame.GameLevel_Easy;
 					}
 				}
 			}
@@ -216,19 +216,19 @@ public class ChampionStartMenu : MonoBehaviour {
 		
 		champLevel = level;
 		switch (champLevel) {
-			case 1:
+			case TheGame.GameLevel_Easy:
 				textChampLevel.text = "EASY";
 				break;
-			case 2:
+			case TheGame.GameLevel_Normal:
 				textChampLevel.text = "NORMAL";
 				break;
-			case 3:
+			case TheGame.GameLevel_Hard:
 				textChampLevel.text = "HARD";
 				break;
-			case 4:
+			case TheGame.GameLevel_Super:
 				textChampLevel.text = "SUPER";
 				break;
-			case 5:
+			case TheGame.GameLevel_Extra:
 				textChampLevel.text = "EXTRA";
 				break;
 		}
@@ -246,7 +246,7 @@ public class ChampionStartMenu : MonoBehaviour {
 		_disableButtons ();
 		
 		int tutor = TheGame.Instance.GetTutorExID();
-		if ((tutor & 32) == 0) {
+		if ((tutor & (int)TutorialEnums.TTEx.E05_ShowChampNew) == 0) {
 			// create tutorial overlay;
 			if (null == tutorEx) {
 				GameObject o = Resources.Load ("Prefabs/UI/TutorialExOverlay") as GameObject;
@@ -255,7 +255,7 @@ public class ChampionStartMenu : MonoBehaviour {
 			TutorialExOverlay t = tutorEx.GetComponent <TutorialExOverlay> ();
 			if (t) {
 				t.Show (TutorialEnums.TTEx.E05_ShowChampNew);
-				TheGame.Instance.SetTutorExID(32);
+				TheGame.Instance.SetTutorExID((int)TutorialEnums.TTEx.E05_ShowChampNew);
 				HudEventsManager.Instance.AddListener (this, "OnTutorExEnded");
 			}
 		}
@@ -303,16 +303,16 @@ public class ChampionStartMenu : MonoBehaviour {
 		}
 		else {
 			if (textContLevel) {
-				if (champLevel == 2) {
+				if (champLevel == TheGame.GameLevel_Normal) {
 					textContLevel.text = "[ NORMAL ]";
 				}
-				else if (champLevel == 3) {
+				else if (champLevel == TheGame.GameLevel_Hard) {
 					textContLevel.text = "[ HARD ]";
 				}
-				else if (champLevel == 4) {
+				else if (champLevel == TheGame.GameLevel_Super) {
 					textContLevel.text = "[ SUPER ]";
 				}
-				else if (champLevel == 5) {
+				else if (champLevel == TheGame.GameLevel_Extra) {
 					textContLevel.text = "[ EXTRA ]";
 				}
 				else {
@@ -359,19 +359,19 @@ public class ChampionStartMenu : MonoBehaviour {
 		}
 		
 		switch (champLevel) {
-			case 1:
+			case TheGame.GameLevel_Easy:
 				textChampLevel.text = "EASY";
 				break;
-			case 2:
+			case TheGame.GameLevel_Normal:
 				textChampLevel.text = "NORMAL";
 				break;
-			case 3:
+			case TheGame.GameLevel_Hard:
 				textChampLevel.text = "HARD";
 				break;
-			case 4:
+			case TheGame.GameLevel_Super:
 				textChampLevel.text = "SUPER";
 				break;
-			case 5:
+			case TheGame.GameLevel_Extra:
 				textChampLevel.text = "EXTRA";
 				break;
 		}
