@@ -102,7 +102,7 @@ public class ChallengeStartMenu : MonoBehaviour
 				TheGame._TrackData trackData = new TheGame._TrackData();
 				TheGame.Instance.GetTrackData( trackName, ref trackData );
 
-				if( trackStatus >= 3 )
+				if( trackStatus >= ChallengeSaveData.Status_Finished )
 				{
 					itemDetails.text += "* " + trackData.title;
 
@@ -207,9 +207,9 @@ public class ChallengeStartMenu : MonoBehaviour
 			itemNext.text = string.Empty;
 		}
 
-		if( trackStatus[ challengeIdx ] >= 1 && trackStatus[ challengeIdx ] != 2 )
+		if( trackStatus[ challengeIdx ] >= ChallengeSaveData.Status_GreenLite && trackStatus[ challengeIdx ] != ChallengeSaveData.Status_WIP )
 		{
-			if( trackStatus[ challengeIdx ] >= 3 && itemNext.text.Length == 0 )
+			if( trackStatus[ challengeIdx ] >= ChallengeSaveData.Status_Finished && itemNext.text.Length == 0 )
 			{
 				itemNext.text = "finished";
 			}
@@ -222,7 +222,7 @@ public class ChallengeStartMenu : MonoBehaviour
 			textColor.a = 1.0f;
 			textBtnNext.color = textColor;
 		}
-		else if( trackStatus[ challengeIdx ] == 2 )
+		else if( trackStatus[ challengeIdx ] == ChallengeSaveData.Status_WIP )
 		{
 			buttonNext.SetEnable( true );
 			warningText.text = string.Empty;
@@ -232,7 +232,7 @@ public class ChallengeStartMenu : MonoBehaviour
 			textColor.a = 1.0f;
 			textBtnNext.color = textColor;
 		}
-		else if( trackStatus[ challengeIdx ] == 0 )
+		else if( trackStatus[ challengeIdx ] == ChallengeSaveData.Status_Disabled )
 		{
 			buttonNext.SetEnable( false );
 			warningText.text = "Finish tracks in\nChampionship to unlock";
@@ -311,34 +311,34 @@ public class ChallengeStartMenu : MonoBehaviour
 
 			switch( status )
 			{
-			case 7:
+			case ChallengeSaveData.Status_Bronze:
 				stateGObj = ( GameObject )Resources.Load( Sign_Bronze );
-				trackStatus[ index ] = 7;
+				trackStatus[ index ] = ChallengeSaveData.Status_Bronze;
 				break;
 
-			case 8:
+			case ChallengeSaveData.Status_Silver:
 				stateGObj = ( GameObject )Resources.Load( Sign_Silver );
-				trackStatus[ index ] = 8;
+				trackStatus[ index ] = ChallengeSaveData.Status_Silver;
 				break;
 
-			case 9:
+			case ChallengeSaveData.Status_Gold:
 				stateGObj = ( GameObject )Resources.Load( Sign_Gold );
-				trackStatus[ index ] = 9;
+				trackStatus[ index ] = ChallengeSaveData.Status_Gold;
 				break;
 
-			case 1:
+			case ChallengeSaveData.Status_GreenLite:
 				stateGObj = ( GameObject )Resources.Load( Sign_GreenLite );
-				trackStatus[ index ] = 1;
+				trackStatus[ index ] = ChallengeSaveData.Status_GreenLite;
 				break;
 
-			case 2:
+			case ChallengeSaveData.Status_WIP:
 				stateGObj = ( GameObject )Resources.Load( Sign_WIP );
-				trackStatus[ index ] = 2;
+				trackStatus[ index ] = ChallengeSaveData.Status_WIP;
 				break;
 
-			case 3:
+			case ChallengeSaveData.Status_Finished:
 				stateGObj = ( GameObject )Resources.Load( Sign_Done );
-				trackStatus[ index ] = 3;
+				trackStatus[ index ] = ChallengeSaveData.Status_Finished;
 				break;
 
 			default:
@@ -462,7 +462,7 @@ public class ChallengeStartMenu : MonoBehaviour
 		        }
 		        else
 		        {
-					TheGame.Instance.SetMode( 3 );
+					TheGame.Instance.SetMode( TheGame.GameMode_Challenge );
 					
 				    StateManager.Instance.Goto( "CarSelection", "loading", false );
 		        }
