@@ -114,7 +114,7 @@ public class CarSelection : MonoBehaviour {
         {
             paintID = 0;
             int num_avaible_paint = 0;
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < GameSaveData.PaintTotal; i++)
             {
                 if ( GameSaveData.Instance().GetCarPaintStatus(carID, i) > 0 )
                 {
@@ -169,10 +169,10 @@ public class CarSelection : MonoBehaviour {
     void CarSelectPaintButton_Tap(Component sender)
     {
 
-        while ( paintID < 5 )
+        while ( paintID < GameSaveData.PaintTotal )
         {
             paintID++;
-            if (paintID >= 5)
+            if (paintID >= GameSaveData.PaintTotal)
             {
                 paintID = 0;
                 break;
@@ -455,7 +455,7 @@ public class CarSelection : MonoBehaviour {
     void _prepareToRace()
     {
         TheGame.Instance.SetCar(carID);
-        TheGame.Instance.SetRaceStatus(1);
+        TheGame.Instance.SetRaceStatus(TheGame.RacePrepare);
     }
 
     void _checkTutorial()
@@ -514,7 +514,7 @@ public class CarSelection : MonoBehaviour {
 
         int status = TheGame.Instance.GetTutorExID();
             
-        if ( (status & 4) == 0 )
+        if ( (status & (int)TutorialEnums.TTEx.E02_ShowCarSelect) == 0 )
         {
             if (null == tutorEx)
             {
@@ -526,7 +526,7 @@ public class CarSelection : MonoBehaviour {
             if ((bool)tutorEx_ctrl)
             {
                 tutorEx_ctrl.Show(TutorialEnums.TTEx.E02_ShowCarSelect);
-                TheGame.Instance.SetTutorExID(4);
+                TheGame.Instance.SetTutorExID((int)TutorialEnums.TTEx.E02_ShowCarSelect);
                 HudEventsManager.Instance.AddListener(this, "OnTutorExEnded");
             }
         }
