@@ -63,33 +63,33 @@ public class OptionsMenu : MonoBehaviour
 
 	private void OptionsButtonControls_Tap(Component sender)
 	{
-		if(0==cfgSet.controller)
+		if(TheGame.Control_AcceleRotate==cfgSet.controller)
 		{
-			cfgSet.controller		= 1;
+			cfgSet.controller		= TheGame.Control_AcceleStatic;
 			buttonControls.SetMaterial("Materials/UI/ui_options_control_01");
 		}
-		else if(1==cfgSet.controller)
+		else if(TheGame.Control_AcceleStatic==cfgSet.controller)
 		{
-			cfgSet.controller		= 2;
+			cfgSet.controller		= TheGame.Control_SliderPad;
 			buttonControls.SetMaterial("Materials/UI/ui_options_control_02");
 		}
 		else
 		{
-			cfgSet.controller		= 0;
+			cfgSet.controller		= TheGame.Control_AcceleRotate;
 			buttonControls.SetMaterial("Materials/UI/ui_options_control_00");
 		}
 	}
 
 	private void OptionsButtonCameras_Tap(Component sender)
 	{
-		if(0==cfgSet.camStyle)
+		if(TheGame.CameraStyle_Follow==cfgSet.camStyle)
 		{
-			cfgSet.camStyle		= 1;
+			cfgSet.camStyle		= TheGame.CameraStyle_Front;
 			buttonCameras.SetMaterial("Materials/UI/ui_options_camera_02");
 		}
 		else
 		{
-			cfgSet.camStyle		= 0;
+			cfgSet.camStyle		= TheGame.CameraStyle_Follow;
 			buttonCameras.SetMaterial("Materials/UI/ui_options_camera_01");
 		}
 	}
@@ -97,16 +97,16 @@ public class OptionsMenu : MonoBehaviour
 	private void OptionsButtonSensitives_Tap(Component sender)
 	{
 		cfgSet.sensitive++;
-		if(cfgSet.sensitive>2)
+		if(cfgSet.sensitive>TheGame.Sensitive_High)
 		{
-			cfgSet.sensitive	= 0;
+			cfgSet.sensitive	= TheGame.Sensitive_Low;
 		}
 	
-		if(0==cfgSet.sensitive)
+		if(TheGame.Sensitive_Low==cfgSet.sensitive)
 		{
 			buttonSensitives.SetMaterial("Materials/UI/ui_options_sensitive_00");
 		}
-		else if(2==cfgSet.sensitive)
+		else if(TheGame.Sensitive_High==cfgSet.sensitive)
 		{
 			buttonSensitives.SetMaterial("Materials/UI/ui_options_sensitive_02");
 		}
@@ -161,16 +161,16 @@ public class OptionsMenu : MonoBehaviour
 
 	private void OptionsButtonSpdoMeter_Tap(Component sender)
 	{
-		if(0<(cfgSet.options&0x08))
+		if(0<(cfgSet.options&TheGame.AppOptions_SpdKMPH))
 		{
-			cfgSet.options	^=0x08;
-			cfgSet.options	|=0x04;
+			cfgSet.options	^=TheGame.AppOptions_SpdKMPH;
+			cfgSet.options	|=TheGame.AppOptions_SpdMPH;
 			buttonSpdMeter.SetMaterial("Materials/UI/ui_options_spdmeter_00");
 		}
-		else if(0<(cfgSet.options&0x04))
+		else if(0<(cfgSet.options&TheGame.AppOptions_SpdMPH))
 		{
-			cfgSet.options	^=0x04;
-			cfgSet.options	|=0x08;
+			cfgSet.options	^=TheGame.AppOptions_SpdMPH;
+			cfgSet.options	|=TheGame.AppOptions_SpdKMPH;
 			buttonSpdMeter.SetMaterial("Materials/UI/ui_options_spdmeter_01");
 		}
 	}
@@ -217,11 +217,11 @@ public class OptionsMenu : MonoBehaviour
 		// - obtain config settings
 		cfgSet			= TheGame.Instance.GetConfig();
 		
-		if(0==cfgSet.controller)
+		if(TheGame.Control_AcceleRotate==cfgSet.controller)
 		{
 			buttonControls.SetMaterial("Materials/UI/ui_options_control_00");
 		}
-		else if(1==cfgSet.controller)
+		else if(TheGame.Control_AcceleStatic==cfgSet.controller)
 		{
 			buttonControls.SetMaterial("Materials/UI/ui_options_control_01");
 		}
@@ -230,11 +230,11 @@ public class OptionsMenu : MonoBehaviour
 			buttonControls.SetMaterial("Materials/UI/ui_options_control_02");
 		}
 
-		if(0==cfgSet.sensitive)
+		if(TheGame.Sensitive_Low==cfgSet.sensitive)
 		{
 			buttonSensitives.SetMaterial("Materials/UI/ui_options_sensitive_00");
 		}
-		else if(2==cfgSet.sensitive)
+		else if(TheGame.Sensitive_High==cfgSet.sensitive)
 		{
 			buttonSensitives.SetMaterial("Materials/UI/ui_options_sensitive_02");
 		}
@@ -243,7 +243,7 @@ public class OptionsMenu : MonoBehaviour
 			buttonSensitives.SetMaterial("Materials/UI/ui_options_sensitive_01");
 		}
 
-		if(0==cfgSet.camStyle)
+		if(TheGame.CameraStyle_Follow==cfgSet.camStyle)
 		{
 			buttonCameras.SetMaterial("Materials/UI/ui_options_camera_01");
 		}
@@ -287,7 +287,7 @@ public class OptionsMenu : MonoBehaviour
 			buttonTutor.SetMaterial("Materials/UI/ui_options_tutor_01");
 		}
 
-		if(0<(cfgSet.options&0x08))
+		if(0<(cfgSet.options&TheGame.AppOptions_SpdKMPH))
 		{
 			buttonSpdMeter.SetMaterial("Materials/UI/ui_options_spdmeter_01");
 		}

@@ -345,7 +345,7 @@ public class ShopMainMenu : MonoBehaviour {
 		
 		int flg=TheGame.Instance.GetTutorExID();
 		
-		if((flg&16)==0)
+		if((flg&(int)TutorialEnums.TTEx.E04_ShowGarage)==0)
 		{
 			if(null==tutorEx)
 			{
@@ -359,7 +359,7 @@ public class ShopMainMenu : MonoBehaviour {
 				tutorActive=true;
 				
 				tutorExScript.Show(TutorialEnums.TTEx.E04_ShowGarage);
-				TheGame.Instance.SetTutorExID(16);
+				TheGame.Instance.SetTutorExID((int)TutorialEnums.TTEx.E04_ShowGarage);
 				
 				HudEventsManager.Instance.AddListener(this,"OnTutorExEnded");
 			}
