@@ -56,7 +56,7 @@ public class CarSelection : MonoBehaviour {
     void _refreshArrowsColor()
     {
         textLockedInfo.text = string.Empty;
-        if ((bool)iconLocked)
+        if (iconLocked)
         {
             iconLocked.SetActive(false);
         }
@@ -110,7 +110,7 @@ public class CarSelection : MonoBehaviour {
 
     void _checkCarPaintings()
     {
-        if ((bool)buttonCarPaint)
+        if (buttonCarPaint)
         {
             paintID = 0;
             int num_avaible_paint = 0;
@@ -135,7 +135,7 @@ public class CarSelection : MonoBehaviour {
 
     void _changeMaterial(ref GameObject gObj, string strMat)
     {
-        if ((bool)gObj.renderer)
+        if (gObj.renderer)
         {
             Material newMat = Resources.Load(strMat) as Material;
 
@@ -150,13 +150,13 @@ public class CarSelection : MonoBehaviour {
 
     void _addDecalsToCar(ref ShowCar showCar, string strDecal)
     {
-        if ((bool)showCar)
+        if (showCar)
         {
             GameObject pref = Resources.Load(strDecal) as GameObject;
-            if ((bool)pref)
+            if (pref)
             {
                 showCar.decalPref = Instantiate(pref) as GameObject;
-                if ((bool)showCar.decalPref)
+                if (showCar.decalPref)
                 {
                     showCar.decalPref.transform.parent = showCar.gameObject.transform;
                     showCar.decalPref.transform.localPosition = Vector3.zero;
@@ -192,7 +192,7 @@ public class CarSelection : MonoBehaviour {
             string strDecal = currPaint.prefab;
 
             ShowCar _showCar = showCar.GetComponent<ShowCar>();
-            if ((bool)_showCar)
+            if (_showCar)
             {
                 // Replace whole sets of material into one new paintMat
                 if (strMat.Contains("Materials"))
@@ -201,7 +201,7 @@ public class CarSelection : MonoBehaviour {
                 }
 
                 // Destroy original decal and add a new decal
-                if ((bool)_showCar.decalPref)
+                if (_showCar.decalPref)
                     Object.DestroyObject(_showCar.decalPref);
 
                 if (strDecal.Contains("Prefabs"))
@@ -336,7 +336,7 @@ public class CarSelection : MonoBehaviour {
 
     void _hideCarDarkenLayer(ref GameObject _carObj)
     {
-        if ((bool)_carObj && (bool)_carObj.renderer)
+        if (_carObj && _carObj.renderer)
         {
             Material cleanMat = Resources.Load("Materials/Car/CarCleanWhite") as Material;
             if (_carObj.renderer.materials.Length > 1)
@@ -355,16 +355,16 @@ public class CarSelection : MonoBehaviour {
         // Instantiate a new Car object to the scene
         string strPath = "Prefabs/Cars/" + currInfo.icon;
 
-        if ((bool)showCar)
+        if (showCar)
         {
             DestroyObject(showCar);
         }
 
         GameObject car = Resources.Load("Prefabs/Cars/" + currInfo.icon) as GameObject;
-        if ((bool)car)
+        if (car)
         {
             showCar = Instantiate(car) as GameObject;
-            if ((bool)showCar)
+            if (showCar)
             {
                 // Make sure its in the origin of loca axis!!!!!
                 // It may have some bug cause the rotation of showbase is wrong
@@ -375,10 +375,10 @@ public class CarSelection : MonoBehaviour {
                 showCar.transform.localPosition = snapshortPos;
                 showCar.transform.localRotation = Quaternion.identity;
 
-                if ((bool)carShadow)
+                if (carShadow)
                 {
                     ShowCar s_car = showCar.GetComponent<ShowCar>();
-                    if ((bool)s_car)
+                    if (s_car)
                     {
                         Vector3 s = Vector3.one;
                         s.x = s_car.shadowSize.x;
@@ -394,7 +394,7 @@ public class CarSelection : MonoBehaviour {
                 }
             }
 
-            if ((bool)carDetails)
+            if (carDetails)
             {
                 strPath = "Materials/UI/" + currInfo.details;
                 Material newMat = Resources.Load(strPath) as Material;
@@ -419,7 +419,7 @@ public class CarSelection : MonoBehaviour {
         }
 
         // Change Hud Texts
-        if ((bool)textCarClass)
+        if (textCarClass)
         {
             textCarClass.text = "Class " + currInfo.level.ToString();
         }
@@ -480,7 +480,7 @@ public class CarSelection : MonoBehaviour {
                 }
             }
 
-            if ( (bool)tutorIndexCurr )
+            if ( tutorIndexCurr )
             {
                 // Tutorial hint
                 tutorIndexCurr.SetActive(true);
@@ -523,7 +523,7 @@ public class CarSelection : MonoBehaviour {
             }
                 
             TutorialExOverlay tutorEx_ctrl = tutorEx.GetComponent<TutorialExOverlay>();
-            if ((bool)tutorEx_ctrl)
+            if (tutorEx_ctrl)
             {
                 tutorEx_ctrl.Show(TutorialEnums.TTEx.E02_ShowCarSelect);
                 TheGame.Instance.SetTutorExID((int)TutorialEnums.TTEx.E02_ShowCarSelect);
@@ -570,7 +570,7 @@ public class CarSelection : MonoBehaviour {
         _checkCarPaintings();
         newPostNote.SetActive(false);
 
-        if ((bool)textGameMode)
+        if (textGameMode)
         {
             textGameMode.text = "NONE";
             textButtonBack.text = "NONE";
@@ -580,7 +580,7 @@ public class CarSelection : MonoBehaviour {
                 case TheGame.GameMode_Single:
                     textGameMode.text = "Single Race";
                     textButtonBack.text = "Track Select";
-                    if ((bool)textTrackName)
+                    if (textTrackName)
                     {
                         textTrackName.text = "NONE";
                         int currTrack = TheGame.Instance.GetTrackID();
@@ -599,7 +599,7 @@ public class CarSelection : MonoBehaviour {
         }
 
         // might be careless, i did not check the mat material list is empty or not...
-        if ( (bool)carShowBase )
+        if ( carShowBase )
         {
             TheGame._TrackData data;
             data = new TheGame._TrackData();
@@ -642,7 +642,7 @@ public class CarSelection : MonoBehaviour {
                 strPath = "Materials/UI/showbase_" + data.status.ToString();
             }
 
-            if ( (bool)carShowBase.renderer)
+            if ( carShowBase.renderer)
             {
                 Material newMat = Resources.Load(strPath) as Material;
                 Material[] newMats = new Material[carShowBase.renderer.materials.Length];
@@ -700,7 +700,7 @@ public class CarSelection : MonoBehaviour {
             return;
         }
 
-        if ( (bool)carShowBase )
+        if ( carShowBase )
         {
             localRot.y = 10 * Time.deltaTime;
             carShowBase.transform.Rotate(localRot);

@@ -319,11 +319,11 @@ public class GameSelection : MonoBehaviour
 
 	private	void	_askingTutorial()
 	{
-        if( null== (Object)tutorMsgBox )
+        if( null== tutorMsgBox )
         {
             GameObject     prefab  = (GameObject)Resources.Load("Prefabs/UI/UIMessageBox");
 
-            if(null!=(Object)prefab)
+            if(null!=prefab)
             {
                 GameObject obj = (GameObject)GameObject.Instantiate(prefab);
                 if(null!=obj)
@@ -411,7 +411,7 @@ public class GameSelection : MonoBehaviour
 			GameObject		obj		= (GameObject)GameObject.Instantiate(prefab);
 			if(null!=obj)
 			{
-				unlockBox	= (UIUnlockBox)obj.GetComponent<UIUnlockBox>();
+				unlockBox	= obj.GetComponent<UIUnlockBox>();
 			}
 
 			TheGame._UnlockData		resData	= TheGame.Instance.GetUnlockData();
@@ -509,7 +509,7 @@ public class GameSelection : MonoBehaviour
 
 	void	OnLoadingOutEnded(Component sender)
 	{
-		if(null!=(Object)tutorMsgBox && true==tutorMsgBox.gameObject.activeSelf)
+		if(null!=tutorMsgBox && true==tutorMsgBox.gameObject.activeSelf)
 		{
 			return;	// the tutorial question waits for its answer
 		}

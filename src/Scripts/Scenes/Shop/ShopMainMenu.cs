@@ -334,7 +334,7 @@ public class ShopMainMenu : MonoBehaviour {
 	private void OnTutorExEnded(Component sender)
 	{
 		tutorActive=false;
-		OnLoadingOutEnded((Component)null);
+		OnLoadingOutEnded(null);
 	}
 	
 	private void _showTutorEx()
@@ -518,14 +518,14 @@ public class ShopMainMenu : MonoBehaviour {
 			
 			if (touch.phase==TouchPhase.Ended)
 			{
-				mousePos=(Vector3)touch.position;
+				mousePos=touch.position;
 				mouseDown=false;
 				rollCar=false;
 			}
 			
 			if (touch.phase==TouchPhase.Began && (!mouseDown))
 			{
-				mousePos=(Vector3)touch.position;
+				mousePos=touch.position;
 				mouseDown=true;
 				
 				if (!rollCar)
