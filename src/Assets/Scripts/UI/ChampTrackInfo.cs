@@ -219,8 +219,7 @@ public class ChampTrackInfo : MonoBehaviour {
 				textBestTimes.text += "--:--:--";
 			}
 			else {
-				int mode = TheGame.GameMode_Champ;
-				ScoresManager._score s = ScoresManager.Instance().GetScore (mode, gameLevel, trackID);
+				ScoresManager._score s = ScoresManager.Instance().GetScore (TheGame.GameMode_Champ, gameLevel, trackID);
 				float lap1 = s._time1;
 				if (s._time2 < lap1) {
 					lap1 = s._time2;

@@ -146,8 +146,7 @@ public class OptionsMenu : MonoBehaviour
 
 	private void OptionsButtonTutor_Tap(Component sender)
 	{
-		int		tutorStatus	= cfgSet.tutorStatus;
-		if(99==tutorStatus)
+		if(99==cfgSet.tutorStatus)
 		{
 			cfgSet.tutorStatus	= 0;
 			buttonTutor.SetMaterial("Materials/UI/ui_options_tutor_01");
