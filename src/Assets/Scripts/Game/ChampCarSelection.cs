@@ -56,22 +56,22 @@ public class ChampCarSelection : MonoBehaviour
 			iconLocked.SetActive( false );	
 		}
 		
-		int lastCarID = 0;
-		int carStatusCount = 0;
+		int carStatus = 0;
+		int availableCount = 0;
 		int carLeftCount = 0;
 		
 		for( int index = 0; index < TheGame.Instance.GetCarDataCount(); index++ )
 		{
-			lastCarID = GameSaveData.Instance().GetCarStatus( index );
+			carStatus = GameSaveData.Instance().GetCarStatus( index );
 
-			if( lastCarID > 0 )
+			if( carStatus > 0 )
 			{
-				carStatusCount++;
+				availableCount++;
 				if( index < carID ) carLeftCount++;
 			}
 		}
 		
-		if( carStatusCount <= 1 )
+		if( availableCount <= 1 )
 		{
 			isMin = true;
 			isMax = true;
@@ -79,11 +79,11 @@ public class ChampCarSelection : MonoBehaviour
 		else
 		{
 			isMin = ( carLeftCount <= 0 );
-			isMax = ( carLeftCount >= carStatusCount - 1 );
+			isMax = ( carLeftCount >= availableCount - 1 );
 			
 			if( !isMax )
 			{
-				isMax = ( carStatusCount <= 1 );
+				isMax = ( availableCount <= 1 );
 			}
 		}
 		

@@ -32,7 +32,7 @@ public class ChallengeStartMenu : MonoBehaviour
 	public TextMesh warningText;
 
 	private List<GameObject> itemStates;
-	private List<int> trackStatus;
+	private List<int> itemStatus;
 
 	private int itemsPerPage;
 	private int pageCurrent;
@@ -207,9 +207,9 @@ public class ChallengeStartMenu : MonoBehaviour
 			itemNext.text = string.Empty;
 		}
 
-		if( trackStatus[ challengeIdx ] >= ChallengeSaveData.Status_GreenLite && trackStatus[ challengeIdx ] != ChallengeSaveData.Status_WIP )
+		if( itemStatus[ challengeIdx ] >= ChallengeSaveData.Status_GreenLite && itemStatus[ challengeIdx ] != ChallengeSaveData.Status_WIP )
 		{
-			if( trackStatus[ challengeIdx ] >= ChallengeSaveData.Status_Finished && itemNext.text.Length == 0 )
+			if( itemStatus[ challengeIdx ] >= ChallengeSaveData.Status_Finished && itemNext.text.Length == 0 )
 			{
 				itemNext.text = "finished";
 			}
@@ -222,7 +222,7 @@ public class ChallengeStartMenu : MonoBehaviour
 			textColor.a = 1.0f;
 			textBtnNext.color = textColor;
 		}
-		else if( trackStatus[ challengeIdx ] == ChallengeSaveData.Status_WIP )
+		else if( itemStatus[ challengeIdx ] == ChallengeSaveData.Status_WIP )
 		{
 			buttonNext.SetEnable( true );
 			warningText.text = string.Empty;
@@ -232,7 +232,7 @@ public class ChallengeStartMenu : MonoBehaviour
 			textColor.a = 1.0f;
 			textBtnNext.color = textColor;
 		}
-		else if( trackStatus[ challengeIdx ] == ChallengeSaveData.Status_Disabled )
+		else if( itemStatus[ challengeIdx ] == ChallengeSaveData.Status_Disabled )
 		{
 			buttonNext.SetEnable( false );
 			warningText.text = "Finish tracks in\nChampionship to unlock";
@@ -280,7 +280,7 @@ public class ChallengeStartMenu : MonoBehaviour
 		{
 			itemButtons[ index ].SetEnable( false );
 			itemTexts[ index ].text = string.Empty;
-			trackStatus[ index ] = 0;
+			itemStatus[ index ] = 0;
 		}
 		
 		int selectedIndex = itemsPerPage * pageCurrent + challengeIdx;
@@ -313,32 +313,32 @@ public class ChallengeStartMenu : MonoBehaviour
 			{
 			case ChallengeSaveData.Status_Bronze:
 				stateGObj = ( GameObject )Resources.Load( Sign_Bronze );
-				trackStatus[ index ] = ChallengeSaveData.Status_Bronze;
+				itemStatus[ index ] = ChallengeSaveData.Status_Bronze;
 				break;
 
 			case ChallengeSaveData.Status_Silver:
 				stateGObj = ( GameObject )Resources.Load( Sign_Silver );
-				trackStatus[ index ] = ChallengeSaveData.Status_Silver;
+				itemStatus[ index ] = ChallengeSaveData.Status_Silver;
 				break;
 
 			case ChallengeSaveData.Status_Gold:
 				stateGObj = ( GameObject )Resources.Load( Sign_Gold );
-				trackStatus[ index ] = ChallengeSaveData.Status_Gold;
+				itemStatus[ index ] = ChallengeSaveData.Status_Gold;
 				break;
 
 			case ChallengeSaveData.Status_GreenLite:
 				stateGObj = ( GameObject )Resources.Load( Sign_GreenLite );
-				trackStatus[ index ] = ChallengeSaveData.Status_GreenLite;
+				itemStatus[ index ] = ChallengeSaveData.Status_GreenLite;
 				break;
 
 			case ChallengeSaveData.Status_WIP:
 				stateGObj = ( GameObject )Resources.Load( Sign_WIP );
-				trackStatus[ index ] = ChallengeSaveData.Status_WIP;
+				itemStatus[ index ] = ChallengeSaveData.Status_WIP;
 				break;
 
 			case ChallengeSaveData.Status_Finished:
 				stateGObj = ( GameObject )Resources.Load( Sign_Done );
-				trackStatus[ index ] = ChallengeSaveData.Status_Finished;
+				itemStatus[ index ] = ChallengeSaveData.Status_Finished;
 				break;
 
 			default:
@@ -375,10 +375,10 @@ public class ChallengeStartMenu : MonoBehaviour
 
 		itemsPerPage = itemButtons.Count;
 
-		trackStatus = new List<int>();
+		itemStatus = new List<int>();
 		for( int index = 0; index < itemButtons.Count; index++ )
 		{
-			trackStatus.Add( 0 );
+			itemStatus.Add( 0 );
 		}
 
 		itemStates = new List<GameObject>();

@@ -190,8 +190,8 @@ public class ChampTrackInfo : MonoBehaviour {
 	// ===================
 	void _updateCurrTrackInfo () {
 		if (GameSaveData.Instance().IsRenew()) {
-			int get = gameLevel == TheGame.GameLevel_Easy ? 1 : 0;
-			if (trackID <= get) {
+			int minID = gameLevel == TheGame.GameLevel_Easy ? 1 : 0;
+			if (trackID <= minID) {
 				trackStatus = (int)TheGame.Level_Status.New;
 			}
 			else {
@@ -220,14 +220,14 @@ public class ChampTrackInfo : MonoBehaviour {
 			}
 			else {
 				ScoresManager._score s = ScoresManager.Instance().GetScore (TheGame.GameMode_Champ, gameLevel, trackID);
-				float lap1 = s._time1;
-				if (s._time2 < lap1) {
-					lap1 = s._time2;
+				float bestLap = s._time1;
+				if (s._time2 < bestLap) {
+					bestLap = s._time2;
 				}
-				if (s._time3 < lap1) {
-					lap1 = s._time3;
+				if (s._time3 < bestLap) {
+					bestLap = s._time3;
 				}
-				TimeSpan ts = TimeSpan.FromMilliseconds (lap1*1000f);
+				TimeSpan ts = TimeSpan.FromMilliseconds (bestLap*1000f);
 				TimeSpan tf = TimeSpan.FromMilliseconds (s._timeTotal*1000f);
 				if (tf.TotalSeconds > 10f) {
 					textBestTimes.text += string.Format("{0:00}:", ts.Minutes);
@@ -251,12 +251,12 @@ public class ChampTrackInfo : MonoBehaviour {
 	void ChampTrackLeftButton_Tap (Component sender) {
 		trackID--;
 		isMax = false;
-		int get = gameLevel == TheGame.GameLevel_Easy ? 1 : 0;
-		if (trackID <= get) {
+		int minID = gameLevel == TheGame.GameLevel_Easy ? 1 : 0;
+		if (trackID <= minID) {
 			if (!isMin) {
 				isMin = true;
 			}
-			trackID = get;
+			trackID = minID;
 		}
 		_updateCurrTrackInfo ();
 		_refreshArrowsColor ();
@@ -316,15 +316,15 @@ public class ChampTrackInfo : MonoBehaviour {
 		
 		// track limit;
 		trackCount = TheGame.Instance.GetTrackDataCount (gameLevel);
-		int get = gameLevel == TheGame.GameLevel_Easy ? 1 : 0;
-		if (trackID < get) {
-			trackID = get;
+		int minID = gameLevel == TheGame.GameLevel_Easy ? 1 : 0;
+		if (trackID < minID) {
+			trackID = minID;
 		}
 		if (trackID >= trackCount) {
 			trackID = (trackCount - 1);
 		}
 		
-		isMin = (trackID <= get);
+		isMin = (trackID <= minID);
 		isMax = (trackID >= (trackCount-1)); 
 		
 		_updateCurrTrackInfo ();

@@ -322,8 +322,8 @@ public class ChampionStartMenu : MonoBehaviour {
 			
 			// last played track;
 			int track = GameSaveData.Instance().GetChampTrack ();
-			int num = TheGame.Instance.GetTrackDataCount (champLevel);
-			if (track >= num) {
+			int trackCount = TheGame.Instance.GetTrackDataCount (champLevel);
+			if (track >= trackCount) {
 				if (finishNote) {
 					finishNote.SetActive (true);
 				}
@@ -347,12 +347,12 @@ public class ChampionStartMenu : MonoBehaviour {
 				info += "Rank:" +  GameSaveData.Instance().GetChampRank();
 				info += ", Track:";
 				
-				int trackTotal = GameSaveData.Instance().GetChampTrack ();
-				if (trackTotal < 0) {
-					trackTotal = 0;
+				int champTrack = GameSaveData.Instance().GetChampTrack ();
+				if (champTrack < 0) {
+					champTrack = 0;
 				}
 				TheGame._TrackData trackData = new TheGame._TrackData ();
-				TheGame.Instance.GetTrackData (champLevel, trackTotal, ref trackData);
+				TheGame.Instance.GetTrackData (champLevel, champTrack, ref trackData);
 				info += trackData.title;
 				textContInfo.text = info;
 			}

@@ -43,7 +43,7 @@ public class GameSelection : MonoBehaviour
 	private float					promptHide;
 	private List<_gameInfo>			gameList;
 	private Dictionary<string,string>objDict;
-	private int						gameID;
+	private int						gameMode;
 	private bool					tutorActive;
 
 	private bool					stateEnd;
@@ -118,7 +118,7 @@ public class GameSelection : MonoBehaviour
 		{
 			AudioManager.Instance.PlayClip(sfxClip, Vector3.zero);
 		}
-		gameID		= TheGame.GameMode_Champ;
+		gameMode	= TheGame.GameMode_Champ;
 		TheGame.Instance.SetMode(TheGame.GameMode_Champ);
 
 		stateEnd	= true;
@@ -142,7 +142,7 @@ public class GameSelection : MonoBehaviour
 		{
 			AudioManager.Instance.PlayClip(sfxClip, Vector3.zero);
 		}
-		gameID		= TheGame.GameMode_Single;
+		gameMode	= TheGame.GameMode_Single;
 		TheGame.Instance.SetMode(TheGame.GameMode_Single);
 
 		stateEnd	= true;
@@ -162,7 +162,7 @@ public class GameSelection : MonoBehaviour
 		{
 			AudioManager.Instance.PlayClip(sfxClip, Vector3.zero);
 		}
-		gameID		= TheGame.GameMode_Challenge;
+		gameMode	= TheGame.GameMode_Challenge;
 		TheGame.Instance.SetMode(TheGame.GameMode_Challenge);
 
 		stateValue	= GoGame;
@@ -176,7 +176,7 @@ public class GameSelection : MonoBehaviour
 
 	private	void GameButtonBack_Tap(Component sender)
 	{
-		gameID		= -1;
+		gameMode	= -1;
 		TheGame.Instance.SetMode(0);
 
 		stateEnd	= true;
@@ -192,7 +192,7 @@ public class GameSelection : MonoBehaviour
 			return;
 		}
 		
-		gameID		= -1;
+		gameMode	= -1;
 		TheGame.Instance.SetMode(0);
 
 		stateEnd	= true;
@@ -212,7 +212,7 @@ public class GameSelection : MonoBehaviour
 			return;
 		}
 		
-		gameID		= -1;
+		gameMode	= -1;
 		TheGame.Instance.SetMode(0);
 
 		stateEnd	= true;
@@ -356,7 +356,7 @@ public class GameSelection : MonoBehaviour
 		stateEnd	= false;
 		stateValue	= 0;
 
-		gameID				= -1;
+		gameMode			= -1;
 		promptShow			= 0.5f;
 		promptHide			= -1f;
 		textSelectMode.text	= "Select Mode_";
@@ -445,7 +445,7 @@ public class GameSelection : MonoBehaviour
 			smallDelay	-= Time.deltaTime;
 			if(smallDelay < 0.0f)
 			{
-				if(1>gameID)
+				if(1>gameMode)
 				{
 					LoadingFader.Instance.Rewind();
 				
@@ -462,17 +462,17 @@ public class GameSelection : MonoBehaviour
 						StateManager.Instance.Goto("IAPMenu", "loading", false);
 					}
 				}
-				else if(TheGame.GameMode_Champ==gameID)
+				else if(TheGame.GameMode_Champ==gameMode)
 				{
 					TheGame.Instance.SaveConfig();
 					StateManager.Instance.Goto("ChampionStartMenu", "loading", false);
 				}
-				else if(TheGame.GameMode_Single==gameID)
+				else if(TheGame.GameMode_Single==gameMode)
 				{
 					TheGame.Instance.SaveConfig();
 					StateManager.Instance.Goto("TrackSelection", "loading", false);
 				}
-				else if(TheGame.GameMode_Challenge==gameID)
+				else if(TheGame.GameMode_Challenge==gameMode)
 				{
 					TheGame.Instance.SaveConfig();
 					StateManager.Instance.Goto("ChallengeStartMenu", "loading", false);
@@ -504,7 +504,7 @@ public class GameSelection : MonoBehaviour
 			}
 		}
 
-		DebugText.Instance.print("curr. game : "+gameID);
+		DebugText.Instance.print("curr. game : "+gameMode);
 	}
 
 	void	OnLoadingOutEnded(Component sender)

@@ -161,15 +161,15 @@ public class ShopMainMenu : MonoBehaviour {
 			
 			showCar.carBody.renderer.materials=newMat;
 		
-			string CarPath;
-			CarPath=paintData.prefab;
+			string decalPath;
+			decalPath=paintData.prefab;
 			
 			if (showCarDecal)
 				DestroyObject(showCarDecal);
 			
-			if (CarPath.Contains("Car")) // decal
+			if (decalPath.Contains("Car")) // decal
 			{
-				GameObject decalObj=(GameObject)Resources.Load(CarPath);
+				GameObject decalObj=(GameObject)Resources.Load(decalPath);
 				if (decalObj)
 				{
 					showCarDecal=(GameObject)Instantiate(decalObj);
@@ -343,9 +343,9 @@ public class ShopMainMenu : MonoBehaviour {
 		
 		_disableButtons();
 		
-		int flg=TheGame.Instance.GetTutorExID();
+		int tutorExID=TheGame.Instance.GetTutorExID();
 		
-		if((flg&(int)TutorialEnums.TTEx.E04_ShowGarage)==0)
+		if((tutorExID&(int)TutorialEnums.TTEx.E04_ShowGarage)==0)
 		{
 			if(null==tutorEx)
 			{
