@@ -36,7 +36,7 @@ public class RaceTimeInfo : MonoBehaviour
 		EventsManager.Instance.AddListener(this, "OnOneLapFinish");
 		EventsManager.Instance.AddListener(this, "EnterPathObj");
 		int tutorExID = TheGame.Instance.GetTutorExID();
-		if ((tutorExID & 8) == 0)
+		if ((tutorExID & (int)TutorialEnums.TTEx.E03_ShowRaceHUD) == 0)
 		{
 			HudEventsManager.Instance.AddListener(this, "OnTutorShowBasicHUD");
 			HudEventsManager.Instance.AddListener(this, "OnTutorShowBasicHUDEnded");
@@ -50,13 +50,13 @@ public class RaceTimeInfo : MonoBehaviour
 
 	private void OnRankingChanged(Component sender)
 	{
-		GameCar component = (GameCar)sender;
-		int num = component.GetCurrRanking();
-		if (num < 1)
+		GameCar gameCar = (GameCar)sender;
+		int ranking = gameCar.GetCurrRanking();
+		if (ranking < 1)
 		{
-			num = 1;
+			ranking = 1;
 		}
-		this.txtRankNow.text = num.ToString();
+		this.txtRankNow.text = ranking.ToString();
 		this.txtRankTotal.text = TheGame.Instance.GetTotalRank().ToString();
 	}
 
@@ -64,19 +64,19 @@ public class RaceTimeInfo : MonoBehaviour
 	{
 		TheGame.Instance.AddRateCount();
 		TheGame.Instance.SaveConfig();
-		bool flag = false;
-		int num = gameCar.GetCurrRanking();
+		bool saveNeeded = false;
+		int ranking = gameCar.GetCurrRanking();
 		int carID = TheGame.Instance.GetCarID();
 		int mode = TheGame.Instance.GetMode();
-		float num2 = this.lapTimes[0]._total + this.lapTimes[1]._total + this.lapTimes[2]._total;
-		if (num < 1)
+		float totalTime = this.lapTimes[0]._total + this.lapTimes[1]._total + this.lapTimes[2]._total;
+		if (ranking < 1)
 		{
-			num = 1;
+			ranking = 1;
 		}
 		TheGame._ResultData resultData = new TheGame._ResultData();
-		resultData.ranking = num;
+		resultData.ranking = ranking;
 		resultData.rankTotal = TheGame.Instance.GetTotalRank();
-		resultData.totalTime = num2;
+		resultData.totalTime = totalTime;
 		float bestTime = this.lapTimes[0]._total;
 		if (this.lapTimes[1]._total < bestTime)
 		{
@@ -88,225 +88,223 @@ public class RaceTimeInfo : MonoBehaviour
 		}
 		resultData.bestTime = bestTime;
 		resultData.drifts = 0;
-		if (mode == 1)
+		if (mode == TheGame.GameMode_Champ)
 		{
 			if (this.raceFinished)
 			{
 				GameSaveData.Instance().SetChampDriftBonus(Mathf.RoundToInt(gameCar.GetDriftBonus()));
 				int champLevel = GameSaveData.Instance().GetChampLevel();
 				int champTrack = GameSaveData.Instance().GetChampTrack();
-				GameSaveData.Instance().SetChampRank(num);
-				GameSaveData.Instance().SetTrackStatus(champLevel, champTrack, 3);
-				GameSaveData.Instance().SetTrackStatus(champLevel, champTrack + 1, 1);
-				ScoresManager.Instance().SetStatus(mode, champLevel, champTrack, 3);
-				ScoresManager.Instance().SetStatus(mode, champLevel, champTrack + 1, 1);
-				bool flag2 = ScoresManager.Instance().SetTimes(mode, champLevel, champTrack, this.lapTimes[0]._total, this.lapTimes[1]._total, this.lapTimes[2]._total, num2, 0f, carID);
-				ScoresManager.Instance().SetStatus(2, champLevel, champTrack, 1);
+				GameSaveData.Instance().SetChampRank(ranking);
+				GameSaveData.Instance().SetTrackStatus(champLevel, champTrack, (int)TheGame.Level_Status.Finished);
+				GameSaveData.Instance().SetTrackStatus(champLevel, champTrack + 1, (int)TheGame.Level_Status.New);
+				ScoresManager.Instance().SetStatus(mode, champLevel, champTrack, (int)TheGame.Level_Status.Finished);
+				ScoresManager.Instance().SetStatus(mode, champLevel, champTrack + 1, (int)TheGame.Level_Status.New);
+				bool bestTimes = ScoresManager.Instance().SetTimes(mode, champLevel, champTrack, this.lapTimes[0]._total, this.lapTimes[1]._total, this.lapTimes[2]._total, totalTime, 0f, carID);
+				ScoresManager.Instance().SetStatus(TheGame.GameMode_Single, champLevel, champTrack, (int)TheGame.Level_Status.New);
 				TheGame._TrackData trackData = new TheGame._TrackData();
 				if (!TheGame.Instance.GetTrackData(champLevel, champTrack, ref trackData))
 				{
 					Debug.LogError("RaceTimeInfo : Track Data not found !!");
 				}
-				resultData.gameMode = 1;
+				resultData.gameMode = TheGame.GameMode_Champ;
 				resultData.gameLevel = champLevel;
 				resultData.scene = trackData.scene;
 				resultData.trackName = trackData.title;
 				resultData.drifts = Mathf.RoundToInt(gameCar.GetDriftBonus());
 				int trackStatus = GameSaveData.Instance().GetTrackStatus(trackData.scene);
-				if (trackStatus < 3)
+				if (trackStatus < (int)TheGame.Level_Status.Finished)
 				{
-					GameSaveData.Instance().SetTrackStatus(trackData.scene, 3, 0);
+					GameSaveData.Instance().SetTrackStatus(trackData.scene, (int)TheGame.Level_Status.Finished, 0);
 				}
-				if (champLevel == 2)
+				if (champLevel == TheGame.GameLevel_Normal)
 				{
-					GameSaveData.Instance().SetTrackStatus(1, champTrack, 3);
-					ScoresManager.Instance().SetStatus(2, 1, champTrack + 1, 1);
-					TheGame._TrackData trackData2 = new TheGame._TrackData();
-					if (TheGame.Instance.GetTrackData(1, champTrack, ref trackData2))
+					GameSaveData.Instance().SetTrackStatus(TheGame.GameLevel_Easy, champTrack, (int)TheGame.Level_Status.Finished);
+					ScoresManager.Instance().SetStatus(TheGame.GameMode_Single, TheGame.GameLevel_Easy, champTrack + 1, (int)TheGame.Level_Status.New);
+					TheGame._TrackData easyTrackData = new TheGame._TrackData();
+					if (TheGame.Instance.GetTrackData(TheGame.GameLevel_Easy, champTrack, ref easyTrackData))
 					{
-						GameSaveData.Instance().SetTrackStatus(trackData2.scene, 3, 0);
+						GameSaveData.Instance().SetTrackStatus(easyTrackData.scene, (int)TheGame.Level_Status.Finished, 0);
 					}
 				}
-				int num3 = TheGame.Instance.GetTrackDataCount(champLevel) - 1;
-				if (champTrack >= num3 && num <= 3)
+				int lastTrack = TheGame.Instance.GetTrackDataCount(champLevel) - 1;
+				if (champTrack >= lastTrack && ranking <= 3)
 				{
 					ScoresManager._score _score = ScoresManager.Instance().GetScore(mode, champLevel, champTrack);
 					TheGame._CarData carData = TheGame.Instance.GetCarData(carID);
-					float num4 = (float)trackData.level / (float)carData.level;
-					float num5 = _score._coins * num4;
-					int num6 = (int)Math.Round((double)(num5 + 0.5f));
-					float num7 = (float)num6 / num;
-					num6 = (int)Math.Round((double)(num7 + 0.5f));
-					GameSaveData.Instance().AddCoins(num6);
-					resultData.points = num6;
-					if (champLevel == 2 && GameSaveData.Instance().AddUnlocks(2))
+					float levelFactor = (float)trackData.level / (float)carData.level;
+					float trackCoins = _score._coins * levelFactor;
+					int coins = (int)Math.Round((double)(trackCoins + 0.5f));
+					float rankCoins = (float)coins / ranking;
+					coins = (int)Math.Round((double)(rankCoins + 0.5f));
+					GameSaveData.Instance().AddCoins(coins);
+					resultData.points = coins;
+					if (champLevel == TheGame.GameLevel_Normal && GameSaveData.Instance().AddUnlocks(TheGame.Unlock_HardMode))
 					{
 						TheGame.Instance.SetUnlockData("- Hard mode");
 					}
-					if (champLevel == 3 && GameSaveData.Instance().AddUnlocks(4))
+					if (champLevel == TheGame.GameLevel_Hard && GameSaveData.Instance().AddUnlocks(TheGame.Unlock_SuperMode))
 					{
 						TheGame.Instance.SetUnlockData("- Super mode");
 					}
-					if (champLevel == 4 && GameSaveData.Instance().AddUnlocks(8))
+					if (champLevel == TheGame.GameLevel_Super && GameSaveData.Instance().AddUnlocks(TheGame.Unlock_ExtremeMode))
 					{
 						TheGame.Instance.SetUnlockData("- Extra mode");
 					}
-					if (flag2)
+					if (bestTimes)
 					{
-						if (num == 1)
+						if (ranking == 1)
 						{
-							ScoresManager.Instance().SetStatus(mode, champLevel, champTrack, 7);
+							ScoresManager.Instance().SetStatus(mode, champLevel, champTrack, (int)TheGame.Level_Status.ChampGold);
 						}
-						else if (num == 2)
+						else if (ranking == 2)
 						{
-							ScoresManager.Instance().SetStatus(mode, champLevel, champTrack, 6);
+							ScoresManager.Instance().SetStatus(mode, champLevel, champTrack, (int)TheGame.Level_Status.ChampSilver);
 						}
-						else if (num == 3)
+						else if (ranking == 3)
 						{
-							ScoresManager.Instance().SetStatus(mode, champLevel, champTrack, 5);
+							ScoresManager.Instance().SetStatus(mode, champLevel, champTrack, (int)TheGame.Level_Status.ChampBronze);
 						}
 					}
 				}
-				int num8 = Mathf.RoundToInt(gameCar.GetDriftBonus());
-				GameSaveData.Instance().AddCoins(num8);
+				GameSaveData.Instance().AddCoins(Mathf.RoundToInt(gameCar.GetDriftBonus()));
 				TheGame.Instance.SetTrack(champTrack + 1);
 				GameSaveData.Instance().SetChampTrack(champTrack + 1);
-				flag = true;
+				saveNeeded = true;
 			}
 			else
 			{
 				gameCar.SetDriftBonus(0f);
 				GameSaveData.Instance().SetChampDriftBonus(0);
-				flag = true;
+				saveNeeded = true;
 			}
 		}
-		else if (mode == 2)
+		else if (mode == TheGame.GameMode_Single)
 		{
 			TheGame.Instance.SetDriftBonus(gameCar.GetDriftBonus());
 			int level = TheGame.Instance.GetLevel();
 			int trackID = TheGame.Instance.GetTrackID();
-			ScoresManager.Instance().SetStatus(mode, level, trackID, (!this.raceFinished) ? 2 : 3);
-			bool flag3 = ScoresManager.Instance().SetTimes(mode, level, trackID, this.lapTimes[0]._total, this.lapTimes[1]._total, this.lapTimes[2]._total, num2, 0f, carID);
+			ScoresManager.Instance().SetStatus(mode, level, trackID, (!this.raceFinished) ? (int)TheGame.Level_Status.Open : (int)TheGame.Level_Status.Finished);
+			bool bestTimes = ScoresManager.Instance().SetTimes(mode, level, trackID, this.lapTimes[0]._total, this.lapTimes[1]._total, this.lapTimes[2]._total, totalTime, 0f, carID);
 			if (this.raceFinished)
 			{
-				TheGame._TrackData trackData3 = new TheGame._TrackData();
-				TheGame.Instance.GetTrackData(level, trackID, ref trackData3);
-				if (num <= 3)
+				TheGame._TrackData trackData = new TheGame._TrackData();
+				TheGame.Instance.GetTrackData(level, trackID, ref trackData);
+				if (ranking <= 3)
 				{
-					ScoresManager._score _score2 = ScoresManager.Instance().GetScore(mode, level, trackID);
-					TheGame._CarData carData2 = TheGame.Instance.GetCarData(carID);
-					float num9 = (float)trackData3.level / (float)carData2.level;
-					float num10 = _score2._coins * num9;
-					int num11 = (int)Math.Round((double)(num10 + 0.5f));
-					float num12 = (float)num11 / num;
-					num11 = (int)Math.Round((double)(num12 + 0.5f));
-					int num13 = Mathf.RoundToInt(gameCar.GetDriftBonus());
-					GameSaveData.Instance().AddCoins(num13);
-					GameSaveData.Instance().AddCoins(num11);
-					resultData.points = num11;
-					if (flag3)
+					ScoresManager._score _score = ScoresManager.Instance().GetScore(mode, level, trackID);
+					TheGame._CarData carData = TheGame.Instance.GetCarData(carID);
+					float levelFactor = (float)trackData.level / (float)carData.level;
+					float trackCoins = _score._coins * levelFactor;
+					int coins = (int)Math.Round((double)(trackCoins + 0.5f));
+					float rankCoins = (float)coins / ranking;
+					coins = (int)Math.Round((double)(rankCoins + 0.5f));
+					GameSaveData.Instance().AddCoins(Mathf.RoundToInt(gameCar.GetDriftBonus()));
+					GameSaveData.Instance().AddCoins(coins);
+					resultData.points = coins;
+					if (bestTimes)
 					{
-						if (num == 1)
+						if (ranking == 1)
 						{
-							ScoresManager.Instance().SetStatus(2, level, trackID, 7);
+							ScoresManager.Instance().SetStatus(TheGame.GameMode_Single, level, trackID, (int)TheGame.Level_Status.ChampGold);
 						}
-						else if (num == 2)
+						else if (ranking == 2)
 						{
-							ScoresManager.Instance().SetStatus(2, level, trackID, 6);
+							ScoresManager.Instance().SetStatus(TheGame.GameMode_Single, level, trackID, (int)TheGame.Level_Status.ChampSilver);
 						}
-						else if (num == 3)
+						else if (ranking == 3)
 						{
-							ScoresManager.Instance().SetStatus(2, level, trackID, 5);
+							ScoresManager.Instance().SetStatus(TheGame.GameMode_Single, level, trackID, (int)TheGame.Level_Status.ChampBronze);
 						}
 					}
 				}
 				else
 				{
-					ScoresManager.Instance().SetStatus(2, level, trackID, 3);
+					ScoresManager.Instance().SetStatus(TheGame.GameMode_Single, level, trackID, (int)TheGame.Level_Status.Finished);
 				}
-				resultData.gameMode = 2;
+				resultData.gameMode = TheGame.GameMode_Single;
 				resultData.gameLevel = level;
-				resultData.scene = trackData3.scene;
-				resultData.trackName = trackData3.title;
+				resultData.scene = trackData.scene;
+				resultData.trackName = trackData.title;
 				resultData.drifts = Mathf.RoundToInt(gameCar.GetDriftBonus());
 			}
-			flag = true;
+			saveNeeded = true;
 		}
-		else if (mode == 3)
+		else if (mode == TheGame.GameMode_Challenge)
 		{
 			if (this.raceFinished)
 			{
 				int challengeID = TheGame.Instance.GetChallengeID();
-				int trackID2 = TheGame.Instance.GetTrackID();
-				ChallengeSaveData.Instance().SetTrackData(challengeID, trackID2, (int)gameCar.GetDriftBonus(), num2);
-				if (num == 1)
+				int trackID = TheGame.Instance.GetTrackID();
+				ChallengeSaveData.Instance().SetTrackData(challengeID, trackID, (int)gameCar.GetDriftBonus(), totalTime);
+				if (ranking == 1)
 				{
-					ChallengeSaveData.Instance().SetStatus(challengeID, trackID2, 7);
+					ChallengeSaveData.Instance().SetStatus(challengeID, trackID, 7);
 				}
-				else if (num == 2)
+				else if (ranking == 2)
 				{
-					ChallengeSaveData.Instance().SetStatus(challengeID, trackID2, 6);
+					ChallengeSaveData.Instance().SetStatus(challengeID, trackID, 6);
 				}
-				else if (num == 3)
+				else if (ranking == 3)
 				{
-					ChallengeSaveData.Instance().SetStatus(challengeID, trackID2, 5);
+					ChallengeSaveData.Instance().SetStatus(challengeID, trackID, 5);
 				}
 				else
 				{
-					ChallengeSaveData.Instance().SetStatus(challengeID, trackID2, 3);
+					ChallengeSaveData.Instance().SetStatus(challengeID, trackID, 3);
 				}
-				List<string> list = new List<string>();
-				TheGame.Instance.GetChallengeTracks(challengeID, ref list);
-				TheGame._TrackData trackData4 = new TheGame._TrackData();
-				if (!TheGame.Instance.GetTrackData(list[trackID2], ref trackData4))
+				List<string> trackScenes = new List<string>();
+				TheGame.Instance.GetChallengeTracks(challengeID, ref trackScenes);
+				TheGame._TrackData trackData = new TheGame._TrackData();
+				if (!TheGame.Instance.GetTrackData(trackScenes[trackID], ref trackData))
 				{
 					Debug.LogError("RaceTimeInfo : Track-Data not found !!");
 				}
-				resultData.gameMode = 3;
+				resultData.gameMode = TheGame.GameMode_Challenge;
 				resultData.gameLevel = TheGame.Instance.GetLevel();
-				resultData.scene = trackData4.scene;
-				resultData.trackName = trackData4.title;
+				resultData.scene = trackData.scene;
+				resultData.trackName = trackData.title;
 				resultData.drifts = Mathf.RoundToInt(gameCar.GetDriftBonus());
-				resultData.ranking = num;
-				int num14 = list.Count - 1;
-				if (trackID2 == num14)
+				resultData.ranking = ranking;
+				int lastTrack = trackScenes.Count - 1;
+				if (trackID == lastTrack)
 				{
 					int challengeTitleStatus = 0;
 					List<string> challengeTracks = TheGame.Instance.GetChallengeTracks(challengeID);
-					int num15 = 0;
-					int num16 = 0;
-					int num17 = 0;
+					int goldCount = 0;
+					int silverCount = 0;
+					int bronzeCount = 0;
 					for (int i = 0; i < challengeTracks.Count; i++)
 					{
 						int status = ChallengeSaveData.Instance().GetStatus(challengeID, i);
 						if (status == 5)
 						{
-							num17++;
+							bronzeCount++;
 						}
 						if (status == 6)
 						{
-							num16++;
+							silverCount++;
 						}
 						if (status == 7)
 						{
-							num15++;
+							goldCount++;
 						}
 					}
-					if (num15 >= challengeTracks.Count)
+					if (goldCount >= challengeTracks.Count)
 					{
-						challengeTitleStatus = 9;
+						challengeTitleStatus = ChallengeSaveData.Status_Gold;
 					}
-					else if (num15 > num16 || num16 > num17)
+					else if (goldCount > silverCount || silverCount > bronzeCount)
 					{
-						challengeTitleStatus = 8;
+						challengeTitleStatus = ChallengeSaveData.Status_Silver;
 					}
-					else if (num17 > 0)
+					else if (bronzeCount > 0)
 					{
-						challengeTitleStatus = 7;
+						challengeTitleStatus = ChallengeSaveData.Status_Bronze;
 					}
 					else
 					{
-						challengeTitleStatus = 3;
+						challengeTitleStatus = ChallengeSaveData.Status_Finished;
 					}
 					ChallengeSaveData.Instance().SetStatus(challengeID, challengeTitleStatus);
 					ChallengeSaveData.Instance().AddDone(challengeID);
@@ -314,14 +312,13 @@ public class RaceTimeInfo : MonoBehaviour
 					GameSaveData.Instance().AddCoins(coins);
 					resultData.points = coins;
 				}
-				int num18 = Mathf.RoundToInt(gameCar.GetDriftBonus());
-				GameSaveData.Instance().AddCoins(num18);
+				GameSaveData.Instance().AddCoins(Mathf.RoundToInt(gameCar.GetDriftBonus()));
 				ChallengeSaveData.Instance().Save();
 			}
-			flag = true;
+			saveNeeded = true;
 		}
 		TheGame.Instance.SetResult(resultData);
-		if (flag)
+		if (saveNeeded)
 		{
 			GameSaveData.Instance().Save();
 			ScoresManager.Instance().Save();
@@ -336,38 +333,38 @@ public class RaceTimeInfo : MonoBehaviour
 			if (this.lapCurr >= this.lapTotal)
 			{
 				int index = this.lapTotal - 1;
-				RaceTimeInfo._lapTime value = this.lapTimes[index];
-				value._total = this.currLapTime._total;
-				value._mss = this.currLapTime._mss;
-				value._secs = this.currLapTime._secs;
-				value._mins = this.currLapTime._mins;
-				this.lapTimes[index] = value;
-				this.txtSpeed3.text = string.Format("{0:0}:{1:00}:{2:00}", value._mins, value._secs, value._mss);
+				RaceTimeInfo._lapTime lapTime = this.lapTimes[index];
+				lapTime._total = this.currLapTime._total;
+				lapTime._mss = this.currLapTime._mss;
+				lapTime._secs = this.currLapTime._secs;
+				lapTime._mins = this.currLapTime._mins;
+				this.lapTimes[index] = lapTime;
+				this.txtSpeed3.text = string.Format("{0:0}:{1:00}:{2:00}", lapTime._mins, lapTime._secs, lapTime._mss);
 				this.raceFinished = true;
 				this._finishedRacing((GameCar)sender);
-				TheGame.Instance.SetRaceStatus(4);
+				TheGame.Instance.SetRaceStatus(TheGame.RaceFinished);
 				EventsManager.Instance.Dispatch(this, "RaceFinishedEvent");
 			}
 			else
 			{
-				int index2 = this.lapCurr - 1;
-				RaceTimeInfo._lapTime value2 = this.lapTimes[index2];
-				value2._total = this.currLapTime._total;
-				value2._mss = this.currLapTime._mss;
-				value2._secs = this.currLapTime._secs;
-				value2._mins = this.currLapTime._mins;
-				this.lapTimes[index2] = value2;
+				int index = this.lapCurr - 1;
+				RaceTimeInfo._lapTime lapTime = this.lapTimes[index];
+				lapTime._total = this.currLapTime._total;
+				lapTime._mss = this.currLapTime._mss;
+				lapTime._secs = this.currLapTime._secs;
+				lapTime._mins = this.currLapTime._mins;
+				this.lapTimes[index] = lapTime;
 				this.currLapTime = this.lapTimes[this.lapCurr];
 				if (this.lapCurr == 1)
 				{
-					this.txtSpeed1.text = string.Format("{0:0}:{1:00}:{2:00}", value2._mins, value2._secs, value2._mss);
+					this.txtSpeed1.text = string.Format("{0:0}:{1:00}:{2:00}", lapTime._mins, lapTime._secs, lapTime._mss);
 					this.txtSpeedCurr = this.txtSpeed2;
 					this.lapArrow1.SetActive(false);
 					this.lapArrow2.SetActive(true);
 				}
 				if (this.lapCurr == 2)
 				{
-					this.txtSpeed2.text = string.Format("{0:0}:{1:00}:{2:00}", value2._mins, value2._secs, value2._mss);
+					this.txtSpeed2.text = string.Format("{0:0}:{1:00}:{2:00}", lapTime._mins, lapTime._secs, lapTime._mss);
 					this.txtSpeedCurr = this.txtSpeed3;
 					this.lapArrow2.SetActive(false);
 					this.lapArrow3.SetActive(true);
@@ -404,7 +401,7 @@ public class RaceTimeInfo : MonoBehaviour
 			}
 			if (TheGame.Instance.RaceIsTimeOut())
 			{
-				TheGame.Instance.SetRaceStatus(2);
+				TheGame.Instance.SetRaceStatus(TheGame.RaceStarted);
 			}
 		}
 	}
@@ -420,35 +417,35 @@ public class RaceTimeInfo : MonoBehaviour
 	public void ForceRaceFinish()
 	{
 		this.lapCurr = this.lapTotal;
-		RaceTimeInfo._lapTime value = this.lapTimes[0];
-		value._total = 9999f;
-		value._mss = 99;
-		value._secs = 59;
-		value._mins = 1;
-		this.lapTimes[0] = value;
-		value = this.lapTimes[1];
-		value._total = 9999f;
-		value._mss = 99;
-		value._secs = 59;
-		value._mins = 1;
-		this.lapTimes[1] = value;
-		value = this.lapTimes[2];
-		value._total = 9999f;
-		value._mss = 99;
-		value._secs = 59;
-		value._mins = 1;
-		this.lapTimes[2] = value;
+		RaceTimeInfo._lapTime lapTime = this.lapTimes[0];
+		lapTime._total = 9999f;
+		lapTime._mss = 99;
+		lapTime._secs = 59;
+		lapTime._mins = 1;
+		this.lapTimes[0] = lapTime;
+		lapTime = this.lapTimes[1];
+		lapTime._total = 9999f;
+		lapTime._mss = 99;
+		lapTime._secs = 59;
+		lapTime._mins = 1;
+		this.lapTimes[1] = lapTime;
+		lapTime = this.lapTimes[2];
+		lapTime._total = 9999f;
+		lapTime._mss = 99;
+		lapTime._secs = 59;
+		lapTime._mins = 1;
+		this.lapTimes[2] = lapTime;
 		this.raceFinished = true;
-		GameObject gameObjByName = Helpers.GetGameObjByName("GameCar");
-		if (gameObjByName)
+		GameObject carObj = Helpers.GetGameObjByName("GameCar");
+		if (carObj)
 		{
-			GameCar component = gameObjByName.GetComponent<GameCar>();
-			if (component)
+			GameCar gameCar = carObj.GetComponent<GameCar>();
+			if (gameCar)
 			{
-				component.SetCurrRanking(1);
-				this._finishedRacing(component);
+				gameCar.SetCurrRanking(1);
+				this._finishedRacing(gameCar);
 			}
-			TheGame.Instance.SetRaceStatus(4);
+			TheGame.Instance.SetRaceStatus(TheGame.RaceFinished);
 			EventsManager.Instance.Dispatch(this, "RaceFinishedEvent");
 		}
 	}
@@ -501,13 +498,13 @@ public class RaceTimeInfo : MonoBehaviour
 
 	public float GetTotalLapTime()
 	{
-		float num = 0f;
+		float total = 0f;
 		for (int i = 0; i < this.lapTimes.Count; i++)
 		{
 			RaceTimeInfo._lapTime lapTime = this.lapTimes[i];
-			num += lapTime._total;
+			total += lapTime._total;
 		}
-		return num;
+		return total;
 	}
 
 	private void Update()
@@ -529,7 +526,7 @@ public class RaceTimeInfo : MonoBehaviour
 				}
 				if (this.checkTime <= 0)
 				{
-					TheGame.Instance.SetRaceStatus(3);
+					TheGame.Instance.SetRaceStatus(TheGame.RaceTimeOut);
 					EventsManager.Instance.Dispatch(this, "RaceTimeOutEvent");
 					this.checkTime = 0;
 				}
