@@ -34,8 +34,6 @@ public class RacingState : MonoBehaviour
 	private ParticleSystem[] weatherParticles = null;
 	private Vector3 weatherPos = Vector3.zero;
 
-	public RacingState() { }
-
     void OnRotateCameraStart(Component sender)
     {
 		if (null != camFollow)
@@ -318,9 +316,7 @@ public class RacingState : MonoBehaviour
 
     int _checkUnlockCarPainting()
     {
-        int ret = 0;
-
-        return ret;
+        return 0;
     }
 
     int _checkUnlockCar()
@@ -329,10 +325,10 @@ public class RacingState : MonoBehaviour
         int _level = GameSaveData.Instance().GetChampLevel();
 
         // Car check
-        if (_level == 3)
+        if (_level == TheGame.GameLevel_Hard)
         {
-            int _car = GameSaveData.Instance().GetCarStatus(CarImpressID);
-            if (_car < 0)
+            int _carStatus = GameSaveData.Instance().GetCarStatus(CarImpressID);
+            if (_carStatus < 0)
             {
                 GameSaveData.Instance().SetCarStatus(CarImpressID, CarStatusUnlocked);
                 TheGame.Instance.SetUnlockData("- Car S.I.");
@@ -340,10 +336,10 @@ public class RacingState : MonoBehaviour
             }
         }
         else
-        if (_level == 4)
+        if (_level == TheGame.GameLevel_Super)
         {
-            int _car = GameSaveData.Instance().GetCarStatus(CarFocusID);
-            if (_car < 0)
+            int _carStatus = GameSaveData.Instance().GetCarStatus(CarFocusID);
+            if (_carStatus < 0)
             {            
                 GameSaveData.Instance().SetCarStatus(CarFocusID, CarStatusUnlocked);
                 TheGame.Instance.SetUnlockData("- Car F.F.");
@@ -410,10 +406,10 @@ public class RacingState : MonoBehaviour
         {
             switch (_gLevel)
             {
-                case 1:
-                case 2:
-                case 3:
-                case 4:
+                case TheGame.GameLevel_Easy:
+                case TheGame.GameLevel_Normal:
+                case TheGame.GameLevel_Hard:
+                case TheGame.GameLevel_Super:
                     if (TheGame.Instance.GetTrackID() > 2) // 4th track
                     {
                         AudioManager.Instance.PlayTitle("Racing03");
@@ -428,7 +424,7 @@ public class RacingState : MonoBehaviour
                         AudioManager.Instance.PlayTitle("Racing01");
                     }
                     break;
-                case 5:
+                case TheGame.GameLevel_Extra:
                     if (TheGame.Instance.GetTrackID() > 4) // 6th track
                     {
                         AudioManager.Instance.PlayTitle("Racing03");
@@ -830,7 +826,7 @@ public class RacingState : MonoBehaviour
 		// State End
 		if (stateEnd)
 		{
-       		TheGame.Instance.SetRaceStatus(0);
+       		TheGame.Instance.SetRaceStatus(TheGame.__RaceStatus.Ready);
 
 			if (TheGame.Instance.GetMode() == TheGame.GameMode_Champ)
 			{
@@ -1010,15 +1006,15 @@ public class RacingState : MonoBehaviour
 
 	void OnLoadingOutEnded(Component sender)
 	{
-		int _id = TheGame.Instance.GetTutorExID();
-		if ((_id & (int)TutorialEnums.TTEx.E03_ShowRaceHUD) == 0)
+		int _tutorExID = TheGame.Instance.GetTutorExID();
+		if ((_tutorExID & (int)TutorialEnums.TTEx.E03_ShowRaceHUD) == 0)
 		{
 			HudEventsManager.Instance.Dispatch(this, "OnTutorShowBasicHUD");
 			HudEventsManager.Instance.AddListener(this, "OnTutorShowBasicHUDEnded");
 		}
 		else
 		{
-			TheGame.Instance.SetRaceStatus(1);
+			TheGame.Instance.SetRaceStatus(TheGame.RacePrepare);
 			HudEventsManager.Instance.Dispatch(this, RacingState.PrepareStarted);
 		}
 	}
@@ -1031,7 +1027,7 @@ public class RacingState : MonoBehaviour
 			TheGame.Instance.SaveConfig();
 		}
 
-		TheGame.Instance.SetRaceStatus(1);
+		TheGame.Instance.SetRaceStatus(TheGame.RacePrepare);
 		HudEventsManager.Instance.Dispatch(this, RacingState.PrepareStarted);
 	}
 }
