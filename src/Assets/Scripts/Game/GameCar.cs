@@ -226,7 +226,7 @@ public class GameCar : MonoBehaviour
 	
 	public float GetSpeedWindFactor()
 	{
-		return (float)Math.Abs(speed)/MaxAccelerate;
+		return Math.Abs(speed)/MaxAccelerate;
 	}
 
 	public int GetCurrRanking()
@@ -382,8 +382,8 @@ public class GameCar : MonoBehaviour
 			{
 				if (checkPathNeeded && pathObjLast.pathID > pathObjThis.pathID)
 				{
-					int x = pathCount % pathMgr.GetCount();
-					if (0==x)   // maybe not working under 'TrackTest'
+					int lapRemainder = pathCount % pathMgr.GetCount();
+					if (0==lapRemainder)   // maybe not working under 'TrackTest'
 					{
 						EventsManager.Instance.Dispatch(this, OnOneLapFinish);
 						checkPathNeeded = false;
@@ -412,19 +412,19 @@ public class GameCar : MonoBehaviour
 		_markPathObject((PathObj)sender);
 		
 		// Second
-		int nVal = pathMgr.GetCount()/3;
+		int tooFarGap = pathMgr.GetCount()/3;
 		for (int i=0;i<CarAIManager.Instance.Count;++i)
 		{
 			CarAI car = CarAIManager.Instance.GetCar(i);
-			if (car && !car.deactivate && pathCount - car.pathCount > nVal) // too far
+			if (car && !car.deactivate && pathCount - car.pathCount > tooFarGap) // too far
 				car.deactivate = true;
 		}
 	}
 	
 	private void RaceFinishedEvent(Component sender)
 	{
-		moves[0] = false; moves[1] = false;
-		moves[2] = false; moves[3] = false;
+		moves[MoveLeft] = false; moves[MoveRight] = false;
+		moves[MoveForw] = false; moves[MoveBack] = false;
 		
 		steerWheel = 0f;
 		accel = 0f;
@@ -435,11 +435,11 @@ public class GameCar : MonoBehaviour
 	
 	private void RaceGoRetireEvent(Component sender)
 	{
-		moves[0] = false; moves[1] = false;
-		moves[2] = false; moves[3] = false;
+		moves[MoveLeft] = false; moves[MoveRight] = false;
+		moves[MoveForw] = false; moves[MoveBack] = false;
 		
 		TheGame.Instance.SetPause(false);
-		TheGame.Instance.SetRaceStatus(9);
+		TheGame.Instance.SetRaceStatus(TheGame.RaceFailed);
 		EventsManager.Instance.Dispatch(this, "RaceFailedEvent");
 
 		
@@ -457,20 +457,19 @@ public class GameCar : MonoBehaviour
 	
 	private float SpeedInvFactor(float addValue)
 	{
-		float fRet = 1f - (float)Math.Abs(speed)/MaxAccelerate;
+		float fRet = 1f - Math.Abs(speed)/MaxAccelerate;
 		fRet += addValue;		// for RoadHog
 		return fRet;
 	}
 	
 	private float SteeringFactor()
 	{
-		float fRet = steerWheel/SteerWheelMax;
-		return fRet;
+		return steerWheel/SteerWheelMax;
 	}
 	
 	private float StablizerSpeedFactor()
 	{
-		float fOrgVal = (float)Math.Abs(speed)/MaxAccelerate;
+		float fOrgVal = Math.Abs(speed)/MaxAccelerate;
 		float fRet = 1f + fOrgVal * (antiRollMax - 1f);
 		return fRet;
 	}
@@ -504,60 +503,60 @@ public class GameCar : MonoBehaviour
 	private void _wheelsModelRolling()
 	{
 	    // for wheels rotate			
-		float tmpV = 0f;
+		float wheelSteer = 0f;
 		
 		if(TheGame.Instance.IsRunningMobile())
 		{
-			tmpV = (float)steerWheel;
+			wheelSteer = steerWheel;
 			
 			if ( speed < 0f)
-				tmpV *= -1f;
+				wheelSteer *= -1f;
 		}
 	    else		
 		{
-			if (moves[0])
+			if (moves[MoveLeft])
 			{
-				tmpV = -0.35f;
+				wheelSteer = -0.35f;
 				if ( speed < 0f)
-					tmpV *= -1f;
+					wheelSteer *= -1f;
 			}
 			
-		    if (moves[1])
+		    if (moves[MoveRight])
 			{
-				tmpV = 0.35f;
+				wheelSteer = 0.35f;
 		        if ( speed < 0f)  // backing !!
-					tmpV *= -1f;
+					wheelSteer *= -1f;
 			}
 		}
 
 		// validation
-		if(tmpV>0.35f) tmpV = 0.35f;
-		if(tmpV<-0.35f) tmpV = -0.35f;
+		if(wheelSteer>0.35f) wheelSteer = 0.35f;
+		if(wheelSteer<-0.35f) wheelSteer = -0.35f;
 		
 	    wheelRoll += speed * 2f * Mathf.PI;
 	    if (wheelRoll>359f) {wheelRoll = 0f;}
 	    if (wheelRoll<0f) {wheelRoll = 359f;}
 		
-	    Quaternion qua2 = Quaternion.AngleAxis(wheelRoll, Vector3.right);
+	    Quaternion rollRot = Quaternion.AngleAxis(wheelRoll, Vector3.right);
 	    
 		if(wheel_fl)
 		{
-			float qwe = tmpV * 2f * Mathf.Rad2Deg;
-			if ( speed < 0f) qwe *= -1f;
-			Quaternion qua1 = Quaternion.AngleAxis(qwe, Vector3.up);
-			wheel_fl.transform.localRotation = qua1 * qua2;
+			float steerAngle = wheelSteer * 2f * Mathf.Rad2Deg;
+			if ( speed < 0f) steerAngle *= -1f;
+			Quaternion steerRot = Quaternion.AngleAxis(steerAngle, Vector3.up);
+			wheel_fl.transform.localRotation = steerRot * rollRot;
 		}
 		
 		if(wheel_fr)
 		{
-			float qwe = tmpV * 2f * Mathf.Rad2Deg;
-			if ( speed < 0f) qwe *= -1f;
-			Quaternion qua1 = Quaternion.AngleAxis(qwe, Vector3.up);
-			wheel_fr.transform.localRotation = qua1 * qua2;
+			float steerAngle = wheelSteer * 2f * Mathf.Rad2Deg;
+			if ( speed < 0f) steerAngle *= -1f;
+			Quaternion steerRot = Quaternion.AngleAxis(steerAngle, Vector3.up);
+			wheel_fr.transform.localRotation = steerRot * rollRot;
 		}
 		
-		if(wheel_rl)	wheel_rl.transform.localRotation = qua2;
-		if(wheel_rr)	wheel_rr.transform.localRotation = qua2;
+		if(wheel_rl)	wheel_rl.transform.localRotation = rollRot;
+		if(wheel_rr)	wheel_rr.transform.localRotation = rollRot;
 	}
 
 //-------------------------------------------------------------------------
@@ -626,10 +625,10 @@ public class GameCar : MonoBehaviour
 		steerFactor = 0f;
 		driftValue = 0f;
 		 
-		moves[0] = false;
-		moves[1] = false;
-		moves[2] = false;
-		moves[3] = false;
+		moves[MoveLeft] = false;
+		moves[MoveRight] = false;
+		moves[MoveForw] = false;
+		moves[MoveBack] = false;
 	}
 	
 	private bool _autoSlowDown(float speedDownVal)
@@ -717,7 +716,7 @@ public class GameCar : MonoBehaviour
 	private void _startPreparations()
 	{
 		// check if this race is kind of championship
-		if (TheGame.Instance.GetMode() == 1)
+		if (TheGame.Instance.GetMode() == TheGame.GameMode_Champ)
 		{
 			rankCurr = GameSaveData.Instance().GetChampRank();
 			driftBonus = GameSaveData.Instance().GetChampDriftBonus();
@@ -734,7 +733,7 @@ public class GameCar : MonoBehaviour
 					
 		// Setup head lights for city tracks
 		TheGame._TrackData trackData = new TheGame._TrackData();
-		if (TheGame.Instance.GetMode() == 1)
+		if (TheGame.Instance.GetMode() == TheGame.GameMode_Champ)
 			TheGame.Instance.GetTrackData(TheGame.Instance.GetChampLevel(), TheGame.Instance.GetTrackID(), ref trackData);
 		else
 			TheGame.Instance.GetTrackData(TheGame.Instance.GetTrackID(), ref trackData);
@@ -804,12 +803,12 @@ public class GameCar : MonoBehaviour
 	//
 	private void TimedProcesses()
 	{		
-		currSpeedFactor = (float)Math.Abs(speed)/MaxAccelerate;
+		currSpeedFactor = Math.Abs(speed)/MaxAccelerate;
 		
 		distToNext = Vector3.Distance(this.transform.position, targetPos);
 		
 		// Setup rank & current status
-		if(TheGame.Instance.GetRaceStatus() == 2)
+		if(TheGame.Instance.GetRaceStatus() == TheGame.RaceStarted)
 		{
 			for (int i=0;i<CarAIManager.Instance.Count;++i)
 			{
@@ -952,10 +951,10 @@ public class GameCar : MonoBehaviour
 			carDummy.animation.Play(animName);
 		}
 
-		moves[0] = false;
-		moves[1] = false;
-		moves[2] = false;
-		moves[3] = false;
+		moves[MoveLeft] = false;
+		moves[MoveRight] = false;
+		moves[MoveForw] = false;
+		moves[MoveBack] = false;
 		
 		// Setup up skid marks, only if drifting matters
 		if (wheelTrail_fl) wheelTrail_fl.SetWheel(wheelCol_fl);
@@ -1069,14 +1068,14 @@ public class GameCar : MonoBehaviour
 					brake = 0f;
 					steerWheel = 0f;
 					speed = 0f;
-					TheGame.Instance.SetRaceStatus(9);
+					TheGame.Instance.SetRaceStatus(TheGame.RaceFailed);
 					EventsManager.Instance.Dispatch(this, "RaceFailedEvent");
 					CancelInvoke();
 				}
 			}
-			else if (TheGame.Instance.GetRaceStatus() != 9)
+			else if (TheGame.Instance.GetRaceStatus() != TheGame.RaceFailed)
 			{
-				TheGame.Instance.SetRaceStatus(9);
+				TheGame.Instance.SetRaceStatus(TheGame.RaceFailed);
 				EventsManager.Instance.Dispatch(this, "RaceFailedEvent");
 				CancelInvoke();
 			}
@@ -1089,7 +1088,7 @@ public class GameCar : MonoBehaviour
 		// : use simple car control if car model voted no effect now
 		if (!gear.IsStarted())
 		{
-			if(moves[2])  // gas force !
+			if(moves[MoveForw])  // gas force !
 			{
 				speed += AccelSpeed * Time.deltaTime;
 				if (speed > gear.CurrentMax()) speed = gear.CurrentMax();
@@ -1106,11 +1105,11 @@ public class GameCar : MonoBehaviour
 		}
 		
 		// search speed factor setting first ...
-		accelFactor = (float)Math.Abs(speed) / 1.5f;
+		accelFactor = Math.Abs(speed) / 1.5f;
 		if(accelFactor>1f) accelFactor = 1f;
 		
 		// machine gun
-		if (moves[2])
+		if (moves[MoveForw])
 		{
 			if(speed > 0f)
 			{
@@ -1141,7 +1140,7 @@ public class GameCar : MonoBehaviour
 			}
 		}
 					
-		if (moves[3])  // backspeed !!
+		if (moves[MoveBack])  // backspeed !!
 		{
 			// lazy
 			if (DriftLeft == driftTrigger || DriftRight == driftTrigger)
@@ -1186,7 +1185,7 @@ public class GameCar : MonoBehaviour
 		}
 		else
 		{			
-			if(moves[0])
+			if(moves[MoveLeft])
 			{				
 				if(speed < 0f)
 				{
@@ -1200,7 +1199,7 @@ public class GameCar : MonoBehaviour
 				}
 			}
 			
-			if(moves[1])
+			if(moves[MoveRight])
 			{
 				if(speed < 0f)
 				{
@@ -1215,7 +1214,7 @@ public class GameCar : MonoBehaviour
 			}
 			
 			// resetting
-			if (!moves[0] && !moves[1])
+			if (!moves[MoveLeft] && !moves[MoveRight])
 			{
 				if (-0.01f > steerWheel)
 				{
@@ -1237,7 +1236,7 @@ public class GameCar : MonoBehaviour
 		}
 		
 		// slow according if no flow force
-		if (!moves[2] && !moves[3])
+		if (!moves[MoveForw] && !moves[MoveBack])
 		{
 			accelAdd = (1f - speed/MaxAccelerate) * AccelAddMax;
 			accel -= Time.deltaTime; if(accel < 0f) accel = 0f;
@@ -1808,7 +1807,7 @@ public class GameCar : MonoBehaviour
 				landed = true;
 				
 				// tire sound on
-				if(auTireRolls && DriftNone < trackType && !auTireRolls.isPlaying)
+				if(auTireRolls && TrackMaterials.Concrete < trackType && !auTireRolls.isPlaying)
 				{
 					auTireRolls.Play();
 				}
@@ -2034,7 +2033,7 @@ public class GameCar : MonoBehaviour
 		}
 		else if(collidInfo.collider.name == "Base")
 		{
-			moves[0] = false; moves[1] =false;
+			moves[MoveLeft] = false; moves[MoveRight] =false;
 			
 			// just once 
 			landed = false;
