@@ -35,7 +35,7 @@ public class CheckPointFrame : MonoBehaviour
         collidName = colOther.name;
 		if (collidName.Contains("GameCar"))
 		{
-            if (TheGame.Instance.GetRaceStatus() == 2 || TheGame.Instance.GetRaceStatus() == 3)
+            if (TheGame.Instance.GetRaceStatus() == TheGame.RaceStarted || TheGame.Instance.GetRaceStatus() == TheGame.RaceTimeOut)
             {
                 if (null != sfxClip)
                 {

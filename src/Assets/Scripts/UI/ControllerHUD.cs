@@ -186,7 +186,7 @@ public class ControllerHUD : MonoBehaviour {
 		
 		// 1ST tutorial - show speedometer
 		int tutorEx = TheGame.Instance.GetTutorExID();
-		if( (tutorEx & 8) == 0) {
+		if( (tutorEx & (int)TutorialEnums.TTEx.E03_ShowRaceHUD) == 0) {
 			if(null == this.tutorEx) {
 				GameObject tutObj = (GameObject)Resources.Load("Prefabs/UI/TutorialExOverlay");
 				this.tutorEx = (GameObject)GameObject.Instantiate(tutObj);
@@ -235,7 +235,7 @@ public class ControllerHUD : MonoBehaviour {
 			} else {
 				_handleKeyboardInputs();			
 			}
-		} else if(TheGame.Instance.GetRaceStatus() == 1) {
+		} else if(TheGame.Instance.GetRaceStatus() == TheGame.RacePrepare) {
 			if(TheGame.Instance.IsRunningMobile()) {
 				_handleTouchesInputs();
 			} else {

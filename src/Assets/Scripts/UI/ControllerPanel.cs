@@ -161,7 +161,7 @@ public class ControllerPanel : MonoBehaviour {
 			}
 		}
 		else {
-			if(TheGame.Instance.GetRaceStatus() == 1) {
+			if(TheGame.Instance.GetRaceStatus() == TheGame.RacePrepare) {
 			
 			if (TheGame.Instance.IsRunningMobile()) {
 				_handleTouchesInputs();

@@ -195,16 +195,16 @@ public class PauseMenu : MonoBehaviour {
 		if(0 < cfgSet.volBGM && _lastVol == 0) {
 			
 			int _lvl = TheGame.Instance.GetLevel();
-			if(TheGame.Instance.GetMode() == 1) {
+			if(TheGame.Instance.GetMode() == TheGame.GameMode_Champ) {
 				_lvl = GameSaveData.Instance().GetChampLevel();
 			}
 			
 			switch(_lvl) {
 			
-			case 1:
-			case 2:
-			case 3:
-			case 4:
+			case TheGame.GameLevel_Easy:
+			case TheGame.GameLevel_Normal:
+			case TheGame.GameLevel_Hard:
+			case TheGame.GameLevel_Super:
 				if(TheGame.Instance.GetTrackID() > 2) {
 					AudioManager.Instance.PlayTitle("Racing03");
 				}
@@ -217,7 +217,7 @@ public class PauseMenu : MonoBehaviour {
 				}
 				break;
 			
-			case 5:
+			case TheGame.GameLevel_Extra:
 				if(TheGame.Instance.GetTrackID() > 4) {
 					AudioManager.Instance.PlayTitle("Racing03");
 				}
