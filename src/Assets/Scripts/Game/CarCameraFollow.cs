@@ -62,8 +62,8 @@ public class CarCameraFollow : MonoBehaviour
 	// Use this for initialization
 	void Start()
 	{
-		TheGame._Config cfgGmae = TheGame.Instance.GetConfig();
-		if(cfgGmae.camStyle == 0)
+		TheGame._Config cfgGame = TheGame.Instance.GetConfig();
+		if(cfgGame.camStyle == 0)
 			isActive = true;
 		else
 			isActive = false;
@@ -122,16 +122,16 @@ public class CarCameraFollow : MonoBehaviour
 			if(finishRotate)
 			{
 				Vector3 dist = car.position - transform.position;
-				float speed = dist.magnitude;
+				float carDistance = dist.magnitude;
 				float diff = 0.06f;
 				Vector3 pos = transform.position;
 				// move center
-				if(speed > chaseDistance + diff)
+				if(carDistance > chaseDistance + diff)
 				{
 					pos += transform.forward * Time.deltaTime;
 				}
 				// move back
-				if(speed < chaseDistance - diff)
+				if(carDistance < chaseDistance - diff)
 				{
 					pos -= transform.forward * Time.deltaTime;
 				}

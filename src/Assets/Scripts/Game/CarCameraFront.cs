@@ -35,8 +35,8 @@ public class CarCameraFront : MonoBehaviour
 	// Use this for initialization
 	void Start()
 	{
-		TheGame._Config cfgGmae = TheGame.Instance.GetConfig();
-		if(cfgGmae.camStyle == 0)
+		TheGame._Config cfgGame = TheGame.Instance.GetConfig();
+		if(cfgGame.camStyle == 0)
 			isActive = false;
 		else
 			isActive = true;

@@ -128,10 +128,10 @@ public class CarGear : MonoBehaviour
 	
 	public int GetKMPH()
 	{
-		float	mph		= speed * 7.81f * 1.6f;
+		float	kmph	= speed * 7.81f * 1.6f;
 		
-		mph				= mph + 0.5f;
-		return (int)Math.Floor(mph);
+		kmph			= kmph + 0.5f;
+		return (int)Math.Floor(kmph);
 	}
 
 	public void SetLanded(bool landed)
@@ -191,8 +191,8 @@ public class CarGear : MonoBehaviour
 		bLanded			= false;
 		sfxScaler		= TheGame.Instance.GetVolSFX();
 		
-		TheGame._Config cfgGmae = TheGame.Instance.GetConfig();
-		if(cfgGmae.camStyle == 0)
+		TheGame._Config cfgGame = TheGame.Instance.GetConfig();
+		if(cfgGame.camStyle == 0)
 			sfxScaler	= gameCar.cameraDistance / BaseDistToCar;
 	
 		HudEventsManager.Instance.AddListener(this, "PauseChangedVol");

@@ -185,8 +185,8 @@ public class ControllerHUD : MonoBehaviour {
 		}
 		
 		// 1ST tutorial - show speedometer
-		int tutorEx = TheGame.Instance.GetTutorExID();
-		if( (tutorEx & (int)TutorialEnums.TTEx.E03_ShowRaceHUD) == 0) {
+		int tutorExID = TheGame.Instance.GetTutorExID();
+		if( (tutorExID & (int)TutorialEnums.TTEx.E03_ShowRaceHUD) == 0) {
 			if(null == this.tutorEx) {
 				GameObject tutObj = (GameObject)Resources.Load("Prefabs/UI/TutorialExOverlay");
 				this.tutorEx = (GameObject)GameObject.Instantiate(tutObj);
