@@ -232,7 +232,7 @@ public class CarGear : MonoBehaviour
 		}
 		if(bLanded)
 		{
-			float absLast		= (float)System.Math.Abs(scalar - scalarLast);
+			float absLast		= System.Math.Abs(scalar - scalarLast);
 			
 			if(absLast > 0.0133f)
 			{
