@@ -106,7 +106,7 @@ public class TheGame : MonoBehaviour
 	private static int LastCoins = 0;
 	private static int LastRewards = 0;
 	
-	private static int ChampLevel = 1;
+	private static int ChampLevel = GameLevel_Easy;
 	private static int ChallengeID = -1;
 	
 	public const int GameCar_MiniC  = 0;
@@ -129,7 +129,7 @@ public class TheGame : MonoBehaviour
 		public const int Ready = 0;
 	}
 	
-	private static int RaceStatus = 0;
+	private static int RaceStatus = __RaceStatus.Ready;
 
 	public struct _TrackData
 	{
@@ -772,7 +772,7 @@ public class TheGame : MonoBehaviour
 
 	public bool GetTrackData(int trackID, ref _TrackData trackDat)
 	{
-		if(ConfigSet.gameLevel == 1 && trackID < TrackEasyList.Count)
+		if(ConfigSet.gameLevel == GameLevel_Easy && trackID < TrackEasyList.Count)
 		{
 			string title = TrackEasyList[trackID];
 			
@@ -783,7 +783,7 @@ public class TheGame : MonoBehaviour
 			}
 		}
 		
-		if(ConfigSet.gameLevel == 2 && trackID < TrackNormalList.Count)
+		if(ConfigSet.gameLevel == GameLevel_Normal && trackID < TrackNormalList.Count)
 		{
 			string title = TrackNormalList[trackID];
 			
@@ -794,7 +794,7 @@ public class TheGame : MonoBehaviour
 			}
 		}
 		
-		if(ConfigSet.gameLevel == 3 && trackID < TrackHardList.Count)
+		if(ConfigSet.gameLevel == GameLevel_Hard && trackID < TrackHardList.Count)
 		{
 			string title = TrackHardList[trackID];
 			
@@ -805,7 +805,7 @@ public class TheGame : MonoBehaviour
 			}
 		}
 		
-		if(ConfigSet.gameLevel == 4 && trackID < TrackSuperList.Count)
+		if(ConfigSet.gameLevel == GameLevel_Super && trackID < TrackSuperList.Count)
 		{
 			string title = TrackSuperList[trackID];
 			
@@ -816,7 +816,7 @@ public class TheGame : MonoBehaviour
 			}
 		}
 		
-		if(ConfigSet.gameLevel == 5 && trackID < TrackExtraList.Count)
+		if(ConfigSet.gameLevel == GameLevel_Extra && trackID < TrackExtraList.Count)
 		{
 			string title = TrackExtraList[trackID];
 			
@@ -832,7 +832,7 @@ public class TheGame : MonoBehaviour
 
 	public bool GetTrackData(int gameLevel, int trackID, ref _TrackData trackDat)
 	{
-		if(gameLevel == 1 && trackID < TrackEasyList.Count)
+		if(gameLevel == GameLevel_Easy && trackID < TrackEasyList.Count)
 		{
 			string title = TrackEasyList[trackID];
 			
@@ -843,7 +843,7 @@ public class TheGame : MonoBehaviour
 			}
 		}
 		
-		if(gameLevel == 2 && trackID < TrackNormalList.Count)
+		if(gameLevel == GameLevel_Normal && trackID < TrackNormalList.Count)
 		{
 			string title = TrackNormalList[trackID];
 			
@@ -854,7 +854,7 @@ public class TheGame : MonoBehaviour
 			}
 		}
 		
-		if(gameLevel == 3 && trackID < TrackHardList.Count)
+		if(gameLevel == GameLevel_Hard && trackID < TrackHardList.Count)
 		{
 			string title = TrackHardList[trackID];
 			
@@ -865,7 +865,7 @@ public class TheGame : MonoBehaviour
 			}
 		}
 		
-		if(gameLevel == 4 && trackID < TrackSuperList.Count)
+		if(gameLevel == GameLevel_Super && trackID < TrackSuperList.Count)
 		{
 			string title = TrackSuperList[trackID];
 			
@@ -876,7 +876,7 @@ public class TheGame : MonoBehaviour
 			}
 		}
 		
-		if(gameLevel == 5 && trackID < TrackExtraList.Count)
+		if(gameLevel == GameLevel_Extra && trackID < TrackExtraList.Count)
 		{
 			string title = TrackExtraList[trackID];
 			
