@@ -91,7 +91,7 @@ public class Bootup : MonoBehaviour
 
         // always init game data before loading saves because
         // the worst case is save data maybe upgraded while config data changed.
-        TheGame.Instance.SetRaceStatus(0);
+        TheGame.Instance.SetRaceStatus(TheGame.__RaceStatus.Ready);
         TheGame.Instance.SetCar(-1);
         TheGame.Instance.SetTrack(-1);
         TheGame.Instance.SetMode(0);
