@@ -212,7 +212,7 @@ public class GameSaveData : ScriptableObject
 
 		savData.version = Version;
 
-		savData.champLevel = 1 ;
+		savData.champLevel = TheGame.GameLevel_Easy ;
 		savData.champTrackID = -1 ;
 		savData.champCarID = -1 ;
 		savData.champPaintID = 0 ;
@@ -382,7 +382,7 @@ public class GameSaveData : ScriptableObject
 		
 		if(File.Exists(path))
 		{
-			savData.champLevel = 1 ;
+			savData.champLevel = TheGame.GameLevel_Easy ;
 			savData.champRank = 16;
 			savData.champTrackID = -1 ;
 			savData.champCarID = -1 ;
@@ -447,32 +447,32 @@ public class GameSaveData : ScriptableObject
 			savData.champPaintID    = TheGame.Instance.GetPaintID();
 			savData.champDriftPoints = 0;
 
-			if(savData.champLevel==1)
+			if(savData.champLevel==TheGame.GameLevel_Easy)
 			{
 				// Leave first two tracks for play.
 				for (int i=0; i<TrackTotal; ++i) savData.tracksEasy[i] = 0 ;
 				savData.tracksEasy[0] = 2 ;
 				savData.tracksEasy[1] = 1 ;
 			}
-			if(savData.champLevel==2)
+			if(savData.champLevel==TheGame.GameLevel_Normal)
 			{
 				for (int i=0; i<TrackTotal; ++i) savData.tracksNormal[i] = 0 ;
 				savData.tracksNormal[0] = 2 ;
 				savData.tracksNormal[1] = 1 ;
 			}
-			if(savData.champLevel==3)
+			if(savData.champLevel==TheGame.GameLevel_Hard)
 			{
 				for (int i=0; i<TrackTotal; ++i) savData.tracksHard[i] = 0 ;
 				savData.tracksHard[0] = 2 ;
 				savData.tracksHard[1] = 1 ;
 			}
-			if(savData.champLevel==4)
+			if(savData.champLevel==TheGame.GameLevel_Super)
 			{
 				for (int i=0; i<TrackTotal; ++i) savData.tracksSuper[i] = 0 ;
 				savData.tracksSuper[0] = 2 ;
 				savData.tracksSuper[1] = 1 ;
 			}
-			if(savData.champLevel==5)
+			if(savData.champLevel==TheGame.GameLevel_Extra)
 			{
 				for (int i=0; i<TrackTotal; ++i) savData.tracksExtra[i] = 0 ;
 				savData.tracksExtra[0] = 2 ;
@@ -524,11 +524,11 @@ public class GameSaveData : ScriptableObject
 		if(trackID>=TheGame.Instance.GetTrackDataCount(savData.champLevel))
 			return ;
 
-		if(savData.champLevel==1) savData.tracksEasy[trackID] = status ;
-		if(savData.champLevel==2) savData.tracksNormal[trackID] = status ;
-		if(savData.champLevel==3) savData.tracksHard[trackID] = status ;
-		if(savData.champLevel==4) savData.tracksSuper[trackID] = status ;
-		if(savData.champLevel==5) savData.tracksExtra[trackID] = status ;
+		if(savData.champLevel==TheGame.GameLevel_Easy) savData.tracksEasy[trackID] = status ;
+		if(savData.champLevel==TheGame.GameLevel_Normal) savData.tracksNormal[trackID] = status ;
+		if(savData.champLevel==TheGame.GameLevel_Hard) savData.tracksHard[trackID] = status ;
+		if(savData.champLevel==TheGame.GameLevel_Super) savData.tracksSuper[trackID] = status ;
+		if(savData.champLevel==TheGame.GameLevel_Extra) savData.tracksExtra[trackID] = status ;
 	}
 
 	public void SetTrackStatus(int gameLevel, int trackID, int status)
@@ -538,11 +538,11 @@ public class GameSaveData : ScriptableObject
 		if(trackID>=TheGame.Instance.GetTrackDataCount(gameLevel))
 			return ;
 		
-		if(gameLevel==1) savData.tracksEasy[trackID] = status ;
-		if(gameLevel==2) savData.tracksNormal[trackID] = status ;
-		if(gameLevel==3) savData.tracksHard[trackID] = status ;
-		if(gameLevel==4) savData.tracksSuper[trackID] = status ;
-		if(gameLevel==5) savData.tracksExtra[trackID] = status ;
+		if(gameLevel==TheGame.GameLevel_Easy) savData.tracksEasy[trackID] = status ;
+		if(gameLevel==TheGame.GameLevel_Normal) savData.tracksNormal[trackID] = status ;
+		if(gameLevel==TheGame.GameLevel_Hard) savData.tracksHard[trackID] = status ;
+		if(gameLevel==TheGame.GameLevel_Super) savData.tracksSuper[trackID] = status ;
+		if(gameLevel==TheGame.GameLevel_Extra) savData.tracksExtra[trackID] = status ;
 	}
 
 	public int GetTrackStatus(string scene)
@@ -613,11 +613,11 @@ public class GameSaveData : ScriptableObject
 	{
 		if(trackID<0 || trackID>=TrackTotal) return 0 ;
 
-		if(savData.champLevel==1) return savData.tracksEasy[trackID];
-		if(savData.champLevel==2) return savData.tracksNormal[trackID];
-		if(savData.champLevel==3) return savData.tracksHard[trackID];
-		if(savData.champLevel==4) return savData.tracksSuper[trackID];
-		if(savData.champLevel==5) return savData.tracksExtra[trackID];
+		if(savData.champLevel==TheGame.GameLevel_Easy) return savData.tracksEasy[trackID];
+		if(savData.champLevel==TheGame.GameLevel_Normal) return savData.tracksNormal[trackID];
+		if(savData.champLevel==TheGame.GameLevel_Hard) return savData.tracksHard[trackID];
+		if(savData.champLevel==TheGame.GameLevel_Super) return savData.tracksSuper[trackID];
+		if(savData.champLevel==TheGame.GameLevel_Extra) return savData.tracksExtra[trackID];
 
 		return 0 ;
 	}
@@ -626,11 +626,11 @@ public class GameSaveData : ScriptableObject
 	{
 		if(trackID<0 || trackID>=TrackTotal) return 0 ;
 		
-		if(gameLevel==1) return savData.tracksEasy[trackID];
-		if(gameLevel==2) return savData.tracksNormal[trackID];
-		if(gameLevel==3) return savData.tracksHard[trackID];
-		if(gameLevel==4) return savData.tracksSuper[trackID];
-		if(gameLevel==5) return savData.tracksExtra[trackID];
+		if(gameLevel==TheGame.GameLevel_Easy) return savData.tracksEasy[trackID];
+		if(gameLevel==TheGame.GameLevel_Normal) return savData.tracksNormal[trackID];
+		if(gameLevel==TheGame.GameLevel_Hard) return savData.tracksHard[trackID];
+		if(gameLevel==TheGame.GameLevel_Super) return savData.tracksSuper[trackID];
+		if(gameLevel==TheGame.GameLevel_Extra) return savData.tracksExtra[trackID];
 		
 		return 0 ;
 	}
