@@ -110,9 +110,9 @@ public class GameSaveData : ScriptableObject
 			strData += ":" + savData.cars[i].ToString();
 		}
 
-		int maxPaintForEachCar = 5 * 12 ;
-		strData += ":" + maxPaintForEachCar.ToString();
-		for(int i=0; i<maxPaintForEachCar; i++)
+		int maxPaint = CarTotal * PaintTotal ;
+		strData += ":" + maxPaint.ToString();
+		for(int i=0; i<maxPaint; i++)
 		{
 			strData += ":" + savData.paints[i].ToString();
 		}
@@ -566,7 +566,7 @@ public class GameSaveData : ScriptableObject
 	{
 		if(carID<0 || carID>=CarTotal) return 0 ;
 		
-		return savData.paints[carID*5 + paintID] ;
+		return savData.paints[carID*PaintTotal + paintID] ;
 	}
 
 	public int GetCoins()
