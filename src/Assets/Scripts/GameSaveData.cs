@@ -146,8 +146,8 @@ public class GameSaveData : ScriptableObject
 		for(int i=0; i<TrackTotal; i++)
 		{
 			savData.tracksEasy[i]	= Convert.ToInt32(strList[c]);
-			if(pre_status>=3 && savData.tracksEasy[i]==0)
-				savData.tracksEasy[i]=1;
+			if(pre_status>=(int)TheGame.Level_Status.Finished && savData.tracksEasy[i]==(int)TheGame.Level_Status.Locked)
+				savData.tracksEasy[i]=(int)TheGame.Level_Status.New;
 			pre_status = savData.tracksEasy[i];
 
 			c++ ;
@@ -156,8 +156,8 @@ public class GameSaveData : ScriptableObject
 		for(int i=0; i<TrackTotal; i++)
 		{
 			savData.tracksNormal[i]	= Convert.ToInt32(strList[c]);
-			if(pre_status>=3 && savData.tracksNormal[i]==0)
-				savData.tracksNormal[i]=1;
+			if(pre_status>=(int)TheGame.Level_Status.Finished && savData.tracksNormal[i]==(int)TheGame.Level_Status.Locked)
+				savData.tracksNormal[i]=(int)TheGame.Level_Status.New;
 			pre_status = savData.tracksNormal[i];
 			c++ ;
 		}
@@ -165,8 +165,8 @@ public class GameSaveData : ScriptableObject
 		for(int i=0; i<TrackTotal; i++)
 		{
 			savData.tracksHard[i]	= Convert.ToInt32(strList[c]);
-			if(pre_status>=3 && savData.tracksHard[i]==0)
-				savData.tracksHard[i]=1;
+			if(pre_status>=(int)TheGame.Level_Status.Finished && savData.tracksHard[i]==(int)TheGame.Level_Status.Locked)
+				savData.tracksHard[i]=(int)TheGame.Level_Status.New;
 			pre_status = savData.tracksHard[i];
 			c++ ;
 		}
@@ -174,8 +174,8 @@ public class GameSaveData : ScriptableObject
 		for(int i=0; i<TrackTotal; i++)
 		{
 			savData.tracksSuper[i]	= Convert.ToInt32(strList[c]);
-			if(pre_status>=3 && savData.tracksSuper[i]==0)
-				savData.tracksSuper[i]=1;
+			if(pre_status>=(int)TheGame.Level_Status.Finished && savData.tracksSuper[i]==(int)TheGame.Level_Status.Locked)
+				savData.tracksSuper[i]=(int)TheGame.Level_Status.New;
 			pre_status = savData.tracksSuper[i];
 			c++ ;
 		}
@@ -183,8 +183,8 @@ public class GameSaveData : ScriptableObject
 		for(int i=0; i<TrackTotal; i++)
 		{
 			savData.tracksExtra[i]	= Convert.ToInt32(strList[c]);
-			if(pre_status>=3 && savData.tracksExtra[i]==0)
-				savData.tracksExtra[i]=1;
+			if(pre_status>=(int)TheGame.Level_Status.Finished && savData.tracksExtra[i]==(int)TheGame.Level_Status.Locked)
+				savData.tracksExtra[i]=(int)TheGame.Level_Status.New;
 			pre_status = savData.tracksExtra[i];
 			c++ ;
 		}
@@ -241,13 +241,13 @@ public class GameSaveData : ScriptableObject
 			// Set first data.
 			savData.coins = 100 ;
 
-			savData.tracksEasy[0] = 1 ;
-			savData.tracksNormal[0] = 1 ;
-			savData.tracksHard[0] = 1 ;
+			savData.tracksEasy[0] = (int)TheGame.Level_Status.New ;
+			savData.tracksNormal[0] = (int)TheGame.Level_Status.New ;
+			savData.tracksHard[0] = (int)TheGame.Level_Status.New ;
 
-			savData.tracksEasy[1] = 1 ;
+			savData.tracksEasy[1] = (int)TheGame.Level_Status.New ;
 			
-			savData.cars[0] = 1 ;
+			savData.cars[0] = (int)_CarData_Status.AVAILABLE ;
 
 			savData.cars[1] = 0 ;
 			savData.cars[2] = -1 ;
@@ -300,11 +300,11 @@ public class GameSaveData : ScriptableObject
 				}
 			}
 
-			TrackSaveData["easy_Tutorial01"].status = 1;
-			TrackSaveData["normal_Tutorial01"].status = 3;
-			TrackSaveData["hard_Tutorial01"].status = 3;
-			TrackSaveData["normal_Desert01"].status = 3;
-			TrackSaveData["hard_Desert01"].status = 3;
+			TrackSaveData["easy_Tutorial01"].status = (int)TheGame.Level_Status.New;
+			TrackSaveData["normal_Tutorial01"].status = (int)TheGame.Level_Status.Finished;
+			TrackSaveData["hard_Tutorial01"].status = (int)TheGame.Level_Status.Finished;
+			TrackSaveData["normal_Desert01"].status = (int)TheGame.Level_Status.Finished;
+			TrackSaveData["hard_Desert01"].status = (int)TheGame.Level_Status.Finished;
 
 			// Save
 			string strTrackData = "TRACKSAVE" ;
@@ -416,13 +416,13 @@ public class GameSaveData : ScriptableObject
 	{
 		foreach (KeyValuePair<string, _trackSave> trackData in TrackSaveData)
 		{
-			trackData.Value.status = 2;
+			trackData.Value.status = (int)TheGame.Level_Status.Open;
 		}
 	}
 
 	public void UnlockCars()
 	{
-		savData.cars[1] = 1;
+		savData.cars[1] = (int)_CarData_Status.AVAILABLE;
 		savData.cars[2] = 0;
 		savData.cars[3] = 0;
 		savData.cars[4] = 0;
@@ -450,33 +450,33 @@ public class GameSaveData : ScriptableObject
 			if(savData.champLevel==TheGame.GameLevel_Easy)
 			{
 				// Leave first two tracks for play.
-				for (int i=0; i<TrackTotal; ++i) savData.tracksEasy[i] = 0 ;
-				savData.tracksEasy[0] = 2 ;
-				savData.tracksEasy[1] = 1 ;
+				for (int i=0; i<TrackTotal; ++i) savData.tracksEasy[i] = (int)TheGame.Level_Status.Locked ;
+				savData.tracksEasy[0] = (int)TheGame.Level_Status.Open ;
+				savData.tracksEasy[1] = (int)TheGame.Level_Status.New ;
 			}
 			if(savData.champLevel==TheGame.GameLevel_Normal)
 			{
-				for (int i=0; i<TrackTotal; ++i) savData.tracksNormal[i] = 0 ;
-				savData.tracksNormal[0] = 2 ;
-				savData.tracksNormal[1] = 1 ;
+				for (int i=0; i<TrackTotal; ++i) savData.tracksNormal[i] = (int)TheGame.Level_Status.Locked ;
+				savData.tracksNormal[0] = (int)TheGame.Level_Status.Open ;
+				savData.tracksNormal[1] = (int)TheGame.Level_Status.New ;
 			}
 			if(savData.champLevel==TheGame.GameLevel_Hard)
 			{
-				for (int i=0; i<TrackTotal; ++i) savData.tracksHard[i] = 0 ;
-				savData.tracksHard[0] = 2 ;
-				savData.tracksHard[1] = 1 ;
+				for (int i=0; i<TrackTotal; ++i) savData.tracksHard[i] = (int)TheGame.Level_Status.Locked ;
+				savData.tracksHard[0] = (int)TheGame.Level_Status.Open ;
+				savData.tracksHard[1] = (int)TheGame.Level_Status.New ;
 			}
 			if(savData.champLevel==TheGame.GameLevel_Super)
 			{
-				for (int i=0; i<TrackTotal; ++i) savData.tracksSuper[i] = 0 ;
-				savData.tracksSuper[0] = 2 ;
-				savData.tracksSuper[1] = 1 ;
+				for (int i=0; i<TrackTotal; ++i) savData.tracksSuper[i] = (int)TheGame.Level_Status.Locked ;
+				savData.tracksSuper[0] = (int)TheGame.Level_Status.Open ;
+				savData.tracksSuper[1] = (int)TheGame.Level_Status.New ;
 			}
 			if(savData.champLevel==TheGame.GameLevel_Extra)
 			{
-				for (int i=0; i<TrackTotal; ++i) savData.tracksExtra[i] = 0 ;
-				savData.tracksExtra[0] = 2 ;
-				savData.tracksExtra[1] = 1 ;
+				for (int i=0; i<TrackTotal; ++i) savData.tracksExtra[i] = (int)TheGame.Level_Status.Locked ;
+				savData.tracksExtra[0] = (int)TheGame.Level_Status.Open ;
+				savData.tracksExtra[1] = (int)TheGame.Level_Status.New ;
 			}
 
 			Save();
