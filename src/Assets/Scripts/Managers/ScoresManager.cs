@@ -95,35 +95,35 @@ public class ScoresManager : ScriptableObject {
 
 	void _saveChampMode (int gameLevel) {
 		string path = Application.persistentDataPath;
-		if (gameLevel == 1) {
+		if (gameLevel == TheGame.GameLevel_Easy) {
 			string tmpScore = "champeasy";
 			tmpScore += string.Format (":{0,000}", ChampEasy.ver);
 			_joinAllScoresString (ref tmpScore, ChampEasy);
 			path += ChampEasyFile;
 			File.WriteAllText (path, tmpScore);
 		} 
-		else if (gameLevel == 2) {
+		else if (gameLevel == TheGame.GameLevel_Normal) {
 			string tmpScore = "champnormal";
 			tmpScore += string.Format (":{0,000}", ChampNormal.ver);
 			_joinAllScoresString (ref tmpScore, ChampNormal);
 			path += ChampNormalFile;
 			File.WriteAllText (path, tmpScore);
 		}
-		else if (gameLevel == 3) {
+		else if (gameLevel == TheGame.GameLevel_Hard) {
 			string tmpScore = "champhard";
 			tmpScore += string.Format (":{0,000}", ChampHard.ver);
 			_joinAllScoresString (ref tmpScore, ChampHard);
 			path += ChampHardFile;
 			File.WriteAllText (path, tmpScore);
 		}
-		else if (gameLevel == 4) {
+		else if (gameLevel == TheGame.GameLevel_Super) {
 			string tmpScore = "champsuper";
 			tmpScore += string.Format (":{0,000}", ChampSuper.ver);
 			_joinAllScoresString (ref tmpScore, ChampSuper);
 			path += ChampSuperFile;
 			File.WriteAllText (path, tmpScore);
 		}
-		else if (gameLevel == 5) {
+		else if (gameLevel == TheGame.GameLevel_Extra) {
 			string tmpScore = "champextra";
 			tmpScore += string.Format (":{0,000}", ChampExtra.ver);
 			_joinAllScoresString (ref tmpScore, ChampExtra);
@@ -134,7 +134,7 @@ public class ScoresManager : ScriptableObject {
 
 	void _loadChampMode (int gameLevel) {
 		string path = Application.persistentDataPath;
-		if (gameLevel == 1) {
+		if (gameLevel == TheGame.GameLevel_Easy) {
 			path += ChampEasyFile;
 			string tmpScores = File.ReadAllText (path);
 			string[] strList = tmpScores.Split (new char[] { ':' });
@@ -146,11 +146,11 @@ public class ScoresManager : ScriptableObject {
 				_score sc = ChampEasy.scores [0];
 				sc._status = 1;
 				ChampEasy.scores [0] = sc;
-				_saveChampMode (1);
+				_saveChampMode (TheGame.GameLevel_Easy);
 			}
 			_refreshCoins (ref ChampEasy, 12.0f);
 		}
-		else if (gameLevel == 2) {
+		else if (gameLevel == TheGame.GameLevel_Normal) {
 			path += ChampNormalFile;
 			string tmpScores = File.ReadAllText (path);
 			string[] strList = tmpScores.Split (new char[] { ':' });
@@ -162,11 +162,11 @@ public class ScoresManager : ScriptableObject {
 				_score sc = ChampNormal.scores [0];
 				sc._status = 1;
 				ChampNormal.scores [0] = sc;
-				_saveChampMode (2);
+				_saveChampMode (TheGame.GameLevel_Normal);
 			}
 			_refreshCoins (ref ChampNormal, 15.0f);
 		}
-		else if (gameLevel == 3) {
+		else if (gameLevel == TheGame.GameLevel_Hard) {
 			path += ChampHardFile;
 			string tmpScores = File.ReadAllText (path);
 			string[] strList = tmpScores.Split (new char[] { ':' });
@@ -178,11 +178,11 @@ public class ScoresManager : ScriptableObject {
 				_score sc = ChampHard.scores [0];
 				sc._status = 1;
 				ChampHard.scores [0] = sc;
-				_saveChampMode (3);
+				_saveChampMode (TheGame.GameLevel_Hard);
 			}
 			_refreshCoins (ref ChampHard, 25.0f);
 		}
-		else if (gameLevel == 4) {
+		else if (gameLevel == TheGame.GameLevel_Super) {
 			path += ChampSuperFile;
 			string tmpScores = File.ReadAllText (path);
 			string[] strList = tmpScores.Split (new char[] { ':' });
@@ -194,11 +194,11 @@ public class ScoresManager : ScriptableObject {
 				_score sc = ChampSuper.scores [0];
 				sc._status = 1;
 				ChampSuper.scores [0] = sc;
-				_saveChampMode (4);
+				_saveChampMode (TheGame.GameLevel_Super);
 			}
 			_refreshCoins (ref ChampSuper, 36.0f);
 		}
-		else if (gameLevel == 5) {
+		else if (gameLevel == TheGame.GameLevel_Extra) {
 			path += ChampExtraFile;
 			string tmpScores = File.ReadAllText (path);
 			string[] strList = tmpScores.Split (new char[] { ':' });
@@ -210,7 +210,7 @@ public class ScoresManager : ScriptableObject {
 				_score sc = ChampExtra.scores [0];
 				sc._status = 1;
 				ChampExtra.scores [0] = sc;
-				_saveChampMode (5);
+				_saveChampMode (TheGame.GameLevel_Extra);
 			}
 			_refreshCoins (ref ChampExtra, 45.0f);
 		}
@@ -218,35 +218,35 @@ public class ScoresManager : ScriptableObject {
 
 	void _saveSingleMode (int gameLevel) {
 		string path = Application.persistentDataPath;
-		if (gameLevel == 1) {
+		if (gameLevel == TheGame.GameLevel_Easy) {
 			string tmpScore = "singleeasy";
 			tmpScore += string.Format (":{0,000}", SingleEasy.ver);
 			_joinAllScoresString (ref tmpScore, SingleEasy);
 			path += SingleEasyFile;
 			File.WriteAllText (path, tmpScore);
 		} 
-		else if (gameLevel == 2) {
+		else if (gameLevel == TheGame.GameLevel_Normal) {
 			string tmpScore = "singlenormal";
 			tmpScore += string.Format (":{0,000}", SingleNormal.ver);
 			_joinAllScoresString (ref tmpScore, SingleNormal);
 			path += SingleNormalFile;
 			File.WriteAllText (path, tmpScore);
 		}
-		else if (gameLevel == 3) {
+		else if (gameLevel == TheGame.GameLevel_Hard) {
 			string tmpScore = "singlehard";
 			tmpScore += string.Format (":{0,000}", SingleHard.ver);
 			_joinAllScoresString (ref tmpScore, SingleHard);
 			path += SingleHardFile;
 			File.WriteAllText (path, tmpScore);
 		}
-		else if (gameLevel == 4) {
+		else if (gameLevel == TheGame.GameLevel_Super) {
 			string tmpScore = "singlesuper";
 			tmpScore += string.Format (":{0,000}", SingleSuper.ver);
 			_joinAllScoresString (ref tmpScore, SingleSuper);
 			path += SingleSuperFile;
 			File.WriteAllText (path, tmpScore);
 		}
-		else if (gameLevel == 5) {
+		else if (gameLevel == TheGame.GameLevel_Extra) {
 			string tmpScore = "singleextra";
 			tmpScore += string.Format (":{0,000}", SingleExtra.ver);
 			_joinAllScoresString (ref tmpScore, SingleExtra);
@@ -257,7 +257,7 @@ public class ScoresManager : ScriptableObject {
 
 	void _loadSingleMode (int gameLevel) {
 		string path = Application.persistentDataPath;
-		if (gameLevel == 1) {
+		if (gameLevel == TheGame.GameLevel_Easy) {
 			path += SingleEasyFile;
 			string tmpScores = File.ReadAllText (path);
 			string[] strList = tmpScores.Split (new char[] { ':' });
@@ -270,63 +270,63 @@ public class ScoresManager : ScriptableObject {
 				sc._status = 1;
 				SingleEasy.scores [0] = sc;
 			}
-			_saveSingleMode (1);
+			_saveSingleMode (TheGame.GameLevel_Easy);
 			_refreshCoins (ref SingleEasy, 3.0f);
 		}
-		else if (gameLevel == 2) {
+		else if (gameLevel == TheGame.GameLevel_Normal) {
 			path += SingleNormalFile;
 			string tmpScores = File.ReadAllText (path);
 			string[] strList = tmpScores.Split (new char[] { ':' });
 			SingleNormal.ver = System.Convert.ToInt32 (strList [1]);
 			_storeAllScoresFromString (ref SingleNormal, strList);
 			
-			_saveSingleMode (2);
+			_saveSingleMode (TheGame.GameLevel_Normal);
 			_refreshCoins (ref SingleNormal, 3.0f);
 		}
-		else if (gameLevel == 3) {
+		else if (gameLevel == TheGame.GameLevel_Hard) {
 			path += SingleHardFile;
 			string tmpScores = File.ReadAllText (path);
 			string[] strList = tmpScores.Split (new char[] { ':' });
 			SingleHard.ver = System.Convert.ToInt32 (strList [1]);
 			_storeAllScoresFromString (ref SingleHard, strList);
 			
-			_saveSingleMode (3);
+			_saveSingleMode (TheGame.GameLevel_Hard);
 			_refreshCoins (ref SingleHard, 6.0f);
 		}
-		else if (gameLevel == 4) {
+		else if (gameLevel == TheGame.GameLevel_Super) {
 			path += SingleSuperFile;
 			string tmpScores = File.ReadAllText (path);
 			string[] strList = tmpScores.Split (new char[] { ':' });
 			SingleSuper.ver = System.Convert.ToInt32 (strList [1]);
 			_storeAllScoresFromString (ref SingleSuper, strList);
 			
-			_saveSingleMode (4);
+			_saveSingleMode (TheGame.GameLevel_Super);
 			_refreshCoins (ref SingleSuper, 10.0f);
 		}
-		else if (gameLevel == 5) {
+		else if (gameLevel == TheGame.GameLevel_Extra) {
 			path += SingleExtraFile;
 			string tmpScores = File.ReadAllText (path);
 			string[] strList = tmpScores.Split (new char[] { ':' });
 			SingleExtra.ver = System.Convert.ToInt32 (strList [1]);
 			_storeAllScoresFromString (ref SingleExtra, strList);
 			
-			_saveSingleMode (5);
+			_saveSingleMode (TheGame.GameLevel_Extra);
 			_refreshCoins (ref SingleExtra, 17.0f);
 		}
 	}
 
 	public void Save () {
-		_saveChampMode (1);
-		_saveChampMode (2);
-		_saveChampMode (3);
-		_saveChampMode (4);
-		_saveChampMode (5);
+		_saveChampMode (TheGame.GameLevel_Easy);
+		_saveChampMode (TheGame.GameLevel_Normal);
+		_saveChampMode (TheGame.GameLevel_Hard);
+		_saveChampMode (TheGame.GameLevel_Super);
+		_saveChampMode (TheGame.GameLevel_Extra);
 
-		_saveSingleMode (1);
-		_saveSingleMode (2);
-		_saveSingleMode (3);
-		_saveSingleMode (4);
-		_saveSingleMode (5);
+		_saveSingleMode (TheGame.GameLevel_Easy);
+		_saveSingleMode (TheGame.GameLevel_Normal);
+		_saveSingleMode (TheGame.GameLevel_Hard);
+		_saveSingleMode (TheGame.GameLevel_Super);
+		_saveSingleMode (TheGame.GameLevel_Extra);
 	}
 	public void Load () {
 		string path = Application.persistentDataPath + ChampEasyFile;
@@ -338,11 +338,11 @@ public class ScoresManager : ScriptableObject {
 			//first time playing ... create the save file
 			ChampEasy.ver = currVersion;
 			_createSave (ref ChampEasy, StageTotal);
-			SetStatus (1, 1, 0, 1);
-			_saveChampMode (1);
+			SetStatus (TheGame.GameMode_Champ, TheGame.GameLevel_Easy, 0, (int)TheGame.Level_Status.New);
+			_saveChampMode (TheGame.GameLevel_Easy);
 		}
 		//load champ easy combats file
-		_loadChampMode (1);
+		_loadChampMode (TheGame.GameLevel_Easy);
 
 
 		//check if champ normal combats file already exists
@@ -353,10 +353,10 @@ public class ScoresManager : ScriptableObject {
 			//first time playing ... create the save file
 			ChampNormal.ver = currVersion;
 			_createSave (ref ChampNormal, StageTotal);
-			_saveChampMode (2);
+			_saveChampMode (TheGame.GameLevel_Normal);
 		}
 		//load champ normal combats file
-		_loadChampMode (2);
+		_loadChampMode (TheGame.GameLevel_Normal);
 
 		//check if champ hard combats file already exists
 		path = Application.persistentDataPath + ChampHardFile;
@@ -366,10 +366,10 @@ public class ScoresManager : ScriptableObject {
 			//first time playing ... create the save file
 			ChampHard.ver = currVersion;
 			_createSave (ref ChampHard, StageTotal);
-			_saveChampMode (3);
+			_saveChampMode (TheGame.GameLevel_Hard);
 		}
 		//load champ hard combats file
-		_loadChampMode (3);
+		_loadChampMode (TheGame.GameLevel_Hard);
 
 		//check if champ super combats file already exists
 		path = Application.persistentDataPath + ChampSuperFile;
@@ -379,10 +379,10 @@ public class ScoresManager : ScriptableObject {
 			//first time playing ... create the save file
 			ChampSuper.ver = currVersion;
 			_createSave (ref ChampSuper, StageTotal);
-			_saveChampMode (4);
+			_saveChampMode (TheGame.GameLevel_Super);
 		}
 		//load champ super combats file
-		_loadChampMode (4);
+		_loadChampMode (TheGame.GameLevel_Super);
 
 		//check if champ extra combats file already exists
 		path = Application.persistentDataPath + ChampExtraFile;
@@ -392,10 +392,10 @@ public class ScoresManager : ScriptableObject {
 			//first time playing ... create the save file
 			ChampExtra.ver = currVersion;
 			_createSave (ref ChampExtra, StageTotal);
-			_saveChampMode (5);
+			_saveChampMode (TheGame.GameLevel_Extra);
 		}
 		//load champ extra combats file
-		_loadChampMode (5);
+		_loadChampMode (TheGame.GameLevel_Extra);
 
 
 		//check if single easy combats file already exists
@@ -406,11 +406,11 @@ public class ScoresManager : ScriptableObject {
 			//first time playing ... create the save file
 			SingleEasy.ver = currVersion;
 			_createSave (ref SingleEasy, StageTotal);
-			SetStatus (2, 1, 0, 1);
-			_saveSingleMode (1);
+			SetStatus (TheGame.GameMode_Single, TheGame.GameLevel_Easy, 0, (int)TheGame.Level_Status.New);
+			_saveSingleMode (TheGame.GameLevel_Easy);
 		}
 		//load single easy combats file
-		_loadSingleMode (1);
+		_loadSingleMode (TheGame.GameLevel_Easy);
 
 
 		//check if single normal combats file already exists
@@ -421,10 +421,10 @@ public class ScoresManager : ScriptableObject {
 			//first time playing ... create the save file
 			SingleNormal.ver = currVersion;
 			_createSave (ref SingleNormal, StageTotal);
-			_saveSingleMode (2);
+			_saveSingleMode (TheGame.GameLevel_Normal);
 		}
 		//load single normal combats file
-		_loadSingleMode (2);
+		_loadSingleMode (TheGame.GameLevel_Normal);
 
 		//check if single hard combats file already exists
 		path = Application.persistentDataPath + SingleHardFile;
@@ -434,10 +434,10 @@ public class ScoresManager : ScriptableObject {
 			//first time playing ... create the save file
 			SingleHard.ver = currVersion;
 			_createSave (ref SingleHard, StageTotal);
-			_saveSingleMode (3);
+			_saveSingleMode (TheGame.GameLevel_Hard);
 		}
 		//load single hard combats file
-		_loadSingleMode (3);
+		_loadSingleMode (TheGame.GameLevel_Hard);
 
 		//check if single super combats file already exists
 		path = Application.persistentDataPath + SingleSuperFile;
@@ -447,10 +447,10 @@ public class ScoresManager : ScriptableObject {
 			//first time playing ... create the save file
 			SingleSuper.ver = currVersion;
 			_createSave (ref SingleSuper, StageTotal);
-			_saveSingleMode (4);
+			_saveSingleMode (TheGame.GameLevel_Super);
 		}
 		//load single super combats file
-		_loadSingleMode (4);
+		_loadSingleMode (TheGame.GameLevel_Super);
 
 		//check if single extra combats file already exists
 		path = Application.persistentDataPath + SingleExtraFile;
@@ -460,10 +460,10 @@ public class ScoresManager : ScriptableObject {
 			//first time playing ... create the save file
 			SingleExtra.ver = currVersion;
 			_createSave (ref SingleExtra, StageTotal);
-			_saveSingleMode (5);
+			_saveSingleMode (TheGame.GameLevel_Extra);
 		}
 		//load single extra combats file
-		_loadSingleMode (5);
+		_loadSingleMode (TheGame.GameLevel_Extra);
 
 
 		Debug.Log ("ScoresManager : load all scores data DONE.");
@@ -483,72 +483,72 @@ public class ScoresManager : ScriptableObject {
 	}
 
 	public void Unlock (int gameMode, int level, int stage) {
-		if (gameMode == 1) {
-			if (level == 1) {
+		if (gameMode == TheGame.GameMode_Champ) {
+			if (level == TheGame.GameLevel_Easy) {
 				_score sc = ChampEasy.scores [stage];
 				if (sc._status <= 0) {
 					sc._status = 1;
 					ChampEasy.scores [stage] = sc;
 				}
 			}
-			if (level == 2) {
+			if (level == TheGame.GameLevel_Normal) {
 				_score sc = ChampNormal.scores [stage];
 				if (sc._status <= 0) {
 					sc._status = 1;
 					ChampNormal.scores [stage] = sc;
 				}
 			}
-			if (level == 3) {
+			if (level == TheGame.GameLevel_Hard) {
 				_score sc = ChampHard.scores [stage];
 				if (sc._status <= 0) {
 					sc._status = 1;
 					ChampHard.scores [stage] = sc;
 				}
 			}
-			if (level == 4) {
+			if (level == TheGame.GameLevel_Super) {
 				_score sc = ChampSuper.scores [stage];
 				if (sc._status <= 0) {
 					sc._status = 1;
 					ChampSuper.scores [stage] = sc;
 				}
 			}
-			if (level == 5) {
+			if (level == TheGame.GameLevel_Extra) {
 				_score sc = ChampExtra.scores [stage];
 				if (sc._status <= 0) {
 					sc._status = 1;
 					ChampExtra.scores [stage] = sc;
 				}
 			}
-		} else if (gameMode == 2) {
-			if (level == 1) {
+		} else if (gameMode == TheGame.GameMode_Single) {
+			if (level == TheGame.GameLevel_Easy) {
 				_score sc = SingleEasy.scores [stage];
 				if (sc._status <= 0) {
 					sc._status = 1;
 					SingleEasy.scores [stage] = sc;
 				}
 			}
-			if (level == 2) {
+			if (level == TheGame.GameLevel_Normal) {
 				_score sc = SingleNormal.scores [stage];
 				if (sc._status <= 0) {
 					sc._status = 1;
 					SingleNormal.scores [stage] = sc;
 				}
 			}
-			if (level == 3) {
+			if (level == TheGame.GameLevel_Hard) {
 				_score sc = SingleHard.scores [stage];
 				if (sc._status <= 0) {
 					sc._status = 1;
 					SingleHard.scores [stage] = sc;
 				}
 			}
-			if (level == 4) {
+			if (level == TheGame.GameLevel_Super) {
 				_score sc = SingleSuper.scores [stage];
 				if (sc._status <= 0) {
 					sc._status = 1;
 					SingleSuper.scores [stage] = sc;
 				}
 			}
-			if (level == 5) {
+			if (level == TheGame.GameLevel_Extra) {
 				_score sc = SingleExtra.scores [stage];
 				if (sc._status <= 0) {
 					sc._status = 1;
@@ -562,64 +562,64 @@ public class ScoresManager : ScriptableObject {
 	public bool SetTimes (int gameMode, int level, int stage, float time1, float time2, float time3, float timeTotal, float drifts, int carID) {
 		//get the best time
 		bool ret = false;
-		if (gameMode == 1) {
-			if (level == 1) {
+		if (gameMode == TheGame.GameMode_Champ) {
+			if (level == TheGame.GameLevel_Easy) {
 				if (ChampEasy.scores [stage]._status > 0) {
 					_score sc = ChampEasy.scores [stage];
 					ret = _applyTimeAndScore (ref sc, time1, time2, time3, timeTotal, drifts, carID);
 					ChampEasy.scores [stage] = sc;
 				}
-			} else if (level == 2) {
+			} else if (level == TheGame.GameLevel_Normal) {
 				if (ChampNormal.scores [stage]._status > 0) {
 					_score sc = ChampNormal.scores [stage];
 					ret = _applyTimeAndScore (ref sc, time1, time2, time3, timeTotal, drifts, carID);
 					ChampNormal.scores [stage] = sc;
 				}
-			} else if (level == 3) {
+			} else if (level == TheGame.GameLevel_Hard) {
 				if (ChampHard.scores [stage]._status > 0) {
 					_score sc = ChampHard.scores [stage];
 					ret = _applyTimeAndScore (ref sc, time1, time2, time3, timeTotal, drifts, carID);
 					ChampHard.scores [stage] = sc;
 				}
-			} else if (level == 4) {
+			} else if (level == TheGame.GameLevel_Super) {
 				if (ChampSuper.scores [stage]._status > 0) {
 					_score sc = ChampSuper.scores [stage];
 					ret = _applyTimeAndScore (ref sc, time1, time2, time3, timeTotal, drifts, carID);
 					ChampSuper.scores [stage] = sc;
 				}
-			} else if (level == 5) {
+			} else if (level == TheGame.GameLevel_Extra) {
 				if (ChampExtra.scores [stage]._status > 0) {
 					_score sc = ChampExtra.scores [stage];
 					ret = _applyTimeAndScore (ref sc, time1, time2, time3, timeTotal, drifts, carID);
 					ChampExtra.scores [stage] = sc;
 				}
 			}
-		} else if (gameMode == 2) {
-			if (level == 1) {
+		} else if (gameMode == TheGame.GameMode_Single) {
+			if (level == TheGame.GameLevel_Easy) {
 				if (SingleEasy.scores [stage]._status > 0) {
 					_score sc = SingleEasy.scores [stage];
 					ret = _applyTimeAndScore (ref sc, time1, time2, time3, timeTotal, drifts, carID);
 					SingleEasy.scores [stage] = sc;
 				}
-			} else if (level == 2) {
+			} else if (level == TheGame.GameLevel_Normal) {
 				if (SingleNormal.scores [stage]._status > 0) {
 					_score sc = SingleNormal.scores [stage];
 					ret = _applyTimeAndScore (ref sc, time1, time2, time3, timeTotal, drifts, carID);
 					SingleNormal.scores [stage] = sc;
 				}
-			} else if (level == 3) {
+			} else if (level == TheGame.GameLevel_Hard) {
 				if (SingleHard.scores [stage]._status > 0) {
 					_score sc = SingleHard.scores [stage];
 					ret = _applyTimeAndScore (ref sc, time1, time2, time3, timeTotal, drifts, carID);
 					SingleHard.scores [stage] = sc;
 				}
-			} else if (level == 4) {
+			} else if (level == TheGame.GameLevel_Super) {
 				if (SingleSuper.scores [stage]._status > 0) {
 					_score sc = SingleSuper.scores [stage];
 					ret = _applyTimeAndScore (ref sc, time1, time2, time3, timeTotal, drifts, carID);
 					SingleSuper.scores [stage] = sc;
 				}
-			} else if (level == 5) {
+			} else if (level == TheGame.GameLevel_Extra) {
 				if (SingleExtra.scores [stage]._status > 0) {
 					_score sc = SingleExtra.scores [stage];
 					ret = _applyTimeAndScore (ref sc, time1, time2, time3, timeTotal, drifts, carID);
@@ -633,8 +633,8 @@ public class ScoresManager : ScriptableObject {
 
 	//set stage as unlocked/solved
 	public void SetStatus (int gameMode, int level, int stage, int status) {
-		if (gameMode == 1) {
-			if (level == 1) {
+		if (gameMode == TheGame.GameMode_Champ) {
+			if (level == TheGame.GameLevel_Easy) {
 				if (stage < ChampEasy.scores.Count) {
 					_score sc = ChampEasy.scores [stage];
 					if (sc._status < status) {
@@ -642,7 +642,7 @@ public class ScoresManager : ScriptableObject {
 					}
 					ChampEasy.scores [stage] = sc;
 				}
-			} else if (level == 2) {
+			} else if (level == TheGame.GameLevel_Normal) {
 				if (stage < ChampNormal.scores.Count) {
 					_score sc = ChampNormal.scores [stage];
 					if (sc._status < status) {
@@ -650,7 +650,7 @@ public class ScoresManager : ScriptableObject {
 					}
 					ChampNormal.scores [stage] = sc;
 				}
-			} else if (level == 3) {
+			} else if (level == TheGame.GameLevel_Hard) {
 				if (stage < ChampHard.scores.Count) {
 					_score sc = ChampHard.scores [stage];
 					if (sc._status < status) {
@@ -658,7 +658,7 @@ public class ScoresManager : ScriptableObject {
 					}
 					ChampHard.scores [stage] = sc;
 				}
-			} else if (level == 4) {
+			} else if (level == TheGame.GameLevel_Super) {
 				if (stage < ChampSuper.scores.Count) {
 					_score sc = ChampSuper.scores [stage];
 					if (sc._status < status) {
@@ -666,7 +666,7 @@ public class ScoresManager : ScriptableObject {
 					}
 					ChampSuper.scores [stage] = sc;
 				}
-			} else if (level == 5) {
+			} else if (level == TheGame.GameLevel_Extra) {
 				if (stage < ChampExtra.scores.Count) {
 					_score sc = ChampExtra.scores [stage];
 					if (sc._status < status) {
@@ -675,8 +675,8 @@ public class ScoresManager : ScriptableObject {
 					ChampExtra.scores [stage] = sc;
 				}
 			}
-		} else if (gameMode == 2) {
-			if (level == 1) {
+		} else if (gameMode == TheGame.GameMode_Single) {
+			if (level == TheGame.GameLevel_Easy) {
 				if (stage < SingleEasy.scores.Count) {
 					_score sc = SingleEasy.scores [stage];
 					if (sc._status < status) {
@@ -684,7 +684,7 @@ public class ScoresManager : ScriptableObject {
 					}
 					SingleEasy.scores [stage] = sc;
 				}
-			} else if (level == 2) {
+			} else if (level == TheGame.GameLevel_Normal) {
 				if (stage < SingleNormal.scores.Count) {
 					_score sc = SingleNormal.scores [stage];
 					if (sc._status < status) {
@@ -692,7 +692,7 @@ public class ScoresManager : ScriptableObject {
 					}
 					SingleNormal.scores [stage] = sc;
 				}
-			} else if (level == 3) {
+			} else if (level == TheGame.GameLevel_Hard) {
 				if (stage < SingleHard.scores.Count) {
 					_score sc = SingleHard.scores [stage];
 					if (sc._status < status) {
@@ -700,7 +700,7 @@ public class ScoresManager : ScriptableObject {
 					}
 					SingleHard.scores [stage] = sc;
 				}
-			} else if (level == 4) {
+			} else if (level == TheGame.GameLevel_Super) {
 				if (stage < SingleSuper.scores.Count) {
 					_score sc = SingleSuper.scores [stage];
 					if (sc._status < status) {
@@ -708,7 +708,7 @@ public class ScoresManager : ScriptableObject {
 					}
 					SingleSuper.scores [stage] = sc;
 				}
-			} else if (level == 5) {
+			} else if (level == TheGame.GameLevel_Extra) {
 				if (stage < SingleExtra.scores.Count) {
 					_score sc = SingleExtra.scores [stage];
 					if (sc._status < status) {
@@ -722,46 +722,46 @@ public class ScoresManager : ScriptableObject {
 
 	public _score GetScore (int gameMode, int level, int stage) {
 		_score sc = new _score ();
-		if (gameMode == 1) {
-			if (level == 1) {
+		if (gameMode == TheGame.GameMode_Champ) {
+			if (level == TheGame.GameLevel_Easy) {
 				if (stage < ChampEasy.scores.Count) {
 					sc = ChampEasy.scores [stage];
 				}
-			} else if (level == 2) {
+			} else if (level == TheGame.GameLevel_Normal) {
 				if (stage < ChampNormal.scores.Count) {
 					sc = ChampNormal.scores [stage];
 				}
-			} else if (level == 3) {
+			} else if (level == TheGame.GameLevel_Hard) {
 				if (stage < ChampHard.scores.Count) {
 					sc = ChampHard.scores [stage];
 				}
-			} else if (level == 4) {
+			} else if (level == TheGame.GameLevel_Super) {
 				if (stage < ChampSuper.scores.Count) {
 					sc = ChampSuper.scores [stage];
 				}
-			} else if (level == 5) {
+			} else if (level == TheGame.GameLevel_Extra) {
 				if (stage < ChampExtra.scores.Count) {
 					sc = ChampExtra.scores [stage];
 				}
 			}
-		} else if (gameMode == 2) {
-			if (level == 1) {
+		} else if (gameMode == TheGame.GameMode_Single) {
+			if (level == TheGame.GameLevel_Easy) {
 				if (stage < SingleEasy.scores.Count) {
 					sc = SingleEasy.scores [stage];
 				}
-			} else if (level == 2) {
+			} else if (level == TheGame.GameLevel_Normal) {
 				if (stage < SingleNormal.scores.Count) {
 					sc = SingleNormal.scores [stage];
 				}
-			} else if (level == 3) {
+			} else if (level == TheGame.GameLevel_Hard) {
 				if (stage < SingleHard.scores.Count) {
 					sc = SingleHard.scores [stage];
 				}
-			} else if (level == 4) {
+			} else if (level == TheGame.GameLevel_Super) {
 				if (stage < SingleSuper.scores.Count) {
 					sc = SingleSuper.scores [stage];
 				}
-			} else if (level == 5) {
+			} else if (level == TheGame.GameLevel_Extra) {
 				if (stage < SingleExtra.scores.Count) {
 					sc = SingleExtra.scores [stage];
 				}
@@ -783,28 +783,28 @@ public class ScoresManager : ScriptableObject {
 
 	public bool AllFinished (int gameMode, int gameLevel) {
 		bool ret = false;
-		if (gameMode == 1) {
-			if (gameLevel == 1) {
+		if (gameMode == TheGame.GameMode_Champ) {
+			if (gameLevel == TheGame.GameLevel_Easy) {
 				ret = _checkAllFinished (ref ChampEasy);
-			} else if (gameLevel == 2) {
+			} else if (gameLevel == TheGame.GameLevel_Normal) {
 				ret = _checkAllFinished (ref ChampNormal);
-			} else if (gameLevel == 3) {
+			} else if (gameLevel == TheGame.GameLevel_Hard) {
 				ret = _checkAllFinished (ref ChampHard);
-			} else if (gameLevel == 4) {
+			} else if (gameLevel == TheGame.GameLevel_Super) {
 				ret = _checkAllFinished (ref ChampSuper);
-			} else if (gameLevel == 5) {
+			} else if (gameLevel == TheGame.GameLevel_Extra) {
 				ret = _checkAllFinished (ref ChampExtra);
 			}
-		} else if (gameMode == 2) {
-			if (gameLevel == 1) {
+		} else if (gameMode == TheGame.GameMode_Single) {
+			if (gameLevel == TheGame.GameLevel_Easy) {
 				ret = _checkAllFinished (ref SingleEasy);
-			} else if (gameLevel == 2) {
+			} else if (gameLevel == TheGame.GameLevel_Normal) {
 				ret = _checkAllFinished (ref SingleNormal);
-			} else if (gameLevel == 3) {
+			} else if (gameLevel == TheGame.GameLevel_Hard) {
 				ret = _checkAllFinished (ref SingleHard);
-			} else if (gameLevel == 4) {
+			} else if (gameLevel == TheGame.GameLevel_Super) {
 				ret = _checkAllFinished (ref SingleSuper);
-			} else if (gameLevel == 5) {
+			} else if (gameLevel == TheGame.GameLevel_Extra) {
 				ret = _checkAllFinished (ref SingleExtra);
 			}
 		}
@@ -834,28 +834,28 @@ public class ScoresManager : ScriptableObject {
 	}
 
 	public bool ResetScores (int gameMode, int gameLevel) {
-		if (gameMode == 1) {
-			if (gameLevel == 1) {
+		if (gameMode == TheGame.GameMode_Champ) {
+			if (gameLevel == TheGame.GameLevel_Easy) {
 				return _resetScores (ref ChampEasy);
-			} else if (gameLevel == 2) {
+			} else if (gameLevel == TheGame.GameLevel_Normal) {
 				return _resetScores (ref ChampNormal);
-			} else if (gameLevel == 3) {
+			} else if (gameLevel == TheGame.GameLevel_Hard) {
 				return _resetScores (ref ChampHard);
-			} else if (gameLevel == 4) {
+			} else if (gameLevel == TheGame.GameLevel_Super) {
 				return _resetScores (ref ChampSuper);
-			} else if (gameLevel == 5) {
+			} else if (gameLevel == TheGame.GameLevel_Extra) {
 				return _resetScores (ref ChampExtra);
 			}
-		} else if (gameMode == 2) {
-			if (gameLevel == 1) {
+		} else if (gameMode == TheGame.GameMode_Single) {
+			if (gameLevel == TheGame.GameLevel_Easy) {
 				return _resetScores (ref SingleEasy);
-			} else if (gameLevel == 2) {
+			} else if (gameLevel == TheGame.GameLevel_Normal) {
 				return _resetScores (ref SingleNormal);
-			} else if (gameLevel == 3) {
+			} else if (gameLevel == TheGame.GameLevel_Hard) {
 				return _resetScores (ref SingleHard);
-			} else if (gameLevel == 4) {
+			} else if (gameLevel == TheGame.GameLevel_Super) {
 				return _resetScores (ref SingleSuper);
-			} else if (gameLevel == 5) {
+			} else if (gameLevel == TheGame.GameLevel_Extra) {
 				return _resetScores (ref SingleExtra);
 			}
 		}
