@@ -142,9 +142,9 @@ public class ScoresManager : ScriptableObject {
 			_storeAllScoresFromString (ref ChampEasy, strList);
 			
 			//double check some infos
-			if (ChampEasy.scores [0]._status < 1) {
+			if (ChampEasy.scores [0]._status < (int)TheGame.Level_Status.New) {
 				_score sc = ChampEasy.scores [0];
-				sc._status = 1;
+				sc._status = (int)TheGame.Level_Status.New;
 				ChampEasy.scores [0] = sc;
 				_saveChampMode (TheGame.GameLevel_Easy);
 			}
@@ -158,9 +158,9 @@ public class ScoresManager : ScriptableObject {
 			_storeAllScoresFromString (ref ChampNormal, strList);
 			
 			//double check some infos
-			if (ChampNormal.scores [0]._status < 1) {
+			if (ChampNormal.scores [0]._status < (int)TheGame.Level_Status.New) {
 				_score sc = ChampNormal.scores [0];
-				sc._status = 1;
+				sc._status = (int)TheGame.Level_Status.New;
 				ChampNormal.scores [0] = sc;
 				_saveChampMode (TheGame.GameLevel_Normal);
 			}
@@ -174,9 +174,9 @@ public class ScoresManager : ScriptableObject {
 			_storeAllScoresFromString (ref ChampHard, strList);
 			
 			//double check some infos
-			if (ChampHard.scores [0]._status < 1) {
+			if (ChampHard.scores [0]._status < (int)TheGame.Level_Status.New) {
 				_score sc = ChampHard.scores [0];
-				sc._status = 1;
+				sc._status = (int)TheGame.Level_Status.New;
 				ChampHard.scores [0] = sc;
 				_saveChampMode (TheGame.GameLevel_Hard);
 			}
@@ -190,9 +190,9 @@ public class ScoresManager : ScriptableObject {
 			_storeAllScoresFromString (ref ChampSuper, strList);
 			
 			//double check some infos
-			if (ChampSuper.scores [0]._status < 1) {
+			if (ChampSuper.scores [0]._status < (int)TheGame.Level_Status.New) {
 				_score sc = ChampSuper.scores [0];
-				sc._status = 1;
+				sc._status = (int)TheGame.Level_Status.New;
 				ChampSuper.scores [0] = sc;
 				_saveChampMode (TheGame.GameLevel_Super);
 			}
@@ -206,9 +206,9 @@ public class ScoresManager : ScriptableObject {
 			_storeAllScoresFromString (ref ChampExtra, strList);
 			
 			//double check some infos
-			if (ChampExtra.scores [0]._status < 1) {
+			if (ChampExtra.scores [0]._status < (int)TheGame.Level_Status.New) {
 				_score sc = ChampExtra.scores [0];
-				sc._status = 1;
+				sc._status = (int)TheGame.Level_Status.New;
 				ChampExtra.scores [0] = sc;
 				_saveChampMode (TheGame.GameLevel_Extra);
 			}
@@ -265,9 +265,9 @@ public class ScoresManager : ScriptableObject {
 			_storeAllScoresFromString (ref SingleEasy, strList);
 			
 			//double check some infos
-			if (SingleEasy.scores [0]._status < 1) {
+			if (SingleEasy.scores [0]._status < (int)TheGame.Level_Status.New) {
 				_score sc = SingleEasy.scores [0];
-				sc._status = 1;
+				sc._status = (int)TheGame.Level_Status.New;
 				SingleEasy.scores [0] = sc;
 			}
 			_saveSingleMode (TheGame.GameLevel_Easy);
@@ -486,72 +486,72 @@ public class ScoresManager : ScriptableObject {
 		if (gameMode == TheGame.GameMode_Champ) {
 			if (level == TheGame.GameLevel_Easy) {
 				_score sc = ChampEasy.scores [stage];
-				if (sc._status <= 0) {
-					sc._status = 1;
+				if (sc._status <= (int)TheGame.Level_Status.Locked) {
+					sc._status = (int)TheGame.Level_Status.New;
 					ChampEasy.scores [stage] = sc;
 				}
 			}
 			if (level == TheGame.GameLevel_Normal) {
 				_score sc = ChampNormal.scores [stage];
-				if (sc._status <= 0) {
-					sc._status = 1;
+				if (sc._status <= (int)TheGame.Level_Status.Locked) {
+					sc._status = (int)TheGame.Level_Status.New;
 					ChampNormal.scores [stage] = sc;
 				}
 			}
 			if (level == TheGame.GameLevel_Hard) {
 				_score sc = ChampHard.scores [stage];
-				if (sc._status <= 0) {
-					sc._status = 1;
+				if (sc._status <= (int)TheGame.Level_Status.Locked) {
+					sc._status = (int)TheGame.Level_Status.New;
 					ChampHard.scores [stage] = sc;
 				}
 			}
 			if (level == TheGame.GameLevel_Super) {
 				_score sc = ChampSuper.scores [stage];
-				if (sc._status <= 0) {
-					sc._status = 1;
+				if (sc._status <= (int)TheGame.Level_Status.Locked) {
+					sc._status = (int)TheGame.Level_Status.New;
 					ChampSuper.scores [stage] = sc;
 				}
 			}
 			if (level == TheGame.GameLevel_Extra) {
 				_score sc = ChampExtra.scores [stage];
-				if (sc._status <= 0) {
-					sc._status = 1;
+				if (sc._status <= (int)TheGame.Level_Status.Locked) {
+					sc._status = (int)TheGame.Level_Status.New;
 					ChampExtra.scores [stage] = sc;
 				}
 			}
 		} else if (gameMode == TheGame.GameMode_Single) {
 			if (level == TheGame.GameLevel_Easy) {
 				_score sc = SingleEasy.scores [stage];
-				if (sc._status <= 0) {
-					sc._status = 1;
+				if (sc._status <= (int)TheGame.Level_Status.Locked) {
+					sc._status = (int)TheGame.Level_Status.New;
 					SingleEasy.scores [stage] = sc;
 				}
 			}
 			if (level == TheGame.GameLevel_Normal) {
 				_score sc = SingleNormal.scores [stage];
-				if (sc._status <= 0) {
-					sc._status = 1;
+				if (sc._status <= (int)TheGame.Level_Status.Locked) {
+					sc._status = (int)TheGame.Level_Status.New;
 					SingleNormal.scores [stage] = sc;
 				}
 			}
 			if (level == TheGame.GameLevel_Hard) {
 				_score sc = SingleHard.scores [stage];
-				if (sc._status <= 0) {
-					sc._status = 1;
+				if (sc._status <= (int)TheGame.Level_Status.Locked) {
+					sc._status = (int)TheGame.Level_Status.New;
 					SingleHard.scores [stage] = sc;
 				}
 			}
 			if (level == TheGame.GameLevel_Super) {
 				_score sc = SingleSuper.scores [stage];
-				if (sc._status <= 0) {
-					sc._status = 1;
+				if (sc._status <= (int)TheGame.Level_Status.Locked) {
+					sc._status = (int)TheGame.Level_Status.New;
 					SingleSuper.scores [stage] = sc;
 				}
 			}
 			if (level == TheGame.GameLevel_Extra) {
 				_score sc = SingleExtra.scores [stage];
-				if (sc._status <= 0) {
-					sc._status = 1;
+				if (sc._status <= (int)TheGame.Level_Status.Locked) {
+					sc._status = (int)TheGame.Level_Status.New;
 					SingleExtra.scores [stage] = sc;
 				}
 			}
@@ -564,31 +564,31 @@ public class ScoresManager : ScriptableObject {
 		bool ret = false;
 		if (gameMode == TheGame.GameMode_Champ) {
 			if (level == TheGame.GameLevel_Easy) {
-				if (ChampEasy.scores [stage]._status > 0) {
+				if (ChampEasy.scores [stage]._status > (int)TheGame.Level_Status.Locked) {
 					_score sc = ChampEasy.scores [stage];
 					ret = _applyTimeAndScore (ref sc, time1, time2, time3, timeTotal, drifts, carID);
 					ChampEasy.scores [stage] = sc;
 				}
 			} else if (level == TheGame.GameLevel_Normal) {
-				if (ChampNormal.scores [stage]._status > 0) {
+				if (ChampNormal.scores [stage]._status > (int)TheGame.Level_Status.Locked) {
 					_score sc = ChampNormal.scores [stage];
 					ret = _applyTimeAndScore (ref sc, time1, time2, time3, timeTotal, drifts, carID);
 					ChampNormal.scores [stage] = sc;
 				}
 			} else if (level == TheGame.GameLevel_Hard) {
-				if (ChampHard.scores [stage]._status > 0) {
+				if (ChampHard.scores [stage]._status > (int)TheGame.Level_Status.Locked) {
 					_score sc = ChampHard.scores [stage];
 					ret = _applyTimeAndScore (ref sc, time1, time2, time3, timeTotal, drifts, carID);
 					ChampHard.scores [stage] = sc;
 				}
 			} else if (level == TheGame.GameLevel_Super) {
-				if (ChampSuper.scores [stage]._status > 0) {
+				if (ChampSuper.scores [stage]._status > (int)TheGame.Level_Status.Locked) {
 					_score sc = ChampSuper.scores [stage];
 					ret = _applyTimeAndScore (ref sc, time1, time2, time3, timeTotal, drifts, carID);
 					ChampSuper.scores [stage] = sc;
 				}
 			} else if (level == TheGame.GameLevel_Extra) {
-				if (ChampExtra.scores [stage]._status > 0) {
+				if (ChampExtra.scores [stage]._status > (int)TheGame.Level_Status.Locked) {
 					_score sc = ChampExtra.scores [stage];
 					ret = _applyTimeAndScore (ref sc, time1, time2, time3, timeTotal, drifts, carID);
 					ChampExtra.scores [stage] = sc;
@@ -596,31 +596,31 @@ public class ScoresManager : ScriptableObject {
 			}
 		} else if (gameMode == TheGame.GameMode_Single) {
 			if (level == TheGame.GameLevel_Easy) {
-				if (SingleEasy.scores [stage]._status > 0) {
+				if (SingleEasy.scores [stage]._status > (int)TheGame.Level_Status.Locked) {
 					_score sc = SingleEasy.scores [stage];
 					ret = _applyTimeAndScore (ref sc, time1, time2, time3, timeTotal, drifts, carID);
 					SingleEasy.scores [stage] = sc;
 				}
 			} else if (level == TheGame.GameLevel_Normal) {
-				if (SingleNormal.scores [stage]._status > 0) {
+				if (SingleNormal.scores [stage]._status > (int)TheGame.Level_Status.Locked) {
 					_score sc = SingleNormal.scores [stage];
 					ret = _applyTimeAndScore (ref sc, time1, time2, time3, timeTotal, drifts, carID);
 					SingleNormal.scores [stage] = sc;
 				}
 			} else if (level == TheGame.GameLevel_Hard) {
-				if (SingleHard.scores [stage]._status > 0) {
+				if (SingleHard.scores [stage]._status > (int)TheGame.Level_Status.Locked) {
 					_score sc = SingleHard.scores [stage];
 					ret = _applyTimeAndScore (ref sc, time1, time2, time3, timeTotal, drifts, carID);
 					SingleHard.scores [stage] = sc;
 				}
 			} else if (level == TheGame.GameLevel_Super) {
-				if (SingleSuper.scores [stage]._status > 0) {
+				if (SingleSuper.scores [stage]._status > (int)TheGame.Level_Status.Locked) {
 					_score sc = SingleSuper.scores [stage];
 					ret = _applyTimeAndScore (ref sc, time1, time2, time3, timeTotal, drifts, carID);
 					SingleSuper.scores [stage] = sc;
 				}
 			} else if (level == TheGame.GameLevel_Extra) {
-				if (SingleExtra.scores [stage]._status > 0) {
+				if (SingleExtra.scores [stage]._status > (int)TheGame.Level_Status.Locked) {
 					_score sc = SingleExtra.scores [stage];
 					ret = _applyTimeAndScore (ref sc, time1, time2, time3, timeTotal, drifts, carID);
 					SingleExtra.scores [stage] = sc;
@@ -773,7 +773,7 @@ public class ScoresManager : ScriptableObject {
 
 	bool _checkAllFinished (ref _stage stg) { 
 		for (int i = 0; i < stg.scores.Count; i++) {
-			if (stg.scores [i]._status < 3) {
+			if (stg.scores [i]._status < (int)TheGame.Level_Status.Finished) {
 				return false;
 			}
 		}
@@ -817,7 +817,7 @@ public class ScoresManager : ScriptableObject {
 			_score tmpScore = stg.scores [i];
 			tmpScore._carID = 0;
 			tmpScore._drifts = 0.0f;
-			tmpScore._status = 0;
+			tmpScore._status = (int)TheGame.Level_Status.Locked;
 			tmpScore._time1 = 0.0f;
 			tmpScore._time2 = 0.0f;
 			tmpScore._time3 = 0.0f;
@@ -825,10 +825,10 @@ public class ScoresManager : ScriptableObject {
 			stg.scores [i] = tmpScore;
 		}
 		_score tmpScoreZeroth = stg.scores[0];
-		tmpScoreZeroth._status = 2;
+		tmpScoreZeroth._status = (int)TheGame.Level_Status.Open;
 		stg.scores[0] = tmpScoreZeroth;
 		tmpScoreZeroth = stg.scores[1];
-		tmpScoreZeroth._status = 1;
+		tmpScoreZeroth._status = (int)TheGame.Level_Status.New;
 		stg.scores[1] = tmpScoreZeroth;
 		return true;
 	}
