@@ -78,8 +78,8 @@ public class ScoresManager : ScriptableObject {
 		}
 	}
 	void _refreshCoins (ref _stage stg, float persentage) {
-		float percent = ((float)persentage) / 100f;
-		float minCoins = ((float)10000) * percent;
+		float percent = persentage / 100f;
+		float minCoins = 10000f * percent;
 		int totalCoins = (int)Math.Round( minCoins + 0.5f );
 		for (int i = 0; i < stg.scores.Count; i++) {
 			_score tmpScore = stg.scores [i];
