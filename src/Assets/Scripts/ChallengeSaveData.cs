@@ -326,23 +326,20 @@ public class ChallengeSaveData : ScriptableObject
     {
         if (chgID < SavData.challengeStates.Count)
         {
-            int j = chgID;
+            _challengeState chgSt = SavData.challengeStates[chgID];
+            
+            chgSt.status		= Status_Disabled;
+            chgSt.doneCount		= 0;
+            for (int i = 0; i < chgSt.dataList.Count; i++)
             {
-                _challengeState chgSt = SavData.challengeStates[j];
+                _challengeData chgData = chgSt.dataList[i];
                 
-                chgSt.status		= Status_Disabled;
-                chgSt.doneCount		= 0;
-                for (int i = 0; i < chgSt.dataList.Count; i++)
-                {
-                    _challengeData chgData = chgSt.dataList[i];
-                    
-                    chgData.status		= Status_Disabled;
-                    chgData.drifts		= 0;
-                    chgData.timeTotal	= 0;
-                    chgSt.dataList[i]	= chgData;
-                }
-                SavData.challengeStates[j] = chgSt;
+                chgData.status		= Status_Disabled;
+                chgData.drifts		= 0;
+                chgData.timeTotal	= 0;
+                chgSt.dataList[i]	= chgData;
             }
+            SavData.challengeStates[chgID] = chgSt;
 
             refresh();
         }
