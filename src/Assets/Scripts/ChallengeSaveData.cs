@@ -349,7 +349,7 @@ public class ChallengeSaveData : ScriptableObject
     {
 		_targetList.Clear();
 		int trackStatus = GameSaveData.Instance().GetTrackStatus(_trackName);
-		if ( 1 <= trackStatus )
+		if ( (int)TheGame.Level_Status.New <= trackStatus )
 		{
 			Debug.Log(_trackName + " has opened ");
 			return true;
@@ -397,10 +397,10 @@ public class ChallengeSaveData : ScriptableObject
         // car
         if (totalComplete >= 10)
         {
-			int carStatus	= GameSaveData.Instance().GetCarStatus(4);
+			int carStatus	= GameSaveData.Instance().GetCarStatus(TheGame.GameCar_Strata);
 			if ( 0 > carStatus )
 			{
-				GameSaveData.Instance().SetCarStatus(4, 0);
+				GameSaveData.Instance().SetCarStatus(TheGame.GameCar_Strata, 0);
 				TheGame.Instance.SetUnlockData("- Car L.S.");
 			}
         }
