@@ -262,8 +262,6 @@ public class ChallengeSaveData : ScriptableObject
 		xmldoc.LoadXml(cSettingAsset.text);
 		
         XmlNodeList navInfoList				= xmldoc.GetElementsByTagName("Challenge");
-		int campCost						= 0;
-        int chgCount						= 0;
         foreach ( XmlNode subXmlNode in navInfoList )
 		{
 			string cFileStr = string.Empty;
@@ -283,7 +281,6 @@ public class ChallengeSaveData : ScriptableObject
                 cState.dataList = new List<_challengeData>();
                 SavData.challengeStates.Add(cState);
             }
-            chgCount++;
 		}
         if (chgFileNames.Count == 0)
         {
