@@ -262,8 +262,6 @@ public class ChallengeSaveData : ScriptableObject
 		xmldoc.LoadXml(cSettingAsset.text);
 		
         XmlNodeList navInfoList				= xmldoc.GetElementsByTagName("Challenge");
-		int campCost						= 0;
-        int chgCount						= 0;
         foreach ( XmlNode subXmlNode in navInfoList )
 		{
 			string cFileStr = string.Empty;
@@ -283,7 +281,6 @@ public class ChallengeSaveData : ScriptableObject
                 cState.dataList = new List<_challengeData>();
                 SavData.challengeStates.Add(cState);
             }
-            chgCount++;
 		}
         if (chgFileNames.Count == 0)
         {
@@ -326,23 +323,20 @@ public class ChallengeSaveData : ScriptableObject
     {
         if (chgID < SavData.challengeStates.Count)
         {
-            int j = chgID;
+            _challengeState chgSt = SavData.challengeStates[chgID];
+            
+            chgSt.status		= Status_Disabled;
+            chgSt.doneCount		= 0;
+            for (int i = 0; i < chgSt.dataList.Count; i++)
             {
-                _challengeState chgSt = SavData.challengeStates[j];
+                _challengeData chgData = chgSt.dataList[i];
                 
-                chgSt.status		= Status_Disabled;
-                chgSt.doneCount		= 0;
-                for (int i = 0; i < chgSt.dataList.Count; i++)
-                {
-                    _challengeData chgData = chgSt.dataList[i];
-                    
-                    chgData.status		= Status_Disabled;
-                    chgData.drifts		= 0;
-                    chgData.timeTotal	= 0;
-                    chgSt.dataList[i]	= chgData;
-                }
-                SavData.challengeStates[j] = chgSt;
+                chgData.status		= Status_Disabled;
+                chgData.drifts		= 0;
+                chgData.timeTotal	= 0;
+                chgSt.dataList[i]	= chgData;
             }
+            SavData.challengeStates[chgID] = chgSt;
 
             refresh();
         }
@@ -352,7 +346,7 @@ public class ChallengeSaveData : ScriptableObject
     {
 		_targetList.Clear();
 		int trackStatus = GameSaveData.Instance().GetTrackStatus(_trackName);
-		if ( 1 <= trackStatus )
+		if ( (int)TheGame.Level_Status.New <= trackStatus )
 		{
 			Debug.Log(_trackName + " has opened ");
 			return true;
@@ -400,10 +394,10 @@ public class ChallengeSaveData : ScriptableObject
         // car
         if (totalComplete >= 10)
         {
-			int carStatus	= GameSaveData.Instance().GetCarStatus(4);
+			int carStatus	= GameSaveData.Instance().GetCarStatus(TheGame.GameCar_Strata);
 			if ( 0 > carStatus )
 			{
-				GameSaveData.Instance().SetCarStatus(4, 0);
+				GameSaveData.Instance().SetCarStatus(TheGame.GameCar_Strata, 0);
 				TheGame.Instance.SetUnlockData("- Car L.S.");
 			}
         }
