@@ -234,8 +234,8 @@ public class ChallengeSaveData : ScriptableObject
         string wholepath = Application.persistentDataPath + SaveFileName;
         string strData = "CHALLENGESAVE:" + SavData.version.ToString();
         _storeDataToString(ref strData);
-        string chipherText = Helpers.Encrypt(strData, encoderStr);
-        File.WriteAllText(wholepath, chipherText);
+        string cipherText = Helpers.Encrypt(strData, encoderStr);
+        File.WriteAllText(wholepath, cipherText);
     }
 
     public void Load()
@@ -313,8 +313,8 @@ public class ChallengeSaveData : ScriptableObject
             string strData = "CHALLENGESAVE:" + SavData.version.ToString();
             _storeDataToString(ref strData);
 			
-			string chipherText = Helpers.Encrypt(strData, encoderStr);
-			File.WriteAllText(wholepath, chipherText);    		
+			string cipherText = Helpers.Encrypt(strData, encoderStr);
+			File.WriteAllText(wholepath, cipherText);    		
 		}
     }
 	

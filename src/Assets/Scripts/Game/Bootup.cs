@@ -12,8 +12,8 @@ public class Bootup : MonoBehaviour
 
         // Always write the last saved Application PersistentData Path to Assets folder 
         bool targetStandalone   = Application.platform == RuntimePlatform.WindowsPlayer     || Application.platform == RuntimePlatform.OSXPlayer;
-        bool targetEdtiorMode   = Application.platform == RuntimePlatform.WindowsEditor     || Application.platform == RuntimePlatform.OSXEditor;
-        if ( targetStandalone || targetEdtiorMode )
+        bool targetEditorMode   = Application.platform == RuntimePlatform.WindowsEditor     || Application.platform == RuntimePlatform.OSXEditor;
+        if ( targetStandalone || targetEditorMode )
         {
             try
             {

@@ -368,11 +368,11 @@ public class CarSelection : MonoBehaviour {
             {
                 // Make sure its in the origin of loca axis!!!!!
                 // It may have some bug cause the rotation of showbase is wrong
-                Vector3 snapshortPos = showCar.transform.localPosition;
-                snapshortPos.x = 0.0f;
-                snapshortPos.z = 0.0f;
+                Vector3 snapshotPos = showCar.transform.localPosition;
+                snapshotPos.x = 0.0f;
+                snapshotPos.z = 0.0f;
                 showCar.transform.parent = carShowBase.transform;
-                showCar.transform.localPosition = snapshortPos;
+                showCar.transform.localPosition = snapshotPos;
                 showCar.transform.localRotation = Quaternion.identity;
 
                 if (carShadow)

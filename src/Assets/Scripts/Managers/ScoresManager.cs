@@ -77,8 +77,8 @@ public class ScoresManager : ScriptableObject {
 				break;
 		}
 	}
-	void _refreshCoins (ref _stage stg, float persentage) {
-		float percent = persentage / 100f;
+	void _refreshCoins (ref _stage stg, float percentage) {
+		float percent = percentage / 100f;
 		float minCoins = 10000f * percent;
 		int totalCoins = (int)Math.Round( minCoins + 0.5f );
 		for (int i = 0; i < stg.scores.Count; i++) {
