@@ -78,7 +78,7 @@ public class TutorialExOverlay : MonoBehaviour
 			TheGame.Instance.GetTrackData(level, trackID, ref trackData);
 			TheGame._Config gameConfig = TheGame.Instance.GetConfig();
 			
-			if (gameConfig.controller == 2)
+			if (gameConfig.controller == TheGame.Control_SliderPad)
 			{
 				if (trackData.scene.Contains("Desert"))
 					spriteName += "ui_tutor_racec_03";

@@ -63,7 +63,7 @@ public class CarCameraFollow : MonoBehaviour
 	void Start()
 	{
 		TheGame._Config cfgGame = TheGame.Instance.GetConfig();
-		if(cfgGame.camStyle == 0)
+		if(cfgGame.camStyle == TheGame.CameraStyle_Follow)
 			isActive = true;
 		else
 			isActive = false;

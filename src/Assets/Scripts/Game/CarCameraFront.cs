@@ -36,7 +36,7 @@ public class CarCameraFront : MonoBehaviour
 	void Start()
 	{
 		TheGame._Config cfgGame = TheGame.Instance.GetConfig();
-		if(cfgGame.camStyle == 0)
+		if(cfgGame.camStyle == TheGame.CameraStyle_Follow)
 			isActive = false;
 		else
 			isActive = true;

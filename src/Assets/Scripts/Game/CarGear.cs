@@ -192,7 +192,7 @@ public class CarGear : MonoBehaviour
 		sfxScaler		= TheGame.Instance.GetVolSFX();
 		
 		TheGame._Config cfgGame = TheGame.Instance.GetConfig();
-		if(cfgGame.camStyle == 0)
+		if(cfgGame.camStyle == TheGame.CameraStyle_Follow)
 			sfxScaler	= gameCar.cameraDistance / BaseDistToCar;
 	
 		HudEventsManager.Instance.AddListener(this, "PauseChangedVol");

@@ -990,9 +990,9 @@ public class GameCar : MonoBehaviour
 		
 		// read config file and 
 		TheGame._Config config = TheGame.Instance.GetConfig();
-		if 		(config.controller == 0)
+		if 		(config.controller == TheGame.Control_AcceleRotate)
 			controllerSteer = 0.6667f;
-		else if (config.controller == 2)
+		else if (config.controller == TheGame.Control_SliderPad)
 			controllerSteer = 1.5f;
 		else
 			controllerSteer = 1f;
@@ -2086,9 +2086,9 @@ public class GameCar : MonoBehaviour
 	{
 		//read config file
 		TheGame._Config config = TheGame.Instance.GetConfig();
-		if 		(config.controller == 0)
+		if 		(config.controller == TheGame.Control_AcceleRotate)
 			controllerSteer = 0.6667f;
-		else if (config.controller == 2)
+		else if (config.controller == TheGame.Control_SliderPad)
 			controllerSteer = 1.5f;
 		else
 			controllerSteer = 1f;

@@ -248,7 +248,7 @@ public class RacingState : MonoBehaviour
 		}
 
         // Load a new controller
-        if (_gConfig.controller == 0)
+        if (_gConfig.controller == TheGame.Control_AcceleRotate)
         {
             // Mobile (Accelerometer)
             pref = (GameObject)Resources.Load("Prefabs/UI/ControllerPanel_Mobile");
@@ -257,7 +257,7 @@ public class RacingState : MonoBehaviour
                 controller = (GameObject)GameObject.Instantiate(pref);
             }
         }
-        else if (_gConfig.controller == 1)
+        else if (_gConfig.controller == TheGame.Control_AcceleStatic)
         {
             // Mobile (Rotational Disk)
             pref = (GameObject)Resources.Load("Prefabs/UI/ControllerPanel_Mobile");
@@ -266,7 +266,7 @@ public class RacingState : MonoBehaviour
                 controller = (GameObject)GameObject.Instantiate(pref);
             }
         }
-        else if (_gConfig.controller == 2)
+        else if (_gConfig.controller == TheGame.Control_SliderPad)
         {
             // Mobile Slider (SliderPad)
             pref = (GameObject)Resources.Load("Prefabs/UI/ControllerPanel_SliderPad");
@@ -275,7 +275,7 @@ public class RacingState : MonoBehaviour
                 controller = (GameObject)GameObject.Instantiate(pref);
             }
         }
-        else if (_gConfig.controller == 3)
+        else if (_gConfig.controller == TheGame.Control_VirtualPad)
         {
             // Desktop (Keyboard)
             pref = (GameObject)Resources.Load("Prefabs/UI/ControllerPanel");
@@ -761,7 +761,7 @@ public class RacingState : MonoBehaviour
 			camFollow.car = _gObj.transform;
 			camFront.car = _gObj.transform;
 
-            if (_gConfig.camStyle == 0)
+            if (_gConfig.camStyle == TheGame.CameraStyle_Follow)
             {
 				camFollow.SetEnable(true);
 				camFront.SetEnable(false);

@@ -112,16 +112,16 @@ public class PauseMenu : MonoBehaviour {
 	
 	void PauseButtonControls_Tap(Component sender) {
 		
-		if(cfgSet.controller == 0) {
-			cfgSet.controller = 1;
+		if(cfgSet.controller == TheGame.Control_AcceleRotate) {
+			cfgSet.controller = TheGame.Control_AcceleStatic;
 			buttonControls.SetMaterial("Materials/UI/ui_options_control_01");
 		}
-		else if(cfgSet.controller == 1) {
-			cfgSet.controller = 2;
+		else if(cfgSet.controller == TheGame.Control_AcceleStatic) {
+			cfgSet.controller = TheGame.Control_SliderPad;
 			buttonControls.SetMaterial("Materials/UI/ui_options_control_02");
 		}
 		else {
-			cfgSet.controller = 0;
+			cfgSet.controller = TheGame.Control_AcceleRotate;
 			buttonControls.SetMaterial("Materials/UI/ui_options_control_00");
 		}
 		
@@ -132,14 +132,14 @@ public class PauseMenu : MonoBehaviour {
 	void PauseButtonSensitives_Tap(Component sender) {
 		
 		cfgSet.sensitive ++;
-		if(cfgSet.sensitive > 2) {
-			cfgSet.sensitive = 0;
+		if(cfgSet.sensitive > TheGame.Sensitive_High) {
+			cfgSet.sensitive = TheGame.Sensitive_Low;
 		}		
 		
-		if(cfgSet.sensitive == 0) {
+		if(cfgSet.sensitive == TheGame.Sensitive_Low) {
 			buttonSensitives.SetMaterial("Materials/UI/ui_options_sensitive_00");
 		}
-		else if(cfgSet.sensitive == 2) {
+		else if(cfgSet.sensitive == TheGame.Sensitive_High) {
 			buttonSensitives.SetMaterial("Materials/UI/ui_options_sensitive_02");
 		}
 		else {
@@ -149,14 +149,14 @@ public class PauseMenu : MonoBehaviour {
 	
 	void PauseButtonCameras_Tap(Component sender) {
 		
-		if(cfgSet.camStyle == 0) {
-			cfgSet.camStyle = 1;
+		if(cfgSet.camStyle == TheGame.CameraStyle_Follow) {
+			cfgSet.camStyle = TheGame.CameraStyle_Front;
 			buttonCameras.SetMaterial("Materials/UI/ui_options_camera_02");
 			// notify
 			HudEventsManager.Instance.Dispatch(this, PauseUseCameraFront);
 		}
 		else {
-			cfgSet.camStyle = 0;
+			cfgSet.camStyle = TheGame.CameraStyle_Follow;
 			buttonCameras.SetMaterial("Materials/UI/ui_options_camera_01");
 			// notify
 			HudEventsManager.Instance.Dispatch(this, PauseUseCameraFollow);
@@ -280,27 +280,27 @@ public class PauseMenu : MonoBehaviour {
 		
 		cfgSet = TheGame.Instance.GetConfig();
 		
-		if(cfgSet.controller == 0) {
+		if(cfgSet.controller == TheGame.Control_AcceleRotate) {
 			buttonControls.SetMaterial("Materials/UI/ui_options_control_00");
 		}
-		else if(cfgSet.controller == 1) {
+		else if(cfgSet.controller == TheGame.Control_AcceleStatic) {
 			buttonControls.SetMaterial("Materials/UI/ui_options_control_01");
 		}
 		else {
 			buttonControls.SetMaterial("Materials/UI/ui_options_control_02");
 		}
 		
-		if(cfgSet.sensitive == 0) {
+		if(cfgSet.sensitive == TheGame.Sensitive_Low) {
 			buttonSensitives.SetMaterial("Materials/UI/ui_options_sensitive_00");
 		}
-		else if(cfgSet.sensitive == 2) {
+		else if(cfgSet.sensitive == TheGame.Sensitive_High) {
 			buttonSensitives.SetMaterial("Materials/UI/ui_options_sensitive_02");
 		}
 		else {
 			buttonSensitives.SetMaterial("Materials/UI/ui_options_sensitive_01");	
 		}
 		
-		if(cfgSet.camStyle == 0) {
+		if(cfgSet.camStyle == TheGame.CameraStyle_Follow) {
 			buttonCameras.SetMaterial("Materials/UI/ui_options_camera_01");
 		}
 		else {

@@ -51,7 +51,7 @@ public class SpeedoMeter : MonoBehaviour {
     void Start() {
 
         TheGame._Config config = TheGame.Instance.GetConfig();
-        if (0 < (config.options & 4)) {
+        if (0 < (config.options & TheGame.AppOptions_SpdMPH)) {
             useMPH = true;
         } else {
             useMPH = false;
