@@ -91,7 +91,7 @@ public class GameCar : MonoBehaviour
 	private int pathCount = 0;
 	private int rankCurr = -1;
 	
-	private int trackType = 0;
+	private int trackType = TrackMaterials.Concrete;
 	private int status = 0;
 	
 	// Car status
@@ -765,11 +765,11 @@ public class GameCar : MonoBehaviour
 		else
 			return;
 				
-		if(trackType == 1)
+		if(trackType == TrackMaterials.Sandy)
 			materialName += "sandy";
-		else if(trackType == 2)
+		else if(trackType == TrackMaterials.Muddy)
 			materialName += "muddy";
-		else if(trackType == 3)
+		else if(trackType == TrackMaterials.Snowy)
 			materialName += "snowy";
 		else
 			return;	
@@ -1926,13 +1926,13 @@ public class GameCar : MonoBehaviour
 					jumping = false;
 					
 					// trail marks changing upon the logic !
-					bool condA = ( wheelCol_fl.landMaterial == 2 ||
-						wheelCol_fl.landMaterial == 3 ||
-						4 == wheelCol_fl.landMaterial );
+					bool condA = ( wheelCol_fl.landMaterial == TrackMaterials.Muddy ||
+						wheelCol_fl.landMaterial == TrackMaterials.Snowy ||
+						TrackMaterials.Watery == wheelCol_fl.landMaterial );
 					
-					bool condB = ( wheelCol_rl.landMaterial == 2 ||
-						wheelCol_rl.landMaterial == 3 ||
-						4 == wheelCol_rl.landMaterial );
+					bool condB = ( wheelCol_rl.landMaterial == TrackMaterials.Muddy ||
+						wheelCol_rl.landMaterial == TrackMaterials.Snowy ||
+						TrackMaterials.Watery == wheelCol_rl.landMaterial );
 					
 					if(condA || condB)
 					{
@@ -2118,7 +2118,7 @@ public class GameCar : MonoBehaviour
 			
 			if(trackType != nextType)
 			{
-				if(nextType == 0)  // Asphalt
+				if(nextType == TrackMaterials.Concrete)  // Asphalt
 				{
 					trackMatTime = -1f;
 					
@@ -2136,7 +2136,7 @@ public class GameCar : MonoBehaviour
 					if(DriftNone != driftTrigger)
 						auTireSkid.Play();
 				}
-				else if (nextType == 1)
+				else if (nextType == TrackMaterials.Sandy)
 				{					
 					trackMatTime = TrackMaterialAffectTime;
 					
